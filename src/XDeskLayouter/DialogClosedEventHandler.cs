@@ -1,0 +1,4 @@
+namespace torneTec.Visualization.Layouter.Dialogs
+{
+    internal delegate void DialogClosedEventHandler(object sender, System.Windows.Forms.DialogResult result);
+}
