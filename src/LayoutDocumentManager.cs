@@ -17,12 +17,13 @@ using torneTec.Visualization.Layouter.Messages;
 using Instrument = torneTec.Visualization.Instrument;
 using CommandManager = torneTec.Visualization.CommandManager;
 using ConnectionModificationNotifier = torneTec.Visualization.ConnectionModificationNotifier;
+using ConnectionModificationType = torneTec.Common.ConnectionModificationType;
 using torneTec.Visualization.Layouter.InstrumentLibraries;
 using torneTec.Visualization.Layouter.Connections;
 using torneTec.Visualization.Layouter.VisualStudio.Navigator.Items;
 using torneTec.Visualization.Layouter.VisualStudio.Navigator;
 using IProjectNavigatorAccess = torneTec.Visualization.Layouter.Connections.IProjectNavigatorAccess;
-using ProjectNavigatorAccess = torneTec.Visualization.Layouter.Connections.ProjectNavigatorAccess;
+using ProjectNavigatorAccess = torneTec.Visualization.Layouter.ProjectNavigatorAccess;
 using AutomationFlag = torneTec.Visualization.AutomationFlag;
 using MessageHandlerBaseMessage = torneTec.Common.MessageHandler.BaseMessage;
 using torneTec.Visualization.Layouter.Util;
@@ -296,7 +297,7 @@ public sealed class LayoutDocumentManager : ILayoutDocumentManager, ILayoutDocum
                 DialogResult result = DialogResult.None;
 
                 // Notify navigator about changes
-                doc.SaveChanges(SaveBehavior.SaveNoAsk, ref result, useArbiter: false);
+                doc.SaveChanges(SaveBehavior.SaveNoAsk, ref result, displaySaveMessage: false);
 
                 if (Configuration.Instance.NavigatorSupported)
                 {
@@ -910,7 +911,7 @@ public sealed class LayoutDocumentManager : ILayoutDocumentManager, ILayoutDocum
                     activeDocument.RestoreEvents();
                     DialogResult result = DialogResult.None;
 
-                    activeDocument.SaveChanges(SaveBehavior.SaveNoAsk, ref result, useArbiter: false);
+                    activeDocument.SaveChanges(SaveBehavior.SaveNoAsk, ref result, displaySaveMessage: false);
 
                     if (Configuration.Instance.NavigatorSupported)
                     {

@@ -6,6 +6,7 @@ namespace torneTec.Visualization.Layouter
     using System.Runtime.Serialization;
     using System.Runtime.Serialization.Formatters.Binary;
     using torneTec.Common;
+    using MessageHandler = torneTec.Common.MessageHandler;
     using torneTec.Visualization.Layouter.Messages;
 
     /// <summary>

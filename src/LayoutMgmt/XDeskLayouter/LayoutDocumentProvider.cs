@@ -124,7 +124,7 @@ namespace torneTec.Visualization.UIAutomation
         {
             if (layoutDocument.InvokeRequired)
             {
-                return layoutDocument.Invoke(new Func<Rectangle>(GetBounds));
+                return (Rectangle)layoutDocument.Invoke(new Func<Rectangle>(GetBounds));
             }
             else
             {
@@ -140,7 +140,7 @@ namespace torneTec.Visualization.UIAutomation
         {
             if (layoutDocument.InvokeRequired)
             {
-                return layoutDocument.Invoke(new Func<IntPtr>(GetWindowHandle));
+                return (IntPtr)layoutDocument.Invoke(new Func<IntPtr>(GetWindowHandle));
             }
             else
             {

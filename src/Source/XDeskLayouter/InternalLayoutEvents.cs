@@ -5,17 +5,17 @@ namespace torneTec.Visualization.Layouter
     /// <summary>
     /// Delegate for document events.
     /// </summary>
-    internal delegate void DocumentEventHandler(ILayoutDocument lay);
+    public delegate void DocumentEventHandler(ILayoutDocument lay);
 
     /// <summary>
     /// Delegate for instrument events.
     /// </summary>
-    internal delegate void InstrumentEventHandler(object obj);
+    public delegate void InstrumentEventHandler(object obj);
 
     /// <summary>
     /// Delegate for variable events.
     /// </summary>
-    internal delegate void VariablesEventHandler(ILayoutDocument lay, object[] variables, object result);
+    public delegate void VariablesEventHandler(ILayoutDocument lay, object[] variables, object result);
     #endregion
 
     /// <summary>

@@ -67,11 +67,11 @@ namespace torneTec.Visualization.Layouter
                     snapTopLeftX = false;
                     snapBottomRightY = false;
                     break;
-                case InstrRegionType.BottomLeft:
+                case InstrRegionType.BottomRight:
                     snapTopLeftX = false;
                     snapTopLeftY = false;
                     break;
-                case InstrRegionType.BottomRight:
+                case InstrRegionType.BottomLeft:
                     snapBottomRightX = false;
                     snapTopLeftY = false;
                     break;

@@ -9,7 +9,7 @@ namespace torneTec.Visualization.Layouter
     /// <summary>
     /// Provides methods to access the project navigator of MAPort and ControlDesk.
     /// </summary>
-    public class ProjectNavigatorAccess : IProjectNavigatorAccess
+    public class ProjectNavigatorAccess : Connections.IProjectNavigatorAccess
     {
         private readonly Dictionary<int, ProjectNavigatorItem> itemList;
 

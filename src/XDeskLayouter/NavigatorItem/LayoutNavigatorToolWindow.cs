@@ -102,7 +102,7 @@ namespace torneTec.Visualization.Layouter
                 {
                     IFrameCommand fc = site.GetCommand(id);
 
-                    var image = torneTec.Visualization.Base.Command.GetImage(id);
+                    var image = Command.GetImage(id);
                     if (image != null)
                     {
                         fc.AddIcon(image);

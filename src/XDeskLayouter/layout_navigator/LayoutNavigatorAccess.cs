@@ -25,6 +25,16 @@ namespace torneTec.Visualization.Layouter
     private xNavigator toplevelNavigator;
 
     /// <summary>
+    /// Gets or sets whether the navigator works compressed (several layouts are being opened at once).
+    /// </summary>
+    internal bool RunCompressed { get; set; }
+
+    /// <summary>
+    /// Writes a verbose trace message of the layout navigator.
+    /// </summary>
+    internal static void LayoutNavigatorVerbose(string message) => System.Diagnostics.Trace.WriteLine(message, "LayoutNavigator");
+
+    /// <summary>
     /// Initializes a new instance of the <see cref="LayoutNavigatorAccess" /> class.
     /// </summary>
     /// <remarks>

@@ -687,7 +687,7 @@ namespace torneTec.Visualization.Layouter
                     ConnectionFileProvider.Instance.GetConnectionFile(LayouterExperimentAccess.Instance.ActiveExperiment).RemoveConnectionStream(Path.GetFileNameWithoutExtension(doc.Title));
                     ((LayoutAutomationInfoProvider)doc.LayoutAutomationInfo)?.RemoveEventSource();
                     LayoutUniqueIDAgent.Instance.Unregister(doc);
-                    doc.Close();
+                    doc.Close(false);
                 }
 
                 ProjectNavigatorLayoutItem prItem = VirtualObjectTracker.Instance.GetBinding<ProjectNavigatorLayoutItem>(name);
@@ -1057,7 +1057,7 @@ namespace torneTec.Visualization.Layouter
                 LayouterExperimentAccess.Instance.SaveLocalExperimentSettings();
                 this.FileToWindowPlacement.Clear();
                 ((XDeskLayouter)this.Owner).Application_ClosingMultipleDocuments(this, null);
-                this.Owner.DocumentManager.CloseAllDocuments();
+                this.Owner.DocumentManager.CloseAllDocuments(false);
                 ((XDeskLayouter)this.Owner).Application_ClosedMultipleDocuments(this, null);
                 GlobalLayoutSelection.Instance.RemoveAll();
                 LayoutNavigatorAccess.Instance.RemoveAll();

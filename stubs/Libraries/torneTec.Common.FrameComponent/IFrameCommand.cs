@@ -13,10 +13,25 @@ namespace torneTec.Common.FrameComponent
 
         string Description { get; set; }
 
+        /// <summary>The tool tip shown for the command's buttons.</summary>
+        string Tooltip { get; set; }
+
         string HelpID { get; set; }
+
+        /// <summary>Whether the command's menu entries show a check mark.</summary>
+        bool IsCheckable { get; set; }
 
         System.Drawing.Image Image { get; }
 
         void AddIcon(System.Drawing.Image image);
+    }
+
+    /// <summary>
+    /// Hands out the frame's commands by id (the frame creates a command on first request).
+    /// </summary>
+    public interface IFrameCommandManager
+    {
+        /// <summary>Gets the command with the given id, creating it when it does not exist yet.</summary>
+        IFrameCommand GetCommand(string id);
     }
 }

@@ -310,7 +310,7 @@ namespace torneTec.Visualization.Layouter
         public CustomQueryInterfaceResult GetInterface(ref Guid iid, out nint ppv)
         {
             var cqir = CustomQueryInterfaceResult.NotHandled;
-            ppv = nint.Zero;
+            ppv = IntPtr.Zero;
 
             if (iid == IidIMarshal)
             {

@@ -36,7 +36,7 @@ namespace torneTec.Visualization.Layouter
                     var convertMsg = MessageHandlerAccess.Instance.AddMessage(new InfoMappingConversion(), null);
                     MessageHandlerAccess.Instance.SubmitMessage(convertMsg);
                     failedConversions = this.ConvertMappingsToVariables(activeDocument);
-                    activeDocument.SaveChanges();
+                    activeDocument.SaveChanges(SaveBehavior.SaveChanges);
                     activeDocument.Refresh();
                 }
                 finally
@@ -77,7 +77,7 @@ namespace torneTec.Visualization.Layouter
                                 warningText.AppendLine($"Layout '{layout.Title}': {conversions} mapping connection(s) could not be replaced.");
                             }
                             failedConversions += conversions;
-                            layoutDocument.SaveChanges();
+                            layoutDocument.SaveChanges(SaveBehavior.SaveChanges);
                         }
                     }
 
@@ -131,7 +131,7 @@ namespace torneTec.Visualization.Layouter
                                 warningText.AppendLine($"Layout '{layout.Title}': {conversions} mapping connection(s) could not be replaced.");
                             }
                             failedConversions += conversions;
-                            layout.SaveChanges();
+                            layout.SaveChanges(SaveBehavior.SaveChanges);
                             if (closeAfter)
                             {
                                 layout.Close(false);
@@ -169,7 +169,7 @@ namespace torneTec.Visualization.Layouter
                     var convertMsg = MessageHandlerAccess.Instance.AddMessage(new InfoVariableConversion(), null);
                     MessageHandlerAccess.Instance.SubmitMessage(convertMsg);
                     conversions = this.ConvertVariablesToMappings(activeDocument);
-                    activeDocument.SaveChanges();
+                    activeDocument.SaveChanges(SaveBehavior.SaveChanges);
                     activeDocument.Refresh();
                 }
                 finally
@@ -209,7 +209,7 @@ namespace torneTec.Visualization.Layouter
                                 warningText.AppendLine($"Layout '{layout.Title}': {layoutConversions} variable connection(s) could not be replaced.");
                             }
                             conversions += layoutConversions;
-                            layoutDocument.SaveChanges();
+                            layoutDocument.SaveChanges(SaveBehavior.SaveChanges);
                         }
                     }
 
@@ -262,7 +262,7 @@ namespace torneTec.Visualization.Layouter
                                 warningText.AppendLine($"Layout '{layout.Title}': {layoutConversions} variable connection(s) could not be replaced.");
                             }
                             conversions += layoutConversions;
-                            layout.SaveChanges();
+                            layout.SaveChanges(SaveBehavior.SaveChanges);
                             if (closeAfter)
                             {
                                 layout.Close(false);

@@ -1,0 +1,294 @@
+// Stand-in for torneTec.Common.VariableAccessLib (the XDesk frame's variable access library, COM-style): the
+// variable access manager with its platforms, variables, recorded data items and platform replacements, held in
+// memory. It is a connection point container that calls the sinks advised for IVaVariableAccessManagerEvents and
+// IVaVariableAccessorConflictComEvents.
+using System.Runtime.InteropServices.ComTypes;
+using torneTec.Visualization.Common.Elements;
+using torneTec.Common.VariableAccessLib.COMEvents;
+
+namespace torneTec.Common.VariableAccessLib
+{
+    /// <summary>
+    /// The variable access manager.
+    /// </summary>
+    public class VaVariableAccessManager : IVaVariableAccessManager, IVaDeviceNameReplacement, IConnectionPointContainer, IConnectionConverter
+    {
+        private readonly Dictionary<string, string> platforms = new Dictionary<string, string>();
+        private readonly Dictionary<string, VaVariableInfo> variables = new Dictionary<string, VaVariableInfo>();
+        private readonly List<string> recordedDataItems = new List<string>();
+        private readonly Dictionary<string, string> deviceNameReplacements = new Dictionary<string, string>();
+        private readonly ConnectionPoint<IVaVariableAccessManagerEvents> managerEvents;
+        private readonly ConnectionPoint<IVaVariableAccessorConflictComEvents> conflictEvents;
+
+        /// <summary>
+        /// Creates an empty manager.
+        /// </summary>
+        public VaVariableAccessManager()
+        {
+            managerEvents = new ConnectionPoint<IVaVariableAccessManagerEvents>(this);
+            conflictEvents = new ConnectionPoint<IVaVariableAccessorConflictComEvents>(this);
+        }
+
+        /// <summary>
+        /// Gets the application the manager was initialized for.
+        /// </summary>
+        public object Application { get; private set; }
+
+        /// <summary>
+        /// Gets the product name the manager was initialized for.
+        /// </summary>
+        public string ProductName { get; private set; }
+
+        /// <summary>
+        /// Gets the mode the manager was initialized for.
+        /// </summary>
+        public string Mode { get; private set; }
+
+        /// <summary>
+        /// Gets whether the manager is initialized (and not destroyed).
+        /// </summary>
+        public bool IsInitialized { get; private set; }
+
+        /// <inheritdoc />
+        public bool IsConnectionConversionPossible { get; set; } = true;
+
+        /// <inheritdoc />
+        public string[] RecordedDataItemNames
+        {
+            get { return recordedDataItems.ToArray(); }
+        }
+
+        /// <inheritdoc />
+        public string[] SourceDeviceNames
+        {
+            get { return deviceNameReplacements.Keys.ToArray(); }
+        }
+
+        /// <summary>
+        /// Adds a platform (device).
+        /// </summary>
+        public void AddPlatform(string deviceName, string displayName)
+        {
+            platforms[deviceName] = displayName;
+        }
+
+        /// <summary>
+        /// Adds a variable to the variable description of a platform and returns it.
+        /// </summary>
+        public IVaVariableInfo AddVariable(string deviceName, string path)
+        {
+            if (!platforms.TryGetValue(deviceName, out string displayName))
+            {
+                throw new ArgumentException("Unknown platform '" + deviceName + "'.", nameof(deviceName));
+            }
+
+            VaVariableInfo variableInfo = new VaVariableInfo(deviceName, displayName, path, path);
+            variables[variableInfo.CurrentVariableSerializationPath] = variableInfo;
+            return variableInfo;
+        }
+
+        /// <summary>
+        /// Adds a recorded data item (measurement).
+        /// </summary>
+        public void AddRecordedDataItem(string name)
+        {
+            if (!recordedDataItems.Contains(name))
+            {
+                recordedDataItems.Add(name);
+            }
+        }
+
+        /// <inheritdoc />
+        public void Initialize(object application, string productName, string mode)
+        {
+            Application = application;
+            ProductName = productName;
+            Mode = mode;
+            IsInitialized = true;
+        }
+
+        /// <inheritdoc />
+        public void Destroy()
+        {
+            Clear();
+            managerEvents.Clear();
+            conflictEvents.Clear();
+            Application = null;
+            IsInitialized = false;
+        }
+
+        /// <inheritdoc />
+        public void Clear()
+        {
+            platforms.Clear();
+            variables.Clear();
+            recordedDataItems.Clear();
+            deviceNameReplacements.Clear();
+        }
+
+        /// <inheritdoc />
+        public IVaVariableInfo GetVariableInfo(string identifier)
+        {
+            if (identifier != null && variables.TryGetValue(identifier, out VaVariableInfo known))
+            {
+                return known;
+            }
+
+            if (!VaVariableInfo.TryParseSerializationPath(identifier, out string deviceName, out string path))
+            {
+                return null;
+            }
+
+            platforms.TryGetValue(deviceName, out string displayName);
+            return new VaVariableInfo(deviceName, displayName, path, null);
+        }
+
+        /// <inheritdoc />
+        public IVaVariableDataObject GetVariableDataObject(object dataObject)
+        {
+            if (dataObject is IVaVariableInfos infos)
+            {
+                return new VaVariableDataObject(infos);
+            }
+
+            if (!(dataObject is System.Windows.Forms.IDataObject data))
+            {
+                return null;
+            }
+
+            List<IVaVariableInfo> found = new List<IVaVariableInfo>();
+            foreach (string format in data.GetFormats())
+            {
+                object content;
+                try
+                {
+                    content = data.GetData(format);
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
+
+                switch (content)
+                {
+                    case IVaVariableInfos list:
+                        return new VaVariableDataObject(list);
+                    case IVaVariableInfo single:
+                        found.Add(single);
+                        break;
+                    case string text:
+                        AddIdentifiers(found, text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+                        break;
+                    case string[] identifiers:
+                        AddIdentifiers(found, identifiers);
+                        break;
+                }
+
+                if (found.Count > 0)
+                {
+                    return new VaVariableDataObject(new VaVariableInfos(found));
+                }
+            }
+
+            return null;
+        }
+
+        /// <inheritdoc />
+        public IVaVariableAccessor CreateVariableAccessor(IVaVariableInfo variableInfo)
+        {
+            VaVariableAccessor accessor = new VaVariableAccessor(this, variableInfo);
+            if (IsUnresolved(accessor))
+            {
+                conflictEvents.Raise(sink => sink.UnresolvedDeviceName(accessor));
+            }
+
+            return accessor;
+        }
+
+        /// <inheritdoc />
+        public string GetTargetDeviceName(string sourceDeviceName)
+        {
+            return sourceDeviceName != null && deviceNameReplacements.TryGetValue(sourceDeviceName, out string target) ? target : null;
+        }
+
+        /// <inheritdoc />
+        public void SetTargetDeviceName(string sourceDeviceName, string targetDeviceName)
+        {
+            deviceNameReplacements[sourceDeviceName] = targetDeviceName;
+        }
+
+        /// <inheritdoc />
+        public void RemoveAll()
+        {
+            deviceNameReplacements.Clear();
+        }
+
+        /// <summary>
+        /// Transmits the data to the platforms: raises OnDataTransmissionPrepare and OnDataTransmissionComplete.
+        /// </summary>
+        public void TransmitData()
+        {
+            managerEvents.Raise(sink => sink.OnDataTransmissionPrepare());
+            managerEvents.Raise(sink => sink.OnDataTransmissionComplete());
+        }
+
+        /// <summary>
+        /// Leaves the edit mode: raises OnLeaveEditMode.
+        /// </summary>
+        public void LeaveEditMode()
+        {
+            managerEvents.Raise(sink => sink.OnLeaveEditMode());
+        }
+
+        /// <inheritdoc />
+        public void EnumConnectionPoints(out IEnumConnectionPoints ppEnum)
+        {
+            ppEnum = new ConnectionPointEnumerator(new IConnectionPoint[] { managerEvents, conflictEvents }, 0);
+        }
+
+        /// <inheritdoc />
+        public void FindConnectionPoint(ref Guid riid, out IConnectionPoint ppCP)
+        {
+            if (riid == typeof(IVaVariableAccessManagerEvents).GUID)
+            {
+                ppCP = managerEvents;
+            }
+            else if (riid == typeof(IVaVariableAccessorConflictComEvents).GUID)
+            {
+                ppCP = conflictEvents;
+            }
+            else
+            {
+                ppCP = null;
+            }
+        }
+
+        /// <summary>
+        /// Called by an accessor that was moved to another platform: reports the removed conflict.
+        /// </summary>
+        internal void OnAccessorDeviceSwitched(VaVariableAccessor accessor)
+        {
+            if (!IsUnresolved(accessor))
+            {
+                conflictEvents.Raise(sink => sink.ConflictRemoved(accessor));
+            }
+        }
+
+        private bool IsUnresolved(IVaVariableAccessor accessor)
+        {
+            return accessor.VariableInfo is IVaDeviceVariableInfo device && !platforms.ContainsKey(device.DeviceName);
+        }
+
+        private void AddIdentifiers(List<IVaVariableInfo> found, IEnumerable<string> identifiers)
+        {
+            foreach (string identifier in identifiers)
+            {
+                IVaVariableInfo variableInfo = GetVariableInfo(identifier.Trim());
+                if (variableInfo != null)
+                {
+                    found.Add(variableInfo);
+                }
+            }
+        }
+    }
+}
