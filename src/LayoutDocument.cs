@@ -700,7 +700,7 @@ namespace torneTec.Visualization.Layouter
         {
             get
             {
-                return fileName.Substring(0, fileName.LastIndexOf("\\", StringComparison.Ordinal));
+                return Path.GetDirectoryName(fileName);
             }
         }
         internal string FileName
@@ -2536,7 +2536,7 @@ namespace torneTec.Visualization.Layouter
             string targetFile = documentFile;
             if (import)
             {
-                targetFile = LayouterExperimentAccess.Instance.ActiveExperiment.GetStoragePath(XDeskLayouterHelpers.ComponentName, Configuration.Instance.DocumentExtension, 0) + "\\" + Path.GetFileNameWithoutExtension(documentFile) + Configuration.Instance.DocumentExtension;
+                targetFile = Path.Combine(LayouterExperimentAccess.Instance.ActiveExperiment.GetStoragePath(XDeskLayouterHelpers.ComponentName, Configuration.Instance.DocumentExtension, 0), Path.GetFileNameWithoutExtension(documentFile) + Configuration.Instance.DocumentExtension);
                 string layoutName = Path.GetFileNameWithoutExtension(documentFile);
                 if (ProjectNavigatorAccess.Instance.Contains(layoutName + Configuration.Instance.DocumentExtension) || File.Exists(targetFile))
                 {
@@ -2548,7 +2548,7 @@ namespace torneTec.Visualization.Layouter
                         uniqueName = layoutName + "_" + index;
                     }
                     layoutName = uniqueName;
-                    targetFile = LayouterExperimentAccess.Instance.GetDocumentPath(Configuration.Instance.DocumentExtension) + "\\" + layoutName + Configuration.Instance.DocumentExtension;
+                    targetFile = Path.Combine(LayouterExperimentAccess.Instance.GetDocumentPath(Configuration.Instance.DocumentExtension), layoutName + Configuration.Instance.DocumentExtension);
                     Title = layoutName;
                 }
             }
@@ -3075,7 +3075,7 @@ namespace torneTec.Visualization.Layouter
         {
             if (InstrumentContainerInternal != null)
             {
-                commandManager.GetCommand("Visualization.UipBase.SelectAllInstruments")?.Execute(false);
+                (InstrumentContainerInternal.ContainerWindow as IMessageProcessing)?.HandleCommandMessage("Visualization.UipBase.SelectAllInstruments");
             }
             return false;
         }

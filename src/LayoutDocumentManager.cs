@@ -1201,7 +1201,7 @@ public sealed class LayoutDocumentManager : ILayoutDocumentManager, ILayoutDocum
                     if (link)
                     {
                         // Check windows file path
-                        if (Path.IsPathRooted(originalFileName) && originalFileName.StartsWith(LayouterExperimentAccess.Instance.ProjectRoot + "\\"))
+                        if (Path.IsPathRooted(originalFileName) && originalFileName.StartsWith(LayouterExperimentAccess.Instance.ProjectRoot + Path.DirectorySeparatorChar))
                         {
                             originalFileName = XDeskLayouterHelpers.GetRelativePath(doc.FileName, originalFileName);
                         }

@@ -749,13 +749,13 @@ namespace torneTec.Visualization.Layouter
                                      ?? VirtualObjectTracker.Instance.GetBinding<LayoutDocument>(Path.GetFileName(layoutName));
                     if (docBinding == null)
                     {
-                        if (FileProvider.LayoutsToReimport.ContainsKey(layoutName))
+                        if (FileProvider.LayoutsToReimport.ContainsKey(Path.GetFileName(layoutName)))
                         {
                             string importName;
-                            if (FileProvider.LayoutsToReimport.TryGetValue(layoutName, out importName))
+                            if (FileProvider.LayoutsToReimport.TryGetValue(Path.GetFileName(layoutName), out importName))
                             {
                                 this.documentManager.SynchronizeLayout(layoutName, importName);
-                                FileProvider.LayoutsToReimport.Remove(layoutName);
+                                FileProvider.LayoutsToReimport.Remove(Path.GetFileName(layoutName));
                             }
                         }
                         else
@@ -1770,13 +1770,6 @@ namespace torneTec.Visualization.Layouter
 
             this.commandManager.Add(
                 new Command("Layouter.Instruments.SendToBack", this.OnSendToBack, this.OnUpdateSendToBack, null));
-
-            this.commandManager.Add(
-                new Command(
-                    "Layouter.RenameLayout",
-                    this.OnLabelEditRenameLayout,
-                    this.OnUpdateLabelEditRenameLayout,
-                    null));
 
             this.commandManager.Add(
                 new Command(

@@ -54,7 +54,7 @@ namespace torneTec.Visualization.Layouter.Navigator
                     return;
                 }
 
-                List<LayoutNavigatorItem> layoutItems = e.Data.GetData(ClipboardDataFormats.LayoutNavigatorData) as List<LayoutNavigatorItem>;
+                List<NavigatorInfoItem> layoutItems = e.Data.GetData(ClipboardDataFormats.LayoutNavigatorData) as List<NavigatorInfoItem>;
                 if (layoutItems != null)
                 {
                     if (layoutItems.Count > 0)

@@ -382,7 +382,7 @@ namespace torneTec.Visualization.Layouter
 
             if (lay != null)
             {
-                this.Initialize(lay.FileName, lay.Title);
+                this.Initialize(Path.GetDirectoryName(lay.FileName), Path.GetFileName(lay.FileName));
             }
         }
 

@@ -145,7 +145,7 @@ namespace torneTec.Visualization.Layouter
 
         private bool OnExportConnections(List<object> paramList)
         {
-            return this.OnCommand("Layouter.ExportConnections");
+            return this.OnCommand("Layouter.ExportConnectionsLayout");
         }
 
         private bool OnExportLayout(List<object> paramList)
@@ -160,7 +160,7 @@ namespace torneTec.Visualization.Layouter
 
         private bool OnUpdateExportConnections(List<object> paramList)
         {
-            return this.OnUpdateCommand("Layouter.ExportConnections");
+            return this.OnUpdateCommand("Layouter.ExportConnectionsLayout");
         }
 
         private bool OnUpdateExportLayout(List<object> paramList)

@@ -177,7 +177,7 @@ namespace torneTec.Visualization.Layouter
                         IDSNavigatorItem6 ni6 = item as IDSNavigatorItem6;
                         if (ni6 != null)
                         {
-                            string filePath = ni6.StoragePath + "\\" + ni6.Name;
+                            string filePath = Path.Combine(ni6.StoragePath, ni6.Name);
                             Command cmd = ((XDeskLayouter)this.Owner).CommandTarget.GetCommand("Layouter.OpenLayout") as Command;
                             if (cmd != null)
                             {
@@ -536,7 +536,6 @@ namespace torneTec.Visualization.Layouter
                     LayoutConnectionModificationNotifier notifier = new LayoutConnectionModificationNotifier(torneTec.Common.ConnectionModificationType.Overwrite);
 
                     XDeskLayouterHelpers.ImportLayoutWithoutExperiment = true;
-                    string layoutPath = Path.Combine(item.StoragePath, item.Name);
 
                     if (ProjectNavigatorAccess.Instance.GetItem(ni6.UniqueID) is ProjectNavigatorLayoutItem projectLayout)
                     {
@@ -544,12 +543,12 @@ namespace torneTec.Visualization.Layouter
                         {
                             projectLayout.Layout.OverwriteLocalLayout();
                         }
-                        else if (!FileProvider.LayoutsToReimport.ContainsKey(layoutPath))
+                        else if (!FileProvider.LayoutsToReimport.ContainsKey(item.Name))
                         {
                             FileProvider.LayoutsToReimport.Add(item.Name, ni6.ExternalSourcePath);
                         }
                     }
-                    else if (!FileProvider.LayoutsToReimport.ContainsKey(layoutPath))
+                    else if (!FileProvider.LayoutsToReimport.ContainsKey(item.Name))
                     {
                         FileProvider.LayoutsToReimport.Add(item.Name, ni6.ExternalSourcePath);
                     }
@@ -1196,7 +1195,7 @@ namespace torneTec.Visualization.Layouter
                         case NavigatorItemType.LockedLayoutFile:
                             {
                                 LayoutDocumentManager manager = ((LayoutDocumentManager)this.Owner.DocumentManager);
-                                string filePath = item.StoragePath + "\\" + item.Name;
+                                string filePath = Path.Combine(item.StoragePath, item.Name);
                                 ContextMenuExperimentLayoutOpen menu = new ContextMenuExperimentLayoutOpen(manager.GetDocument(filePath), false);
                                 for (int i = 0; i < menu.Items.Count; i++)
                                 {

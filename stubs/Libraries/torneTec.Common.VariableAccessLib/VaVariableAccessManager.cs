@@ -1,32 +1,29 @@
 // Stand-in for torneTec.Common.VariableAccessLib (the XDesk frame's variable access library, COM-style): the
 // variable access manager with its platforms, variables, recorded data items and platform replacements, held in
-// memory. It is a connection point container that calls the sinks advised for IVaVariableAccessManagerEvents and
-// IVaVariableAccessorConflictComEvents.
-using System.Runtime.InteropServices.ComTypes;
+// memory. It is a connection point container (the project manager's DSConnectionPointContainer) that calls the sinks
+// advised for IVaVariableAccessManagerEvents and IVaVariableAccessorConflictComEvents.
 using torneTec.Visualization.Common.Elements;
 using torneTec.Common.VariableAccessLib.COMEvents;
+using torneTec.ProjectExperimentInternalLib5;
 
 namespace torneTec.Common.VariableAccessLib
 {
     /// <summary>
     /// The variable access manager.
     /// </summary>
-    public class VaVariableAccessManager : IVaVariableAccessManager, IVaDeviceNameReplacement, IConnectionPointContainer, IConnectionConverter
+    public class VaVariableAccessManager : DSConnectionPointContainer, IVaVariableAccessManager, IVaDeviceNameReplacement, IConnectionConverter
     {
         private readonly Dictionary<string, string> platforms = new Dictionary<string, string>();
         private readonly Dictionary<string, VaVariableInfo> variables = new Dictionary<string, VaVariableInfo>();
         private readonly List<string> recordedDataItems = new List<string>();
         private readonly Dictionary<string, string> deviceNameReplacements = new Dictionary<string, string>();
-        private readonly ConnectionPoint<IVaVariableAccessManagerEvents> managerEvents;
-        private readonly ConnectionPoint<IVaVariableAccessorConflictComEvents> conflictEvents;
 
         /// <summary>
         /// Creates an empty manager.
         /// </summary>
         public VaVariableAccessManager()
+            : base(typeof(IVaVariableAccessManagerEvents), typeof(IVaVariableAccessorConflictComEvents))
         {
-            managerEvents = new ConnectionPoint<IVaVariableAccessManagerEvents>(this);
-            conflictEvents = new ConnectionPoint<IVaVariableAccessorConflictComEvents>(this);
         }
 
         /// <summary>
@@ -111,8 +108,7 @@ namespace torneTec.Common.VariableAccessLib
         public void Destroy()
         {
             Clear();
-            managerEvents.Clear();
-            conflictEvents.Clear();
+            ClearSinks();
             Application = null;
             IsInitialized = false;
         }
@@ -199,7 +195,7 @@ namespace torneTec.Common.VariableAccessLib
             VaVariableAccessor accessor = new VaVariableAccessor(this, variableInfo);
             if (IsUnresolved(accessor))
             {
-                conflictEvents.Raise(sink => sink.UnresolvedDeviceName(accessor));
+                Raise<IVaVariableAccessorConflictComEvents>(sink => sink.UnresolvedDeviceName(accessor));
             }
 
             return accessor;
@@ -228,8 +224,8 @@ namespace torneTec.Common.VariableAccessLib
         /// </summary>
         public void TransmitData()
         {
-            managerEvents.Raise(sink => sink.OnDataTransmissionPrepare());
-            managerEvents.Raise(sink => sink.OnDataTransmissionComplete());
+            Raise<IVaVariableAccessManagerEvents>(sink => sink.OnDataTransmissionPrepare());
+            Raise<IVaVariableAccessManagerEvents>(sink => sink.OnDataTransmissionComplete());
         }
 
         /// <summary>
@@ -237,30 +233,7 @@ namespace torneTec.Common.VariableAccessLib
         /// </summary>
         public void LeaveEditMode()
         {
-            managerEvents.Raise(sink => sink.OnLeaveEditMode());
-        }
-
-        /// <inheritdoc />
-        public void EnumConnectionPoints(out IEnumConnectionPoints ppEnum)
-        {
-            ppEnum = new ConnectionPointEnumerator(new IConnectionPoint[] { managerEvents, conflictEvents }, 0);
-        }
-
-        /// <inheritdoc />
-        public void FindConnectionPoint(ref Guid riid, out IConnectionPoint ppCP)
-        {
-            if (riid == typeof(IVaVariableAccessManagerEvents).GUID)
-            {
-                ppCP = managerEvents;
-            }
-            else if (riid == typeof(IVaVariableAccessorConflictComEvents).GUID)
-            {
-                ppCP = conflictEvents;
-            }
-            else
-            {
-                ppCP = null;
-            }
+            Raise<IVaVariableAccessManagerEvents>(sink => sink.OnLeaveEditMode());
         }
 
         /// <summary>
@@ -270,7 +243,7 @@ namespace torneTec.Common.VariableAccessLib
         {
             if (!IsUnresolved(accessor))
             {
-                conflictEvents.Raise(sink => sink.ConflictRemoved(accessor));
+                Raise<IVaVariableAccessorConflictComEvents>(sink => sink.ConflictRemoved(accessor));
             }
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for torneTec.ProjectExperimentInternalLib5 (the XDesk frame's project manager): the connection points of
-// the project manager and its navigator items. A component finds the connection point of an event interface
+// the project manager and its navigator items (also used by the variable access manager of
+// torneTec.Common.VariableAccessLib). A component finds the connection point of an event interface
 // (IConnectionPointContainer.FindConnectionPoint with the interface's GUID) and advises its sink there; the owner
 // calls the advised sinks when it raises the event.
 using System.Runtime.InteropServices;
@@ -13,7 +14,7 @@ namespace torneTec.ProjectExperimentInternalLib5
     /// </summary>
     public sealed class DSConnectionPoint : IConnectionPoint
     {
-        /// <summary>CONNECT_E_NOCONNECTION: the cookie or the interface is unknown.</summary>
+        /// <summary>CONNECT_E_NOCONNECTION: no connection point for the interface.</summary>
         public const int CONNECT_E_NOCONNECTION = unchecked((int)0x80040200);
 
         /// <summary>CONNECT_E_CANNOTCONNECT: the sink does not implement the event interface.</summary>
@@ -55,13 +56,14 @@ namespace torneTec.ProjectExperimentInternalLib5
             this.sinks.Add(pdwCookie, pUnkSink);
         }
 
-        /// <inheritdoc/>
+        /// <summary>
+        /// Removes the sink advised with the cookie; an unknown cookie is ignored (the plug-in unadvises again after
+        /// the owner has dropped its sinks, see <see cref="DSConnectionPointContainer.ClearSinks"/>).
+        /// </summary>
+        /// <param name="dwCookie">The cookie Advise returned.</param>
         public void Unadvise(int dwCookie)
         {
-            if (!this.sinks.Remove(dwCookie))
-            {
-                throw new COMException("No sink is advised with cookie " + dwCookie + ".", CONNECT_E_NOCONNECTION);
-            }
+            this.sinks.Remove(dwCookie);
         }
 
         /// <inheritdoc/>
@@ -82,51 +84,25 @@ namespace torneTec.ProjectExperimentInternalLib5
             ppCPC = this.container;
         }
 
+        /// <summary>Removes all sinks.</summary>
+        internal void Clear()
+        {
+            this.sinks.Clear();
+        }
+
         /// <summary>
         /// Enumerates the connections of a connection point (a snapshot taken by EnumConnections).
         /// </summary>
-        private sealed class ConnectionEnumerator : IEnumConnections
+        private sealed class ConnectionEnumerator : SnapshotEnumerator<CONNECTDATA>, IEnumConnections
         {
-            private readonly List<CONNECTDATA> connections;
-            private int position;
-
             public ConnectionEnumerator(List<CONNECTDATA> connections, int position)
+                : base(connections, position)
             {
-                this.connections = connections;
-                this.position = position;
-            }
-
-            public int Next(int celt, CONNECTDATA[] rgelt, IntPtr pceltFetched)
-            {
-                int fetched = 0;
-                while (fetched < celt && this.position < this.connections.Count)
-                {
-                    rgelt[fetched++] = this.connections[this.position++];
-                }
-
-                if (pceltFetched != IntPtr.Zero)
-                {
-                    Marshal.WriteInt32(pceltFetched, fetched);
-                }
-
-                return fetched == celt ? 0 : 1;
-            }
-
-            public int Skip(int celt)
-            {
-                int skipped = Math.Min(celt, this.connections.Count - this.position);
-                this.position += skipped;
-                return skipped == celt ? 0 : 1;
-            }
-
-            public void Reset()
-            {
-                this.position = 0;
             }
 
             public void Clone(out IEnumConnections ppenum)
             {
-                ppenum = new ConnectionEnumerator(this.connections, this.position);
+                ppenum = new ConnectionEnumerator(this.Items, this.Position);
             }
         }
     }
@@ -145,6 +121,17 @@ namespace torneTec.ProjectExperimentInternalLib5
             foreach (Type eventInterface in eventInterfaces)
             {
                 this.connectionPoints.Add(new DSConnectionPoint(this, eventInterface));
+            }
+        }
+
+        /// <summary>Calls each sink advised at the connection point of the event interface T.</summary>
+        /// <typeparam name="T">The event interface.</typeparam>
+        /// <param name="call">The call of the event method.</param>
+        protected void Raise<T>(Action<T> call)
+        {
+            foreach (T sink in this.GetSinks<T>(typeof(T)))
+            {
+                call(sink);
             }
         }
 
@@ -175,52 +162,84 @@ namespace torneTec.ProjectExperimentInternalLib5
             ppEnum = new ConnectionPointEnumerator(this.connectionPoints.Cast<IConnectionPoint>().ToList(), 0);
         }
 
+        /// <summary>Removes the sinks of all connection points.</summary>
+        protected void ClearSinks()
+        {
+            foreach (DSConnectionPoint point in this.connectionPoints)
+            {
+                point.Clear();
+            }
+        }
+
         /// <summary>
         /// Enumerates the connection points of a container.
         /// </summary>
-        private sealed class ConnectionPointEnumerator : IEnumConnectionPoints
+        private sealed class ConnectionPointEnumerator : SnapshotEnumerator<IConnectionPoint>, IEnumConnectionPoints
         {
-            private readonly List<IConnectionPoint> points;
-            private int position;
-
             public ConnectionPointEnumerator(List<IConnectionPoint> points, int position)
+                : base(points, position)
             {
-                this.points = points;
-                this.position = position;
-            }
-
-            public int Next(int celt, IConnectionPoint[] rgelt, IntPtr pceltFetched)
-            {
-                int fetched = 0;
-                while (fetched < celt && this.position < this.points.Count)
-                {
-                    rgelt[fetched++] = this.points[this.position++];
-                }
-
-                if (pceltFetched != IntPtr.Zero)
-                {
-                    Marshal.WriteInt32(pceltFetched, fetched);
-                }
-
-                return fetched == celt ? 0 : 1;
-            }
-
-            public int Skip(int celt)
-            {
-                int skipped = Math.Min(celt, this.points.Count - this.position);
-                this.position += skipped;
-                return skipped == celt ? 0 : 1;
-            }
-
-            public void Reset()
-            {
-                this.position = 0;
             }
 
             public void Clone(out IEnumConnectionPoints ppenum)
             {
-                ppenum = new ConnectionPointEnumerator(this.points, this.position);
+                ppenum = new ConnectionPointEnumerator(this.Items, this.Position);
             }
+        }
+    }
+
+    /// <summary>
+    /// Walks a snapshot of items: the Next, Skip and Reset of the COM enumerators of connections and connection points.
+    /// </summary>
+    /// <typeparam name="T">The item type.</typeparam>
+    internal abstract class SnapshotEnumerator<T>
+    {
+        /// <summary>Initializes a new instance of the <see cref="SnapshotEnumerator{T}"/> class.</summary>
+        /// <param name="items">The snapshot.</param>
+        /// <param name="position">The index of the next item.</param>
+        protected SnapshotEnumerator(List<T> items, int position)
+        {
+            this.Items = items;
+            this.Position = position;
+        }
+
+        /// <summary>Gets the snapshot.</summary>
+        protected List<T> Items { get; }
+
+        /// <summary>Gets the index of the next item.</summary>
+        protected int Position { get; private set; }
+
+        /// <summary>Copies up to celt items into rgelt and writes their number to pceltFetched (if not null).</summary>
+        /// <returns>0 (S_OK) if celt items were fetched, else 1 (S_FALSE).</returns>
+        public int Next(int celt, T[] rgelt, IntPtr pceltFetched)
+        {
+            int fetched = 0;
+            while (fetched < celt && this.Position < this.Items.Count)
+            {
+                rgelt[fetched++] = this.Items[this.Position++];
+            }
+
+            if (pceltFetched != IntPtr.Zero)
+            {
+                Marshal.WriteInt32(pceltFetched, fetched);
+            }
+
+            return fetched == celt ? 0 : 1;
+        }
+
+        /// <summary>Skips up to celt items.</summary>
+        /// <returns>0 (S_OK) if celt items were skipped, else 1 (S_FALSE).</returns>
+        public int Skip(int celt)
+        {
+            int skipped = Math.Min(celt, this.Items.Count - this.Position);
+            this.Position += skipped;
+            return skipped == celt ? 0 : 1;
+        }
+
+        /// <summary>Starts again at the first item.</summary>
+        public void Reset()
+        {
+            this.Position = 0;
         }
     }
 }

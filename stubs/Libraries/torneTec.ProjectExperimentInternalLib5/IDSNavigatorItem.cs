@@ -98,6 +98,7 @@ namespace torneTec.ProjectExperimentInternalLib5
     /// <summary>
     /// The events of a navigator item (the sink advised at the item's connection point).
     /// </summary>
+    [System.Runtime.InteropServices.Guid("AA61CC72-3273-4CBE-B1ED-44A469D5BFBF")]
     public interface IDSNavigatorItemEvents
     {
         /// <summary>A property of the item changed.</summary>

@@ -7,6 +7,7 @@ namespace torneTec.ProjectExperimentInternalLib5
     /// A component's support of projects and experiments: its navigator items, their commands and its information
     /// in the project and experiment files.
     /// </summary>
+    [System.Runtime.InteropServices.Guid("629B4CA2-1A16-4AB3-9ACE-AF13AB8EEBA5")]
     public interface IDSProjectExperimentSupport
     {
         /// <summary>Tells whether the component handles a file dropped or added below an item.</summary>
@@ -102,6 +103,7 @@ namespace torneTec.ProjectExperimentInternalLib5
     /// The services a component offers to the project manager for its experiments. The project manager asks for it by
     /// its GUID (see XDeskLayouter.GetInterface); it has no member the component's code calls.
     /// </summary>
+    [System.Runtime.InteropServices.Guid("96316912-C126-4DFE-9FD3-54778822B828")]
     public interface IDSProjectExperimentServices
     {
     }

@@ -108,6 +108,7 @@ namespace torneTec.ProjectExperimentInternalLib5
     /// <summary>
     /// The events of the project manager (the sink advised at its connection point).
     /// </summary>
+    [System.Runtime.InteropServices.Guid("E9B9185A-4EA3-415E-8CF4-8011F5C1E5B8")]
     public interface IDSProjectManagerEvents
     {
         /// <summary>A project is about to be updated.</summary>

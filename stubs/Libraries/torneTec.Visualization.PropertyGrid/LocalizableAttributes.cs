@@ -6,12 +6,13 @@ using System.ComponentModel;
 namespace torneTec.Visualization.PropertyGrid
 {
     /// <summary>
-    /// A category whose name is the string <see cref="ResourceKey"/> in the resources <see cref="BaseName"/>
-    /// of the assembly <see cref="AssemblyName"/>.
+    /// A category whose name is the string stored under the resource key in the named resources of the named assembly.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property)]
     public class LocalizableCategoryAttribute : CategoryAttribute
     {
+        private readonly LocalizedText text;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="LocalizableCategoryAttribute"/> class.
         /// </summary>
@@ -33,20 +34,9 @@ namespace torneTec.Visualization.PropertyGrid
         public LocalizableCategoryAttribute(string resourceKey, string baseName, string assemblyName, int sortOrder)
             : base(resourceKey)
         {
-            ResourceKey = resourceKey;
-            BaseName = baseName;
-            AssemblyName = assemblyName;
+            text = new LocalizedText(resourceKey, baseName, assemblyName);
             SortOrder = sortOrder;
         }
-
-        /// <summary>Gets the resource key of the category name.</summary>
-        public string ResourceKey { get; }
-
-        /// <summary>Gets the base name of the resources.</summary>
-        public string BaseName { get; }
-
-        /// <summary>Gets the name of the assembly holding the resources.</summary>
-        public string AssemblyName { get; }
 
         /// <summary>Gets the position of the category among the categories.</summary>
         public int SortOrder { get; }
@@ -56,18 +46,17 @@ namespace torneTec.Visualization.PropertyGrid
         /// </summary>
         protected override string GetLocalizedString(string value)
         {
-            return LocalizedResourceLookup.GetString(BaseName, AssemblyName, value) ?? base.GetLocalizedString(value);
+            return text.Find() ?? base.GetLocalizedString(value);
         }
     }
 
     /// <summary>
-    /// A description that is the string <see cref="ResourceKey"/> in the resources <see cref="BaseName"/>
-    /// of the assembly <see cref="AssemblyName"/>.
+    /// A description that is the string stored under the resource key in the named resources of the named assembly.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property)]
     public class LocalizableDescriptionAttribute : DescriptionAttribute
     {
-        private bool localized;
+        private readonly LocalizedText text;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="LocalizableDescriptionAttribute"/> class.
@@ -78,45 +67,25 @@ namespace torneTec.Visualization.PropertyGrid
         public LocalizableDescriptionAttribute(string resourceKey, string baseName, string assemblyName)
             : base(resourceKey)
         {
-            ResourceKey = resourceKey;
-            BaseName = baseName;
-            AssemblyName = assemblyName;
+            text = new LocalizedText(resourceKey, baseName, assemblyName);
         }
-
-        /// <summary>Gets the resource key of the description.</summary>
-        public string ResourceKey { get; }
-
-        /// <summary>Gets the base name of the resources.</summary>
-        public string BaseName { get; }
-
-        /// <summary>Gets the name of the assembly holding the resources.</summary>
-        public string AssemblyName { get; }
 
         /// <summary>
         /// Gets the localized description (the resource key when the resources do not have it).
         /// </summary>
         public override string Description
         {
-            get
-            {
-                if (!localized)
-                {
-                    localized = true;
-                    DescriptionValue = LocalizedResourceLookup.GetString(BaseName, AssemblyName, ResourceKey) ?? ResourceKey;
-                }
-                return DescriptionValue;
-            }
+            get { return text.Text; }
         }
     }
 
     /// <summary>
-    /// A display name that is the string <see cref="ResourceKey"/> in the resources <see cref="BaseName"/>
-    /// of the assembly <see cref="AssemblyName"/>.
+    /// A display name that is the string stored under the resource key in the named resources of the named assembly.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property)]
     public class LocalizableDisplayNameAttribute : DisplayNameAttribute
     {
-        private bool localized;
+        private readonly LocalizedText text;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="LocalizableDisplayNameAttribute"/> class.
@@ -127,34 +96,15 @@ namespace torneTec.Visualization.PropertyGrid
         public LocalizableDisplayNameAttribute(string resourceKey, string baseName, string assemblyName)
             : base(resourceKey)
         {
-            ResourceKey = resourceKey;
-            BaseName = baseName;
-            AssemblyName = assemblyName;
+            text = new LocalizedText(resourceKey, baseName, assemblyName);
         }
-
-        /// <summary>Gets the resource key of the display name.</summary>
-        public string ResourceKey { get; }
-
-        /// <summary>Gets the base name of the resources.</summary>
-        public string BaseName { get; }
-
-        /// <summary>Gets the name of the assembly holding the resources.</summary>
-        public string AssemblyName { get; }
 
         /// <summary>
         /// Gets the localized display name (the resource key when the resources do not have it).
         /// </summary>
         public override string DisplayName
         {
-            get
-            {
-                if (!localized)
-                {
-                    localized = true;
-                    DisplayNameValue = LocalizedResourceLookup.GetString(BaseName, AssemblyName, ResourceKey) ?? ResourceKey;
-                }
-                return DisplayNameValue;
-            }
+            get { return text.Text; }
         }
     }
 }

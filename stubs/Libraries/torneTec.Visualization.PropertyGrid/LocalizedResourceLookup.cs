@@ -79,4 +79,45 @@ namespace torneTec.Visualization.PropertyGrid
             }
         }
     }
+
+    /// <summary>
+    /// The text stored under a key in the named resources of a named assembly: the text of a localizable property
+    /// grid attribute.
+    /// </summary>
+    internal sealed class LocalizedText
+    {
+        private readonly string resourceKey;
+        private readonly string baseName;
+        private readonly string assemblyName;
+        private string text;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="LocalizedText"/> class.
+        /// </summary>
+        /// <param name="resourceKey">The resource key of the text.</param>
+        /// <param name="baseName">The base name of the resources.</param>
+        /// <param name="assemblyName">The name of the assembly holding the resources.</param>
+        public LocalizedText(string resourceKey, string baseName, string assemblyName)
+        {
+            this.resourceKey = resourceKey;
+            this.baseName = baseName;
+            this.assemblyName = assemblyName;
+        }
+
+        /// <summary>
+        /// Gets the text, looked up on first use (the resource key when the resources do not have it).
+        /// </summary>
+        public string Text
+        {
+            get { return this.text ??= this.Find() ?? this.resourceKey; }
+        }
+
+        /// <summary>
+        /// Looks the text up; null when the resources do not have it.
+        /// </summary>
+        public string Find()
+        {
+            return LocalizedResourceLookup.GetString(this.baseName, this.assemblyName, this.resourceKey);
+        }
+    }
 }

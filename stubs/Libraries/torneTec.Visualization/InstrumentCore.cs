@@ -6,6 +6,7 @@ using System.Drawing;
 using torneTec.Common;
 using torneTec.Common.Automation.Events;
 using torneTec.Visualization.Instruments.COMInterfaces;
+using torneTec.Visualization.Navigator;
 using IKeyboardContext = torneTec.Common.Keyboard.IKeyboardContext;
 
 namespace torneTec.Visualization
@@ -37,6 +38,7 @@ namespace torneTec.Visualization
         private static readonly IInstrumentList NoChilds = new InstrumentList();
         private string name = string.Empty;
         private Rectangle position;
+        private InstrumentNavigatorInfo navigatorInfo;
 
         /// <summary>
         /// Creates an instrument of the type <paramref name="typeName"/>.
@@ -153,6 +155,14 @@ namespace torneTec.Visualization
         }
 
         internal GroupInstrumentCore ParentGroup { get; set; }
+
+        /// <summary>
+        /// Gets the instrument's entry in the Instrument Navigator.
+        /// </summary>
+        internal InstrumentNavigatorInfo NavigatorInfo
+        {
+            get { return navigatorInfo ??= new InstrumentNavigatorInfo(this); }
+        }
 
         /// <summary>
         /// Returns the instrument's path.
@@ -419,11 +429,21 @@ namespace torneTec.Visualization
     }
 
     /// <summary>
-    /// An ordered list of instruments (first is bottom-most).
+    /// An ordered list of instruments (first is bottom-most); it offers the navigator entries of its instruments.
     /// </summary>
-    public sealed class InstrumentList : IInstrumentList
+    public sealed class InstrumentList : IInstrumentList, INavigatorInfosAccess
     {
+        private InstrumentNavigatorInfos navigatorInfos;
+
         internal List<InstrumentCore> Items { get; } = new List<InstrumentCore>();
+
+        /// <summary>
+        /// Gets the navigator entries of the instruments.
+        /// </summary>
+        public INavigatorInfos NavigatorInfos
+        {
+            get { return navigatorInfos ??= new InstrumentNavigatorInfos(this); }
+        }
 
         /// <summary>
         /// Gets the number of instruments.
@@ -447,6 +467,14 @@ namespace torneTec.Visualization
         public IEnumerator GetEnumerator()
         {
             return Items.ToArray().GetEnumerator();
+        }
+
+        /// <summary>
+        /// Brings the navigator that shows the list's entries up to date.
+        /// </summary>
+        internal void OnNavigatorContentChanged()
+        {
+            navigatorInfos?.OnContentChanged();
         }
     }
 }

@@ -275,6 +275,7 @@ namespace torneTec.Visualization
             {
                 loading--;
                 ContainerWindow?.Invalidate();
+                toplevel.OnNavigatorContentChanged();
             }
         }
 
@@ -372,6 +373,7 @@ namespace torneTec.Visualization
             {
                 DirtyStateChanged?.Invoke(this, new ContainerDirtyStateEventArgs(true));
                 ContainerWindow?.Invalidate();
+                toplevel.OnNavigatorContentChanged();
             }
         }
 
@@ -379,6 +381,10 @@ namespace torneTec.Visualization
         {
             SelectionChanged?.Invoke(this, EventArgs.Empty);
             ContainerWindow?.Invalidate();
+            foreach (InstrumentCore instrument in AllInstruments())
+            {
+                instrument.NavigatorInfo.OnSelectionStateChanged();
+            }
         }
 
         internal void RaiseConnectionAdded(InstrumentCore instrument, string propertyName, object variable)

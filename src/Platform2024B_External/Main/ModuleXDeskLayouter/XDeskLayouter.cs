@@ -318,12 +318,12 @@ namespace torneTec.Visualization.Layouter
             }
             else if (iid == typeof(IDSProjectExperimentSupport).GUID)
             {
-                ppv = Marshal.GetComInterfaceForObject(LayouterExperimentAccess.Instance, typeof(IDSProjectExperimentSupport), CustomQueryInterfaceMode.Ignore);
+                ppv = Marshal.GetComInterfaceForObject(LayouterExperimentAccess.Instance, typeof(IDSProjectExperimentSupport));
                 cqir = CustomQueryInterfaceResult.Handled;
             }
             else if (iid == typeof(IDSProjectExperimentServices).GUID)
             {
-                ppv = Marshal.GetComInterfaceForObject(LayouterExperimentAccess.Instance, typeof(IDSProjectExperimentServices), CustomQueryInterfaceMode.Ignore);
+                ppv = Marshal.GetComInterfaceForObject(LayouterExperimentAccess.Instance, typeof(IDSProjectExperimentServices));
                 cqir = CustomQueryInterfaceResult.Handled;
             }
             else
@@ -333,7 +333,8 @@ namespace torneTec.Visualization.Layouter
                     var obj = Configuration.Instance.GetAutomationInterfaceImpl(iid, this);
                     if (obj is not null)
                     {
-                        ppv = Marshal.GetComInterfaceForObject(obj, iid.GetType(), CustomQueryInterfaceMode.Ignore);
+                        var requested = iid;
+                        ppv = Marshal.GetComInterfaceForObject(obj, obj.GetType().GetInterfaces().First(t => t.GUID == requested));
                         cqir = CustomQueryInterfaceResult.Handled;
                     }
                 }

@@ -68,7 +68,7 @@ namespace torneTec.Visualization.Layouter
                 }
                 else
                 {
-                    tmp = new ConnectionFile(LayouterExperimentAccess.Instance.GetDocumentPath(Configuration.Instance.ConnectionFileExtension) + "\\" + Path.GetFileNameWithoutExtension(LayouterExperimentAccess.Instance.ActiveExperiment.Name) + Configuration.Instance.ConnectionFileExtension, loc);
+                    tmp = new ConnectionFile(Path.Combine(LayouterExperimentAccess.Instance.GetDocumentPath(Configuration.Instance.ConnectionFileExtension), Path.GetFileNameWithoutExtension(LayouterExperimentAccess.Instance.ActiveExperiment.Name) + Configuration.Instance.ConnectionFileExtension), loc);
 
                     this.experimentConnectionFiles.Add(LayouterExperimentAccess.Instance.ActiveExperiment, tmp);
                 }
@@ -105,7 +105,7 @@ namespace torneTec.Visualization.Layouter
                                 else
                                 {
                                     path = layout.DocumentStore.FileName;
-                                    path = path.Substring(0, path.LastIndexOf("\\", StringComparison.Ordinal));
+                                    path = Path.GetDirectoryName(path);
                                 }
 
                                 // search for root conx file
@@ -173,7 +173,7 @@ namespace torneTec.Visualization.Layouter
                     {
                         string path = LayouterExperimentAccess.Instance.GetDocumentPath(Configuration.Instance.ConnectionFileExtension);
                         string experimentName = Path.GetFileNameWithoutExtension(exp.Name);
-                        string file = Path.Combine(path + "\\" + experimentName + Configuration.Instance.ConnectionFileExtension);
+                        string file = Path.Combine(path, experimentName + Configuration.Instance.ConnectionFileExtension);
                         if (LayouterExperimentAccess.Instance.IsLoading == true)
                         {
                             if (File.Exists(file) == true)

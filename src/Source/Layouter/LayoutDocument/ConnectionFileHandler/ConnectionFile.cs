@@ -190,7 +190,7 @@ namespace torneTec.Visualization.Layouter
                 FileStream fs = null;
                 try
                 {
-                    fs = new FileStream(Path + "\\" + FileName, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                    fs = new FileStream(System.IO.Path.Combine(Path, FileName), FileMode.OpenOrCreate, FileAccess.ReadWrite);
                     Save();
                     fs.Position = 0;
                     fs.SetLength(0);
