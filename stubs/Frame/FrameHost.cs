@@ -370,6 +370,7 @@ namespace torneTec.XDeskFrame
 
         private void RegisterServices()
         {
+            WindowMessages.Register();
             FrameInstrumentationProperties instrumentationProperties = new FrameInstrumentationProperties();
             ServiceAccess.AddService<IInstrumentationProperties>(instrumentationProperties);
             ServiceAccess.AddService<IReadSettings>(Settings);

@@ -241,6 +241,12 @@ namespace torneTec.ProjectExperimentInternalLib5
                 newItem.Name = Path.GetFileName(fullPath);
             }
 
+            // an item added below a component's item belongs to that component
+            if (string.IsNullOrEmpty(newItem.ComponentName))
+            {
+                newItem.ComponentName = parentItem.ComponentName;
+            }
+
             foreach (IDSProjectManagerEvents sink in this.Sinks)
             {
                 sink.ItemAdding(newItem, scope);
