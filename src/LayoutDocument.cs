@@ -2728,17 +2728,16 @@ namespace torneTec.Visualization.Layouter
             {
                 return false;
             }
-            SynchronizeLayoutDialog dialog = new SynchronizeLayoutDialog(paramList[0] as ILayoutDocument);
             if (paramList.Count == 1)
             {
-                dialog.ShowDialog();
+                ShowSynchronizeDialog(paramList[0] as ILayoutDocument);
             }
             else if (paramList.Count == 2)
             {
                 string action = paramList[1] as string;
                 if (action != null)
                 {
-                    SynchronizeDialogViewModel viewModel = dialog.DataContext as SynchronizeDialogViewModel;
+                    SynchronizeDialogViewModel viewModel = new SynchronizeDialogViewModel(paramList[0] as ILayoutDocument);
                     if (viewModel != null)
                     {
                         if (action.Equals("OverwriteLocalLayout"))
@@ -2757,6 +2756,12 @@ namespace torneTec.Visualization.Layouter
                 }
             }
             return true;
+        }
+
+        // the WPF dialog in a method of its own: where WPF is missing (Mono) only showing the dialog fails
+        private static void ShowSynchronizeDialog(ILayoutDocument layout)
+        {
+            new SynchronizeLayoutDialog(layout).ShowDialog();
         }
 
         private bool OnUpdateSynchronizeLayout(List<object> paramList)

@@ -12,6 +12,7 @@ using torneTec.Common.PlatformServices;
 using torneTec.Common.PythonInterpreter;
 using torneTec.Common.Types.Utilities;
 using torneTec.Common.UndoService;
+using torneTec.Common.VariableAccessLib;
 using torneTec.ControlDesk.Infrastructure.ApplicationMessaging.Commands;
 using torneTec.ProjectExperimentInternalLib5;
 using torneTec.Visualization;
@@ -26,6 +27,13 @@ namespace torneTec.XDeskFrame
     {
         /// <summary>The experiment created in a new project folder.</summary>
         public const string DefaultExperimentName = "Experiment1";
+
+        /// <summary>The demo platforms: the device name, then the paths of its variables.</summary>
+        private static readonly string[][] DemoVariables =
+        {
+            new[] { "Platform1", "Model Root/Signals/Speed", "Model Root/Signals/Torque", "Model Root/Parameters/Gain" },
+            new[] { "Platform2", "Model Root/Signals/Temperature", "Model Root/Signals/Pressure" },
+        };
 
         private readonly List<DocumentWindowSite> documents = new List<DocumentWindowSite>();
         private readonly List<ToolWindowSite> toolWindows = new List<ToolWindowSite>();
@@ -70,6 +78,9 @@ namespace torneTec.XDeskFrame
 
         /// <summary>The platform names of the experiment.</summary>
         public FramePlatformNames PlatformNames { get; }
+
+        /// <summary>The variable access manager (handed out by the component's configuration), or null before start.</summary>
+        public VaVariableAccessManager VariableAccess => ServiceProvider.Instance.GetService<IVaVariableAccessManager>() as VaVariableAccessManager;
 
         /// <summary>The loaded component.</summary>
         public IFrameComponent Component { get; private set; }
@@ -125,6 +136,7 @@ namespace torneTec.XDeskFrame
             Log.Write(ExperimentSupport == null ? Severity.Warning : Severity.Info, "Project/experiment support of " + XDeskLayouterComponentName + (ExperimentSupport == null ? " not available." : " connected."), 0);
             ProjectManager.RegisterComponent(XDeskLayouterComponentName, XDeskLayouterRootFolder, ExperimentSupport);
             Step("StartupCompleted", Site.OnStartupCompleted);
+            Step("demo variables", AddDemoVariables);
             Step("open project", () =>
             {
                 ProjectManager.OpenProject(projectFolder, FindExperiment(projectFolder));
@@ -177,6 +189,30 @@ namespace torneTec.XDeskFrame
             MainWindow?.RefreshMenus();
             MainWindow?.RefreshProjectTree();
             return result;
+        }
+
+        /// <summary>
+        /// The frame's keyboard scheme: the command bound to a key in a keyboard context (the contexts the layouts hand
+        /// out: "Visualization.UipBase" for the layout, "Visualization.Instrument" for selected instruments).
+        /// </summary>
+        public Dictionary<(string Context, Keys Key), string> KeyBindings { get; } = CreateKeyBindings();
+
+        /// <summary>
+        /// Handles a key as the frame does: asks the active document for its keyboard context and executes the command
+        /// bound to the key in that context or, if none, in its parent contexts. Returns false when no command is bound.
+        /// </summary>
+        public bool HandleKey(Keys key)
+        {
+            for (KeyboardContext context = ActiveDocument?.Document.KeyboardContext as KeyboardContext; context != null; context = context.Parent)
+            {
+                if (KeyBindings.TryGetValue((context.Name, key), out string id))
+                {
+                    Log.Write(Severity.Info, "Key " + key + " in " + context + ": " + id, 0);
+                    return ExecuteCommand(id);
+                }
+            }
+
+            return false;
         }
 
         /// <summary>Asks for the state of a command (enabled, checked); disabled when nobody handles it.</summary>
@@ -314,6 +350,23 @@ namespace torneTec.XDeskFrame
             Log.Write(Severity.Error, what + " failed: " + inner.GetType().Name + ": " + inner.Message, 0);
         }
 
+        private static Dictionary<(string, Keys), string> CreateKeyBindings()
+        {
+            Dictionary<(string, Keys), string> bindings = new Dictionary<(string, Keys), string>();
+            foreach (string context in new[] { "Visualization.UipBase", "Visualization.Instrument" })
+            {
+                bindings[(context, Keys.Control | Keys.X)] = "Visualization.UipBase.EditCut";
+                bindings[(context, Keys.Control | Keys.C)] = "Visualization.UipBase.EditCopy";
+                bindings[(context, Keys.Control | Keys.V)] = "Visualization.UipBase.EditPaste";
+                bindings[(context, Keys.Delete)] = "Visualization.UipBase.InstrumentDelete";
+                bindings[(context, Keys.Control | Keys.A)] = "Visualization.UipBase.SelectAllInstruments";
+                bindings[(context, Keys.Control | Keys.Z)] = "Visualization.UipBase.Undo";
+                bindings[(context, Keys.Control | Keys.Y)] = "Visualization.UipBase.Redo";
+            }
+
+            return bindings;
+        }
+
         private static string FindExperiment(string projectFolder)
         {
             if (Directory.Exists(projectFolder))
@@ -393,7 +446,35 @@ namespace torneTec.XDeskFrame
             services.AddService<IDSLocalExperimentSettings>(ProjectManager.LocalSettings);
             services.AddService<IApplyPropertiesProvider>(new FrameApplyPropertiesProvider());
             services.AddService<RedBorderInfo>(new RedBorderInfo());
+            services.AddService<torneTec.ControlDesk.VariablesManagementInterfaces.IVariablesManagement>(new FrameVariablesManagement());
             ProjectManager.ViewsRefreshRequested += (sender, e) => MainWindow.RefreshProjectTree();
+        }
+
+        /// <summary>
+        /// Fills the variable access manager with the demo platforms (the display name is the device name, as the
+        /// platform names list shows it), their variables and two recorded data items.
+        /// </summary>
+        private void AddDemoVariables()
+        {
+            VaVariableAccessManager manager = VariableAccess;
+            if (manager == null)
+            {
+                Log.Write(Severity.Warning, "No variable access manager: no demo variables.", 0);
+                return;
+            }
+
+            foreach (string[] platform in DemoVariables)
+            {
+                manager.AddPlatform(platform[0], platform[0]);
+                PlatformNames.PlatformDisplayNames.Add(platform[0]);
+                foreach (string path in platform.Skip(1))
+                {
+                    manager.AddVariable(platform[0], path);
+                }
+            }
+
+            manager.AddRecordedDataItem("Measurement1");
+            manager.AddRecordedDataItem("Measurement2");
         }
 
         private IDocumentType CreateDocumentType(string templateId)

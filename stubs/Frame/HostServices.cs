@@ -11,6 +11,8 @@ using torneTec.Common.PlatformServices;
 using torneTec.ControlDesk.GlobalSearch.Interfaces.Commands;
 using torneTec.ControlDesk.GlobalSearch.Interfaces.Dtos;
 using torneTec.ControlDesk.Infrastructure.ApplicationMessaging.Commands;
+using torneTec.ControlDesk.VariablesManagementInterfaces;
+using torneTec.ControlDesk.VariablesManagementInterfaces.Identifier;
 using torneTec.Visualization;
 
 namespace torneTec.XDeskFrame
@@ -287,12 +289,96 @@ namespace torneTec.XDeskFrame
             }
         }
 
+        /// <summary>
+        /// Searches the index as the frame's search box does: every item whose search term, low-weight search term or
+        /// component data contains <paramref name="text"/> (ignoring case) gives a result, completed by its component's
+        /// callback; results of a search term match come first.
+        /// </summary>
+        public List<SearchResultDto> Search(string text)
+        {
+            List<(string Client, IndexableItemDto Item)> found;
+            lock (gate)
+            {
+                found = items.Where(entry => Contains(entry.Item.SearchTerm, text) || Contains(entry.Item.LowWeightSearchTerm, text) || entry.Item.AdditionalData.Values.Any(value => Contains(value, text)))
+                    .OrderBy(entry => Contains(entry.Item.SearchTerm, text) ? 0 : 1)
+                    .ToList();
+            }
+
+            List<SearchResultDto> results = new List<SearchResultDto>();
+            foreach ((string client, IndexableItemDto item) in found)
+            {
+                SearchResultDto result = new SearchResultDto(item);
+                if (Callbacks.TryGetValue(client, out Action<SearchResultDto> callback))
+                {
+                    callback(result);
+                }
+
+                results.Add(result);
+            }
+
+            return results;
+        }
+
+        private static bool Contains(string value, string text)
+        {
+            return !string.IsNullOrEmpty(value) && value.IndexOf(text ?? string.Empty, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
         private static bool Matches(string client, IndexableItemDto item, SearchFilterDto filter)
         {
             return filter != null
                 && (filter.ClientName == null || filter.ClientName == client)
                 && (filter.CategoryId == null || filter.CategoryId == item.CategoryId)
                 && filter.AdditionalData.All(pair => item.AdditionalData.TryGetValue(pair.Key, out string value) && value == Convert.ToString(pair.Value));
+        }
+    }
+
+    /// <summary>
+    /// The frame's variables management: reads signal identifiers from the variables' serialization paths
+    /// ("mapping:" prefix for mapping variables, else "device://path") and puts signals on the clipboard format of
+    /// variable drags (the paths as text).
+    /// </summary>
+    public sealed class FrameVariablesManagement : IVariablesManagement, IIdentifierSerializer, IDataObjectConverter
+    {
+        private const string MappingPrefix = "mapping:";
+        private const string Separator = "://";
+
+        /// <inheritdoc/>
+        public IIdentifierSerializer IdentifierSerializer => this;
+
+        /// <inheritdoc/>
+        public IDataObjectConverter DataObjectConverter => this;
+
+        /// <inheritdoc/>
+        public SignalIdentifier Deserialize(string text)
+        {
+            VariableIdentifier variable = new VariableIdentifier();
+            string path = text ?? string.Empty;
+            bool mapping = path.StartsWith(MappingPrefix, StringComparison.Ordinal);
+            if (mapping)
+            {
+                path = path.Substring(MappingPrefix.Length);
+            }
+
+            int separator = path.IndexOf(Separator, StringComparison.Ordinal);
+            string device = separator > 0 ? path.Substring(0, separator) : null;
+            if (mapping)
+            {
+                variable.VariableMappingName = separator >= 0 ? path.Substring(separator + Separator.Length) : path;
+            }
+            else
+            {
+                variable.PlatformId = device;
+            }
+
+            return new SignalIdentifier(variable);
+        }
+
+        /// <inheritdoc/>
+        public IDataObject FromSignalIdentifier(SignalIdentifier[] signalIdentifiers)
+        {
+            string text = string.Join(Environment.NewLine, (signalIdentifiers ?? new SignalIdentifier[0]).Select(signal => signal.VariableIdentifier.VariableMappingName ?? signal.VariableIdentifier.PlatformId));
+            return new DataObject(DataFormats.UnicodeText, text);
         }
     }
 }

@@ -55,6 +55,9 @@ namespace torneTec.XDeskFrame
             projectTree.NodeMouseDoubleClick += ProjectTree_NodeMouseDoubleClick;
             projectTree.AfterSelect += (sender, e) => (e.Node?.Tag as DSNavigatorItem)?.RaiseItemSelected(1);
             FormClosing += MainWindow_FormClosing;
+            KeyboardFilter keyboardFilter = new KeyboardFilter(host);
+            Application.AddMessageFilter(keyboardFilter);
+            FormClosed += (sender, e) => Application.RemoveMessageFilter(keyboardFilter);
             RefreshMenus();
         }
 
@@ -157,6 +160,26 @@ namespace torneTec.XDeskFrame
             }
 
             projectTree.EndUpdate();
+        }
+
+        /// <summary>
+        /// Key presses go to the frame's keyboard scheme first (the active document's keyboard context), as the frame's
+        /// message filter does.
+        /// </summary>
+        private sealed class KeyboardFilter : IMessageFilter
+        {
+            private const int WM_KEYDOWN = 0x0100;
+            private readonly FrameHost host;
+
+            public KeyboardFilter(FrameHost host)
+            {
+                this.host = host;
+            }
+
+            public bool PreFilterMessage(ref Message m)
+            {
+                return m.Msg == WM_KEYDOWN && host.HandleKey((Keys)(int)m.WParam.ToInt64() | ModifierKeys);
+            }
         }
 
         /// <summary>The group of a command: its id up to the last dot ("Application" for ids without one).</summary>

@@ -13,7 +13,8 @@ namespace torneTec.Visualization.Layouter.Dialogs
 
         private readonly LayoutDocument layout;
 
-        private readonly Window window;
+        // the dialog (a Window), kept as object so that the view model also loads where WPF is missing (Mono)
+        private readonly object window;
 
         #region For MVVM Bindings
 
@@ -34,9 +35,13 @@ namespace torneTec.Visualization.Layouter.Dialogs
         #endregion
 
         public SynchronizeDialogViewModel(Window window, ILayoutDocument layoutDocument)
+            : this(layoutDocument)
         {
             this.window = window;
+        }
 
+        internal SynchronizeDialogViewModel(ILayoutDocument layoutDocument)
+        {
             if (layoutDocument is LayoutDocument layoutClass)
             {
                 layout = layoutClass;
@@ -102,7 +107,7 @@ namespace torneTec.Visualization.Layouter.Dialogs
             try
             {
                 OverwriteReferencedLayout();
-                window.Close();
+                ((Window)window).Close();
             }
             catch (Exception ex)
             {
@@ -116,7 +121,7 @@ namespace torneTec.Visualization.Layouter.Dialogs
             try
             {
                 OverwriteLocalLayout();
-                window.Close();
+                ((Window)window).Close();
             }
             catch (Exception ex)
             {
@@ -145,7 +150,7 @@ namespace torneTec.Visualization.Layouter.Dialogs
         [RelayCommand]
         private void WindowClose()
         {
-            window.Close();
+            ((Window)window).Close();
         }
 
         #endregion

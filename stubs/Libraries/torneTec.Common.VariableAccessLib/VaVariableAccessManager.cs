@@ -130,6 +130,14 @@ namespace torneTec.Common.VariableAccessLib
                 return known;
             }
 
+            if (identifier != null && identifier.StartsWith(VaVariableInfo.MappingPrefix, StringComparison.Ordinal))
+            {
+                // a mapping is valid while the variable it maps to is in the variable description
+                return GetVariableInfo(identifier.Substring(VaVariableInfo.MappingPrefix.Length)) is VaVariableInfo target
+                    ? new VaVariableInfo(target.DeviceName, target.DeviceDisplayName, target.Path, target.OriginalElement) { IsMappingVariableInfo = true, IsMappingValid = target.OriginalElement != null }
+                    : null;
+            }
+
             if (!VaVariableInfo.TryParseSerializationPath(identifier, out string deviceName, out string path))
             {
                 return null;

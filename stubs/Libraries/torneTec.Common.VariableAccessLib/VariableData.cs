@@ -3,10 +3,13 @@
 namespace torneTec.Common.VariableAccessLib
 {
     /// <summary>
-    /// A variable on a platform; its serialization path is "device://path".
+    /// A variable on a platform; its serialization path is "device://path", that of a mapping to it "mapping:device://path".
     /// </summary>
     public class VaVariableInfo : IVaVariableInfo, IVaDeviceVariableInfo, IVariablePathSerialization
     {
+        /// <summary>The start of the serialization path of a mapping variable.</summary>
+        internal const string MappingPrefix = "mapping:";
+
         private const string Separator = "://";
 
         /// <summary>
@@ -45,7 +48,7 @@ namespace torneTec.Common.VariableAccessLib
         /// <inheritdoc />
         public string CurrentVariableSerializationPath
         {
-            get { return GetSerializationPath(DeviceName, Path); }
+            get { return (IsMappingVariableInfo ? MappingPrefix : string.Empty) + GetSerializationPath(DeviceName, Path); }
         }
 
         /// <inheritdoc />

@@ -38,8 +38,8 @@ namespace torneTec.ProjectExperimentInternalLib5
         /// <summary>A folder.</summary>
         ITEM_ICON_FOLDER = 1,
 
-        /// <summary>A layout file.</summary>
-        ITMICON_XDESKLAYOUTER_FILE = 2,
+        /// <summary>A layout file (the value the Layouter gives an unlocked layout again: LayouterExperimentAccess.LayoutIconId).</summary>
+        ITMICON_XDESKLAYOUTER_FILE = 8,
 
         /// <summary>A shortcut to a file an instrument uses.</summary>
         INSTRUMENT_ICON_SHORTCUT = 3,

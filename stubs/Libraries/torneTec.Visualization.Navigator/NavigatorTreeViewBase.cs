@@ -701,6 +701,50 @@ namespace torneTec.Visualization.Navigator
                     items.Add(new TreeViewItem(info));
                 }
             }
+
+            if (exact)
+            {
+                this.KeepOrder(owner, items, list);
+            }
+        }
+
+        /// <summary>
+        /// Puts the nodes of a list in the order of their entries (e.g. the instruments' z-order after a change).
+        /// </summary>
+        private void KeepOrder(TreeViewItem owner, TreeViewItemCollection items, List<INavigatorInfo> list)
+        {
+            List<TreeNode> current = items.OfType<TreeViewItem>().Cast<TreeNode>().ToList();
+            List<TreeNode> ordered = current.OrderBy(node => list.IndexOf(((TreeViewItem)node).Info)).ToList();
+            if (current.SequenceEqual(ordered))
+            {
+                return;
+            }
+
+            TreeNodeCollection nodes = owner != null ? owner.Nodes : this.Nodes;
+            TreeNode selected = this.SelectedNode;
+            this.mirroringSelection = true;
+            try
+            {
+                foreach (TreeNode node in ordered)
+                {
+                    bool expanded = node.IsExpanded;
+                    node.Remove();
+                    nodes.Add(node);
+                    if (expanded)
+                    {
+                        node.Expand();
+                    }
+                }
+
+                if (selected != null && selected.TreeView == this)
+                {
+                    this.SelectedNode = selected;
+                }
+            }
+            finally
+            {
+                this.mirroringSelection = false;
+            }
         }
 
         private void ChangeSelection(TreeViewItem item, bool add, bool notify)

@@ -31,14 +31,23 @@ namespace torneTec.Visualization
         /// <summary>Gets or sets the key of the connection point (null or empty for the instrument's main point).</summary>
         public List<string> Key { get; set; }
 
-        /// <summary>Gets or sets the connected (read) variable.</summary>
-        public IVaVariableInfo MainVariable { get; set; }
+        private IVaVariableInfo mainVariable;
+
+        /// <summary>Gets or sets the connected (read) variable (the accessor's variable once the instrument accesses it).</summary>
+        public IVaVariableInfo MainVariable
+        {
+            get { return Accessor?.VariableInfo ?? mainVariable; }
+            set { mainVariable = value; Accessor = null; }
+        }
 
         /// <summary>Gets or sets the further variables written by the connection.</summary>
         public List<IVaVariableInfo> AdditionalWriteVariables { get; set; }
 
         /// <summary>Gets or sets the serialization path of a main variable that could not be resolved.</summary>
         internal string UnresolvedIdentifier { get; set; }
+
+        /// <summary>Gets or sets the accessor through which the instrument accesses the main variable.</summary>
+        internal IVaVariableAccessor Accessor { get; set; }
 
         internal string KeyText
         {
@@ -135,6 +144,7 @@ namespace torneTec.Visualization
             }
             connection.MainVariable = variable;
             connection.UnresolvedIdentifier = null;
+            Attach(connection);
             owner.Container?.RaiseConnectionAdded(owner, PropertyName(connection), variable);
             owner.Container?.OnModified();
         }
@@ -204,6 +214,7 @@ namespace torneTec.Visualization
                     Remove(existing);
                 }
                 ConnectionInfo connection = imported.Clone();
+                Attach(connection);
                 connections.Add(connection);
                 if (connection.MainVariable != null)
                 {
@@ -344,6 +355,7 @@ namespace torneTec.Visualization
                     {
                         connection.UnresolvedIdentifier = main;
                     }
+                    Attach(connection);
                 }
                 int writeCount = reader.ReadInt32();
                 for (int w = 0; w < writeCount; w++)
@@ -390,7 +402,12 @@ namespace torneTec.Visualization
             bool changed = false;
             foreach (ConnectionInfo connection in connections)
             {
-                connection.MainVariable = ConvertOne(connection.MainVariable, mappingToVariable, ref failed, ref changed);
+                IVaVariableInfo converted = ConvertOne(connection.MainVariable, mappingToVariable, ref failed, ref changed);
+                if (converted != connection.MainVariable)
+                {
+                    connection.MainVariable = converted;
+                    Attach(connection);
+                }
                 if (connection.AdditionalWriteVariables != null)
                 {
                     for (int i = 0; i < connection.AdditionalWriteVariables.Count; i++)
@@ -418,7 +435,7 @@ namespace torneTec.Visualization
             {
                 return variable;
             }
-            if (variable is IVaDeviceVariableInfo device && (!isMapping || path.IsMappingValid))
+            if (variable is IVaDeviceVariableInfo device && (isMapping ? path.IsMappingValid : variable.OriginalElement != null))
             {
                 changed = true;
                 return new VaVariableInfo(device.DeviceName, device.DeviceDisplayName, device.Path, variable.OriginalElement)
@@ -429,6 +446,15 @@ namespace torneTec.Visualization
             }
             failed++;
             return variable;
+        }
+
+        /// <summary>
+        /// Lets the instrument access the connection's main variable through an accessor of the variable access manager.
+        /// </summary>
+        private void Attach(ConnectionInfo connection)
+        {
+            IVaVariableInfo variable = connection.MainVariable;
+            connection.Accessor = variable != null ? owner.Container?.CreateVariableAccessor(variable) : null;
         }
 
         private ConnectionInfo Find(List<string> key)

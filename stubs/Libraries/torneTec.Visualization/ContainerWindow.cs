@@ -220,6 +220,20 @@ namespace torneTec.Visualization
             }
         }
 
+        /// <summary>Makes the container's undo stack the one undo and redo work on.</summary>
+        protected override void OnEnter(EventArgs e)
+        {
+            base.OnEnter(e);
+            manager.ActivateUndoStack();
+        }
+
+        /// <summary>Takes the arrow keys (they move the selection) instead of moving the focus.</summary>
+        protected override bool IsInputKey(Keys keyData)
+        {
+            Keys key = keyData & Keys.KeyCode;
+            return key == Keys.Left || key == Keys.Right || key == Keys.Up || key == Keys.Down || base.IsInputKey(keyData);
+        }
+
         /// <summary>Forwards keys to the input mode.</summary>
         protected override void OnKeyDown(KeyEventArgs e)
         {
@@ -232,6 +246,7 @@ namespace torneTec.Visualization
         {
             base.OnMouseDown(e);
             Focus();
+            manager.Client?.Component<IContainerWindowSite>()?.ActivateWindow();
             manager.Mode?.OnMouseDown(this, e);
         }
 

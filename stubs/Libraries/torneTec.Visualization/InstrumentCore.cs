@@ -58,6 +58,7 @@ namespace torneTec.Visualization
         /// <summary>
         /// Gets the child instruments (empty for a plain instrument).
         /// </summary>
+        [System.ComponentModel.Browsable(false)]
         public virtual IInstrumentList Childs
         {
             get { return NoChilds; }
@@ -66,16 +67,19 @@ namespace torneTec.Visualization
         /// <summary>
         /// Gets the container the instrument belongs to.
         /// </summary>
+        [System.ComponentModel.Browsable(false)]
         public InstrumentManager Container { get; internal set; }
 
         /// <summary>
         /// Gets the attributes of the instrument's type.
         /// </summary>
+        [System.ComponentModel.Browsable(false)]
         public InstrumentAttributes InstrumentAttributes { get; }
 
         /// <summary>
         /// Gets the keyboard context of the instrument.
         /// </summary>
+        [System.ComponentModel.Browsable(false)]
         public IKeyboardContext KeyboardContext { get; }
 
         /// <summary>
@@ -102,6 +106,7 @@ namespace torneTec.Visualization
         /// <summary>
         /// Gets the group the instrument belongs to, or null.
         /// </summary>
+        [System.ComponentModel.Browsable(false)]
         public IInstrumentCore Parent
         {
             get { return ParentGroup; }
@@ -275,7 +280,7 @@ namespace torneTec.Visualization
     /// <summary>
     /// A plain instrument with connections to variables.
     /// </summary>
-    public class Instrument : InstrumentCore, IConnectableInstrument, IInternalInstrumentServices
+    public partial class Instrument : InstrumentCore, IConnectableInstrument, IInternalInstrumentServices
     {
         /// <summary>
         /// Creates an instrument of the type <paramref name="typeName"/>.
@@ -348,6 +353,7 @@ namespace torneTec.Visualization
         /// <summary>
         /// Gets the child instruments.
         /// </summary>
+        [System.ComponentModel.Browsable(false)]
         public override IInstrumentList Childs
         {
             get { return Children; }

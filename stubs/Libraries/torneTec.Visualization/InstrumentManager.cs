@@ -12,7 +12,7 @@ namespace torneTec.Visualization
     /// <summary>
     /// The instrument container of one layout.
     /// </summary>
-    public class InstrumentManager : IInstrumentManager
+    public partial class InstrumentManager : IInstrumentManager
     {
         private const int FormatMagic = 0x4D495344;
         private const int FormatVersion = 1;
@@ -29,6 +29,7 @@ namespace torneTec.Visualization
             Owner = owner;
             selection = new SelectionList(this);
             ContainerWindow = new ContainerWindow(this);
+            CommitState();
         }
 
         /// <summary>Raised when the container's content changed (its dirty state).</summary>
@@ -137,6 +138,7 @@ namespace torneTec.Visualization
                     continue;
                 }
                 RaiseStartDeleting(instrument);
+                Instrument.RemoveFromSearchIndex(instrument);
                 selection.RemoveSilently(instrument);
                 ListOf(instrument.ParentGroup).Items.Remove(instrument);
                 instrument.ParentGroup = null;
@@ -274,6 +276,7 @@ namespace torneTec.Visualization
             finally
             {
                 loading--;
+                CommitState();
                 ContainerWindow?.Invalidate();
                 toplevel.OnNavigatorContentChanged();
             }
@@ -371,6 +374,7 @@ namespace torneTec.Visualization
         {
             if (!IsLoading)
             {
+                RecordChange();
                 DirtyStateChanged?.Invoke(this, new ContainerDirtyStateEventArgs(true));
                 ContainerWindow?.Invalidate();
                 toplevel.OnNavigatorContentChanged();
@@ -380,6 +384,11 @@ namespace torneTec.Visualization
         internal void OnSelectionChanged()
         {
             SelectionChanged?.Invoke(this, EventArgs.Empty);
+            if (!IsLoading && !restoring)
+            {
+                // the owner shows the new selection (its properties) when its window is activated
+                Client?.Component<IContainerWindowSite>()?.ActivateWindow();
+            }
             ContainerWindow?.Invalidate();
             foreach (InstrumentCore instrument in AllInstruments())
             {
@@ -390,6 +399,7 @@ namespace torneTec.Visualization
         internal void RaiseConnectionAdded(InstrumentCore instrument, string propertyName, object variable)
         {
             ConnectionAdded?.Invoke(instrument, new ConnectionChangedEventArgs(instrument, propertyName, (variable as IVaVariableInfo)?.AutomationObject ?? variable));
+            Instrument.OnConnectionChanged(instrument, variable, false);
         }
 
         internal void RaiseConnectionInvalid(InstrumentCore instrument, string propertyName, object variable)
@@ -399,6 +409,7 @@ namespace torneTec.Visualization
 
         internal void RaiseConnectionRemoving(InstrumentCore instrument, string propertyName, object variable)
         {
+            Instrument.OnConnectionChanged(instrument, variable, true);
             ConnectionRemoving?.Invoke(instrument, new ConnectionChangedEventArgs(instrument, propertyName, (variable as IVaVariableInfo)?.AutomationObject ?? variable));
         }
 
@@ -427,6 +438,20 @@ namespace torneTec.Visualization
             {
                 created = ReadInstruments(reader, null, true);
             }
+            BeginChange();
+            try
+            {
+                PasteCreated(created, offset, withConnections);
+            }
+            finally
+            {
+                EndChange();
+            }
+            return created;
+        }
+
+        private void PasteCreated(List<InstrumentCore> created, Size offset, bool withConnections)
+        {
             foreach (InstrumentCore instrument in created)
             {
                 if (!withConnections)
@@ -442,7 +467,6 @@ namespace torneTec.Visualization
             }
             selection.SelectOnly(created.ToArray());
             OnModified();
-            return created;
         }
 
         internal void Ungroup(GroupInstrumentCore group)
@@ -599,6 +623,15 @@ namespace torneTec.Visualization
                     connectable.ConnectionObject.Read(reader, ResolveVariable);
                 }
             }
+        }
+
+        /// <summary>
+        /// Creates the accessor through which an instrument accesses <paramref name="variable"/>; null without a variable access manager.
+        /// </summary>
+        internal IVaVariableAccessor CreateVariableAccessor(IVaVariableInfo variable)
+        {
+            IVaVariableAccessManager manager = Client?.Component<IVaVariableAccessManager>() ?? ServiceProvider.Instance.GetService<IVaVariableAccessManager>();
+            return manager?.CreateVariableAccessor(variable);
         }
 
         private IVaVariableInfo ResolveVariable(string identifier)

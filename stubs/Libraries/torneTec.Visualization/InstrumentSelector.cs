@@ -149,7 +149,7 @@ namespace torneTec.Visualization
                 return null;
             }
             int offset = 20 * (container.ToplevelInstruments.Count % 10);
-            Rectangle position = new Rectangle(new Point(20 + offset, 20 + offset), InstrumentFactory.DefaultSize);
+            Rectangle position = ModeBase.Snap(container, new Rectangle(new Point(20 + offset, 20 + offset), InstrumentFactory.DefaultSize), InstrRegionType.Center, InstrRegionType.None);
             IInstrumentCore instrument = element.CreateInstrument(container, position, null) as IInstrumentCore;
             if (instrument is InstrumentCore core)
             {

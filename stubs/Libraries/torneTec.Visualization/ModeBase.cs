@@ -105,9 +105,13 @@ namespace torneTec.Visualization
     {
         private const int PasteOffset = 10;
         private static byte[] clipboardBuffer;
+        private const int HandleTolerance = 4;
+        private readonly Dictionary<InstrumentCore, Rectangle> dragOrigins = new Dictionary<InstrumentCore, Rectangle>();
         private Point dragStart;
         private bool dragging;
         private bool moved;
+        private InstrumentCore dragTarget;
+        private InstrRegionType dragRegion;
 
         /// <summary>
         /// Creates the mode.
@@ -115,6 +119,7 @@ namespace torneTec.Visualization
         public ModeBase()
         {
             InstrumentationProcessControl = new ProcessControl(this);
+            SwitchDataSourceProvider = new RecordedDataSourceProvider(this);
         }
 
         /// <summary>Raised with dropped variables that no instrument takes (the layout shall visualize them).</summary>
@@ -141,7 +146,7 @@ namespace torneTec.Visualization
         /// <summary>Gets or sets whether the move-and-resize mode (keyboard moving) is on.</summary>
         public bool MoveAndResizeModeEnabled { get; set; }
 
-        /// <summary>Gets or sets the provider of data sources for switching; none by default.</summary>
+        /// <summary>Gets or sets the provider of data sources for switching; by default the variable access manager's recorded data items.</summary>
         public ISwitchDataSourceProvider SwitchDataSourceProvider { get; set; }
 
         /// <summary>Gets whether the mode lets the user edit the layout.</summary>
@@ -333,7 +338,10 @@ namespace torneTec.Visualization
             Point point = window.ToContent(window.PointToClient(new Point(e.X, e.Y)));
             if (e.Data.GetData(typeof(LibraryElement)) is LibraryElement element)
             {
-                element.CreateInstrument(Container, new Rectangle(point, InstrumentFactory.DefaultSize), null);
+                if (element.CreateInstrument(Container, Snap(Container, new Rectangle(point, InstrumentFactory.DefaultSize), InstrRegionType.Center, InstrRegionType.None), null) is InstrumentCore created)
+                {
+                    ((SelectionList)Container.Selection).SelectOnly(created);
+                }
                 return;
             }
             IVaVariableInfos variables = GetVariables(e.Data);
@@ -375,7 +383,8 @@ namespace torneTec.Visualization
             {
                 int step = e.Shift ? 10 : 1;
                 Size offset = e.KeyCode == Keys.Left ? new Size(-step, 0) : e.KeyCode == Keys.Right ? new Size(step, 0) : e.KeyCode == Keys.Up ? new Size(0, -step) : new Size(0, step);
-                ((SelectionList)Container.Selection).MoveBy(offset);
+                InstrRegionType direction = e.KeyCode == Keys.Left ? InstrRegionType.Left : e.KeyCode == Keys.Right ? InstrRegionType.Right : e.KeyCode == Keys.Up ? InstrRegionType.Up : InstrRegionType.Down;
+                MoveSelection(offset, e.Shift ? InstrRegionType.None : direction);
                 e.Handled = true;
             }
         }
@@ -388,6 +397,15 @@ namespace torneTec.Visualization
             }
             SelectionList selection = (SelectionList)Container.Selection;
             Point point = window.ToContent(e.Location);
+            if (e.Button == MouseButtons.Left && CanEdit && (Control.ModifierKeys & (Keys.Control | Keys.Shift)) == 0)
+            {
+                InstrRegionType corner = HitHandle(selection, point, out InstrumentCore sized);
+                if (corner != InstrRegionType.None)
+                {
+                    StartDrag(point, sized, corner, new[] { sized });
+                    return;
+                }
+            }
             InstrumentCore hit = Container.HitTest(point);
             if (hit == null)
             {
@@ -413,35 +431,163 @@ namespace torneTec.Visualization
             }
             else if (e.Button == MouseButtons.Left && CanEdit)
             {
-                dragging = true;
-                moved = false;
-                dragStart = point;
+                StartDrag(point, hit, InstrRegionType.Center, selection.Cast<InstrumentCore>().Where(item => item.ParentGroup == null || !selection.Contains(item.ParentGroup)));
             }
         }
 
         internal void OnMouseMove(ContainerWindow window, MouseEventArgs e)
         {
-            if (dragging && Container != null)
+            if (Container == null)
             {
-                Point point = window.ToContent(e.Location);
-                Size offset = new Size(point.X - dragStart.X, point.Y - dragStart.Y);
-                if (!offset.IsEmpty)
+                return;
+            }
+            Point point = window.ToContent(e.Location);
+            if (!dragging)
+            {
+                InstrRegionType corner = CanEdit ? HitHandle((SelectionList)Container.Selection, point, out _) : InstrRegionType.None;
+                window.Cursor = corner == InstrRegionType.TopLeft || corner == InstrRegionType.BottomRight ? Cursors.SizeNWSE
+                    : corner == InstrRegionType.TopRight || corner == InstrRegionType.BottomLeft ? Cursors.SizeNESW : Cursors.Default;
+                return;
+            }
+            Size offset = new Size(point.X - dragStart.X, point.Y - dragStart.Y);
+            Rectangle origin = dragOrigins[dragTarget];
+            if (dragRegion == InstrRegionType.Center)
+            {
+                Rectangle target = Snap(Container, new Rectangle(origin.Location + offset, origin.Size), InstrRegionType.Center, InstrRegionType.None);
+                Size applied = new Size(target.X - origin.X, target.Y - origin.Y);
+                foreach (KeyValuePair<InstrumentCore, Rectangle> item in dragOrigins)
                 {
-                    ((SelectionList)Container.Selection).MoveBy(offset);
-                    dragStart = point;
-                    moved = true;
+                    item.Key.Position = new Rectangle(item.Value.Location + applied, item.Value.Size);
                 }
             }
+            else
+            {
+                dragTarget.Position = Snap(Container, Resize(origin, dragRegion, offset), dragRegion, InstrRegionType.None);
+            }
+            moved = moved || !offset.IsEmpty;
         }
 
         internal void OnMouseUp(ContainerWindow window, MouseEventArgs e)
         {
-            dragging = false;
+            if (dragging)
+            {
+                dragging = false;
+                dragOrigins.Clear();
+                dragTarget = null;
+                Container?.EndChange();
+            }
             if (moved)
             {
                 moved = false;
                 window.Invalidate();
             }
+        }
+
+        /// <summary>
+        /// Snaps a rectangle through the container's snap component (the layout's grid), if it has one.
+        /// </summary>
+        internal static Rectangle Snap(InstrumentManager container, Rectangle rectangle, InstrRegionType region, InstrRegionType offset)
+        {
+            ISnapComponent snap = container?.Client?.Component<ISnapComponent>();
+            if (snap == null)
+            {
+                return rectangle;
+            }
+            int x0 = rectangle.Left;
+            int y0 = rectangle.Top;
+            int x1 = rectangle.Right;
+            int y1 = rectangle.Bottom;
+            snap.GetSnapCoordinates(ref x0, ref y0, ref x1, ref y1, region, offset);
+            return Rectangle.FromLTRB(x0, y0, x1, y1);
+        }
+
+        private static InstrRegionType HitHandle(SelectionList selection, Point point, out InstrumentCore owner)
+        {
+            foreach (InstrumentCore item in selection.Cast<InstrumentCore>().Where(item => item.ParentGroup == null))
+            {
+                Rectangle bounds = item is GroupInstrumentCore ? Rectangle.Inflate(item.Position, 4, 4) : item.Position;
+                InstrRegionType corner = Near(point, bounds.Left, bounds.Top) ? InstrRegionType.TopLeft
+                    : Near(point, bounds.Right, bounds.Top) ? InstrRegionType.TopRight
+                    : Near(point, bounds.Left, bounds.Bottom) ? InstrRegionType.BottomLeft
+                    : Near(point, bounds.Right, bounds.Bottom) ? InstrRegionType.BottomRight : InstrRegionType.None;
+                if (corner != InstrRegionType.None)
+                {
+                    owner = item;
+                    return corner;
+                }
+            }
+            owner = null;
+            return InstrRegionType.None;
+        }
+
+        private static bool Near(Point point, int x, int y)
+        {
+            return Math.Abs(point.X - x) <= HandleTolerance && Math.Abs(point.Y - y) <= HandleTolerance;
+        }
+
+        private static Rectangle Resize(Rectangle origin, InstrRegionType corner, Size offset)
+        {
+            int x0 = origin.Left;
+            int y0 = origin.Top;
+            int x1 = origin.Right;
+            int y1 = origin.Bottom;
+            if (corner == InstrRegionType.TopLeft || corner == InstrRegionType.BottomLeft)
+            {
+                x0 = Math.Min(x0 + offset.Width, x1 - 1);
+            }
+            else
+            {
+                x1 = Math.Max(x1 + offset.Width, x0 + 1);
+            }
+            if (corner == InstrRegionType.TopLeft || corner == InstrRegionType.TopRight)
+            {
+                y0 = Math.Min(y0 + offset.Height, y1 - 1);
+            }
+            else
+            {
+                y1 = Math.Max(y1 + offset.Height, y0 + 1);
+            }
+            return Rectangle.FromLTRB(x0, y0, x1, y1);
+        }
+
+        private void MoveSelection(Size step, InstrRegionType direction)
+        {
+            SelectionList selection = (SelectionList)Container.Selection;
+            Container.BeginChange();
+            try
+            {
+                foreach (InstrumentCore item in selection.Cast<InstrumentCore>().Where(item => item.ParentGroup == null || !selection.Contains(item.ParentGroup)))
+                {
+                    Rectangle position = item.Position;
+                    Rectangle snapped = direction == InstrRegionType.None ? position : Snap(Container, position, InstrRegionType.Center, direction);
+                    if (snapped == position)
+                    {
+                        position.Offset(step.Width, step.Height);
+                        snapped = Snap(Container, position, InstrRegionType.Center, InstrRegionType.None);
+                    }
+                    item.Position = snapped;
+                }
+            }
+            finally
+            {
+                Container.EndChange();
+            }
+        }
+
+        private void StartDrag(Point point, InstrumentCore target, InstrRegionType region, IEnumerable<InstrumentCore> instruments)
+        {
+            dragOrigins.Clear();
+            foreach (InstrumentCore instrument in instruments)
+            {
+                dragOrigins[instrument] = instrument.Position;
+            }
+            dragOrigins[target] = target.Position;
+            dragTarget = target;
+            dragRegion = region;
+            dragStart = point;
+            dragging = true;
+            moved = false;
+            Container.BeginChange();
         }
 
         private void ShowContextMenu(ContainerWindow window, Point location)

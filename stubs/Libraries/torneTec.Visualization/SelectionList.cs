@@ -138,8 +138,16 @@ namespace torneTec.Visualization
         /// <summary>Gives all selected instruments the primary instrument's size.</summary>
         public void MakeSameSize()
         {
-            MakeSameWidth();
-            MakeSameHeight();
+            container.BeginChange();
+            try
+            {
+                MakeSameWidth();
+                MakeSameHeight();
+            }
+            finally
+            {
+                container.EndChange();
+            }
         }
 
         /// <summary>Gives all selected instruments the primary instrument's width.</summary>
@@ -231,11 +239,19 @@ namespace torneTec.Visualization
             {
                 return;
             }
-            foreach (InstrumentCore item in items.Where(item => item.ParentGroup == null || !items.Contains(item.ParentGroup)))
+            container.BeginChange();
+            try
             {
-                Rectangle r = item.Position;
-                r.Offset(offset.Width, offset.Height);
-                item.Position = r;
+                foreach (InstrumentCore item in items.Where(item => item.ParentGroup == null || !items.Contains(item.ParentGroup)))
+                {
+                    Rectangle r = item.Position;
+                    r.Offset(offset.Width, offset.Height);
+                    item.Position = r;
+                }
+            }
+            finally
+            {
+                container.EndChange();
             }
         }
 
@@ -279,9 +295,17 @@ namespace torneTec.Visualization
                 return;
             }
             int value = referenceValue(items[0].Position);
-            foreach (InstrumentCore item in items.Skip(1))
+            container.BeginChange();
+            try
             {
-                item.Position = apply(item.Position, value);
+                foreach (InstrumentCore item in items.Skip(1))
+                {
+                    item.Position = apply(item.Position, value);
+                }
+            }
+            finally
+            {
+                container.EndChange();
             }
         }
 
@@ -325,10 +349,18 @@ namespace torneTec.Visualization
             int total = ordered.Sum(item => extent(item.Position));
             double gap = (double)(last - first - total) / (ordered.Count - 1);
             double position = first;
-            foreach (InstrumentCore item in ordered)
+            container.BeginChange();
+            try
             {
-                item.Position = apply(item.Position, (int)Math.Round(position));
-                position += extent(item.Position) + gap;
+                foreach (InstrumentCore item in ordered)
+                {
+                    item.Position = apply(item.Position, (int)Math.Round(position));
+                    position += extent(item.Position) + gap;
+                }
+            }
+            finally
+            {
+                container.EndChange();
             }
         }
 
