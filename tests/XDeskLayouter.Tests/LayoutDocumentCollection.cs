@@ -2,9 +2,10 @@ namespace torneTec.Visualization.Layouter.Tests
 {
     /// <summary>
     /// The tests that create layout documents or use the plug-in's singletons; xunit runs them one after the other.
+    /// They share one started frame (<see cref="FrameFixture"/>).
     /// </summary>
     [CollectionDefinition(Name)]
-    public class LayoutDocumentCollection
+    public class LayoutDocumentCollection : ICollectionFixture<FrameFixture>
     {
         /// <summary>
         /// The name of the collection.

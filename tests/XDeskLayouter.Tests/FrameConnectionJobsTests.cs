@@ -1,0 +1,112 @@
+using System.Reflection;
+using System.Windows.Forms;
+using torneTec.Common.VariableAccessLib;
+using torneTec.XDeskFrame;
+using AutomationFlag = torneTec.Common.Automation.AutomationFlag;
+
+namespace torneTec.Visualization.Layouter.Tests
+{
+    /// <summary>
+    /// The connection jobs (connect, connection files, mappings, data sources, platform mapping), driven through the
+    /// frame stand-in with its demo variables.
+    /// </summary>
+    [Collection(LayoutDocumentCollection.Name)]
+    public class FrameConnectionJobsTests(FrameFixture frame)
+    {
+        private const string Speed = "Platform1://Model Root/Signals/Speed";
+
+        [Fact]
+        public void VariableDroppedOnInstrumentStaysConnectedAfterCloseAndOpen()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                InstrumentCore instrument = FrameFixture.AddInstrument(layout);
+                ContainerWindow window = layout.InstrumentContainerInternal.ContainerWindow;
+                DataObject data = new DataObject();
+                data.SetData(ClipboardDataFormats.VariableInformation, Speed);
+                System.Drawing.Point point = window.PointToScreen(new System.Drawing.Point(40, 40));
+                typeof(ContainerWindow).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(window, new object[] { new DragEventArgs(data, 0, point.X, point.Y, DragDropEffects.Copy, DragDropEffects.Copy) });
+                Assert.Equal(Speed, FrameFixture.Connections(instrument));
+                IInstrumentCore reopened = frame.Reopen(layout).InstrumentContainerInternal.GetInstrument(instrument.Name);
+                Assert.NotNull(((IConnectableInstrument)reopened).ConnectionObject.ConnectedVariables.Single().OriginalElement);
+                Assert.Equal(Speed, FrameFixture.Connections(reopened));
+            });
+        }
+
+        [Fact]
+        public void ImportConnectionsRestoresExportedConnection()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                InstrumentCore instrument = FrameFixture.AddInstrument(layout);
+                frame.Connect(instrument, Speed);
+                string file = Path.Combine(Path.GetDirectoryName(frame.StorageFolder), layout.Title + ".conx");
+                using (new AutomationFlag(true))
+                {
+                    frame.Host.ExecuteCommand("Layouter.ExportConnections", file);
+                    frame.Connect(instrument, "Platform1://Model Root/Parameters/Gain");
+                    frame.Host.ExecuteCommand("Layouter.ImportConnections", file);
+                }
+
+                Assert.Equal(Speed, FrameFixture.Connections(instrument));
+            });
+        }
+
+        [Fact]
+        public void ReplaceVariablesActiveLayoutTurnsConnectionsIntoMappings()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                InstrumentCore instrument = FrameFixture.AddInstrument(layout);
+                frame.Connect(instrument, Speed);
+                Assert.True(frame.Host.ExecuteCommand("Layouter.ReplaceVariablesActiveLayout"));
+                IVariablePathSerialization variable = (IVariablePathSerialization)((IConnectableInstrument)instrument).ConnectionObject.ConnectedVariables.Single();
+                Assert.True(variable.IsMappingVariableInfo);
+                Assert.Equal("mapping:" + Speed, variable.CurrentVariableSerializationPath);
+            });
+        }
+
+        [Fact]
+        public void SwitchDataSourceFromTabMenuSwitchesInstruments()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                InstrumentCore instrument = FrameFixture.AddInstrument(layout);
+                frame.Connect(instrument, Speed);
+                WorkbookTab tab = (WorkbookTab)frame.Host.Documents.Single(d => d.Document == layout).WorkbookTab;
+                tab.OnMenuOpening();
+                Buttons(tab.Items).Single(b => b.Caption == "Measurement1").OnExecuted();
+                Assert.Equal("Measurement1", ((IConnectableInstrument)instrument).ConnectionObject.DataSource);
+                Assert.True(layout.Dirty);
+            });
+        }
+
+        [Fact]
+        public void UnassignedPlatformIsDetectedOnOpenAndReplacementApplied()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                frame.Connect(FrameFixture.AddInstrument(layout), "OldPlatform://Model Root/Signals/Torque");
+                layout = frame.Reopen(layout);
+                Assert.True(PlatformMapping.Instance.UnassignedPlatformsForLayout(layout));
+                Assert.True(frame.Host.QueryCommandState("Layouter.AssignPlatforms").IsEnabled);
+                ((IVaDeviceNameReplacement)frame.Host.VariableAccess).SetTargetDeviceName("OldPlatform", "Platform1");
+                typeof(PlatformMapping).GetMethod("PlatformMapping_ApplyResolvePlatform", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(PlatformMapping.Instance, new object[] { new[] { layout.Title } });
+                Assert.Equal("Platform1://Model Root/Signals/Torque", FrameFixture.Connections(layout.InstrumentContainerInternal.ToplevelInstruments.Cast<IInstrumentCore>().Single()));
+                Assert.False(PlatformMapping.Instance.UnassignedPlatformsForLayout(layout));
+            });
+        }
+
+        private static IEnumerable<MenuButton> Buttons(MenuItems menu)
+        {
+            return menu.Entries.SelectMany(e => e.Entry is MenuItems submenu ? Buttons(submenu) : e.Entry is MenuButton button ? new[] { button } : Enumerable.Empty<MenuButton>());
+        }
+    }
+}

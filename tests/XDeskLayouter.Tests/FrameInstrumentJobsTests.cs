@@ -1,0 +1,104 @@
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace torneTec.Visualization.Layouter.Tests
+{
+    /// <summary>
+    /// The instrument jobs on a layout (place, align, group, delete, move on the grid), driven through the frame stand-in.
+    /// </summary>
+    [Collection(LayoutDocumentCollection.Name)]
+    public class FrameInstrumentJobsTests(FrameFixture frame)
+    {
+        [Fact]
+        public void InstrumentSelectorInsertPlacesSelectedInstrumentOnActiveLayout()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                InstrumentSelector selector = InstrumentSelectorAccess.Instance.InstrumentSelector;
+                IInstrumentCore inserted = selector.Insert(selector.Elements.First());
+                Assert.Same(inserted, Assert.Single(layout.InstrumentContainerInternal.ToplevelInstruments.Cast<IInstrumentCore>()));
+                Assert.Same(inserted, Assert.Single(layout.InstrumentContainerInternal.Selection.Cast<IInstrumentCore>()));
+            });
+        }
+
+        [Fact]
+        public void AlignLeftAlignsSelectionAndUndoRestores()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                InstrumentCore first = FrameFixture.AddInstrument(layout, "Display", 150);
+                InstrumentCore second = FrameFixture.AddInstrument(layout, "Gauge", 300);
+                Select(layout, first, second);
+                Assert.True(frame.Host.ExecuteCommand("Layouter.Instruments.AlignLeft"));
+                Assert.Equal(150, second.Position.X);
+                Assert.True(frame.Host.ExecuteCommand("Visualization.UipBase.Undo"));
+                Assert.Equal(300, second.Position.X);
+            });
+        }
+
+        [Fact]
+        public void GroupInstrumentsMakesOneGroupOfTheSelection()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                InstrumentCore first = FrameFixture.AddInstrument(layout, "Display", 20);
+                InstrumentCore second = FrameFixture.AddInstrument(layout, "Gauge", 200);
+                Select(layout, first, second);
+                Assert.True(frame.Host.ExecuteCommand("Layouter.GroupInstruments"));
+                InstrumentCore group = Assert.Single(layout.InstrumentContainerInternal.ToplevelInstruments.Cast<InstrumentCore>());
+                Assert.Equal(new[] { first, second }, group.Childs.Cast<InstrumentCore>());
+            });
+        }
+
+        [Fact]
+        public void SelectionDeleteRemovesInstrumentAndUndoBringsItBack()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                Select(layout, FrameFixture.AddInstrument(layout, "Plotter"));
+                Assert.True(frame.Host.ExecuteCommand("Layouter.SelectionDelete"));
+                Assert.Empty(layout.InstrumentContainerInternal.ToplevelInstruments);
+                Assert.True(frame.Host.ExecuteCommand("Visualization.UipBase.Undo"));
+                Assert.Equal("Plotter", Assert.Single(layout.InstrumentContainerInternal.ToplevelInstruments.Cast<InstrumentCore>()).Name);
+            });
+        }
+
+        [Fact]
+        public void MovingWithTheMouseSnapsToGrid()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                InstrumentCore instrument = FrameFixture.AddInstrument(layout);
+                instrument.Position = new Rectangle(43, 23, 100, 50);
+                Assert.True(frame.Host.ExecuteCommand("Layouter.ToggleGrid"));
+                Assert.Equal(new Size(10, 10), layout.Grid.Size);
+                Mouse(layout, "OnMouseDown", 53, 33);
+                Mouse(layout, "OnMouseMove", 70, 37);
+                Mouse(layout, "OnMouseUp", 70, 37);
+                Assert.Equal(new Rectangle(60, 30, 100, 50), instrument.Position);
+            });
+        }
+
+        private static void Select(LayoutDocument layout, params InstrumentCore[] instruments)
+        {
+            SelectionList selection = (SelectionList)layout.InstrumentContainerInternal.Selection;
+            selection.DeselectAll();
+            foreach (InstrumentCore instrument in instruments)
+            {
+                selection.Add(instrument);
+            }
+        }
+
+        private static void Mouse(LayoutDocument layout, string handler, int x, int y)
+        {
+            typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(MouseEventArgs) }, null)
+                .Invoke(layout.InstrumentContainerInternal.ContainerWindow, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+        }
+    }
+}
