@@ -138,8 +138,8 @@ namespace torneTec.XDeskFrame
     }
 
     /// <summary>
-    /// The frame's message handler: writes submitted messages to the message log and shows messages in message boxes;
-    /// when the frame runs unattended, questions get <see cref="DefaultAnswer"/>.
+    /// The frame's message handler: writes submitted messages to the message log and shows messages in message boxes,
+    /// questions in a <see cref="QuestionDialog"/>; when the frame runs unattended, questions get <see cref="DefaultAnswer"/>.
     /// </summary>
     public sealed class MessageLog : IMessageHandler
     {
@@ -199,23 +199,28 @@ namespace torneTec.XDeskFrame
 
             string text = message.Text + string.Concat(message.SubMessages.Select(m => Environment.NewLine + m.Text));
             bool question = message.Severity == Severity.Question;
-            bool withCancel = message is BaseMessage baseMessage && baseMessage.DialogFormat != DialogFormat.OptionSelectMessageBox;
             DialogResultCode answer;
             if (Unattended)
             {
                 answer = question ? DefaultAnswer : DialogResultCode.OK;
             }
+            else if (question)
+            {
+                using (QuestionDialog dialog = new QuestionDialog(text, QuestionDialog.AnswersFor(message)))
+                {
+                    dialog.ShowDialog();
+                    answer = dialog.Answer;
+                }
+            }
             else
             {
-                MessageBoxButtons buttons = !question ? MessageBoxButtons.OK : withCancel ? MessageBoxButtons.YesNoCancel : MessageBoxButtons.YesNo;
                 MessageBoxIcon icon = message.Severity switch
                 {
                     Severity.Error => MessageBoxIcon.Error,
                     Severity.Warning => MessageBoxIcon.Warning,
-                    Severity.Question => MessageBoxIcon.Question,
                     _ => MessageBoxIcon.Information,
                 };
-                answer = (DialogResultCode)(int)MessageBox.Show(text, "XDesk", buttons, icon);
+                answer = (DialogResultCode)(int)MessageBox.Show(text, "XDesk", MessageBoxButtons.OK, icon);
             }
 
             Write(message.Severity, text.Replace(Environment.NewLine, " / ") + " -> " + answer, 0);

@@ -243,7 +243,15 @@ namespace torneTec.XDeskFrame
                 Form.WindowState = state;
             }
 
-            Form.Activated += (sender, e) => Activated?.Invoke(this, EventArgs.Empty);
+            // the frame reports a window's activation once the call that showed it has returned (the document has read
+            // its file and set up its window by then), as the frame's dispatcher does
+            Form.Activated += (sender, e) =>
+            {
+                if (host.MainWindow.IsHandleCreated && !host.MainWindow.IsDisposed)
+                {
+                    host.MainWindow.BeginInvoke(new Action(OnActivated));
+                }
+            };
             Form.Deactivate += (sender, e) => DeactivatingDocument?.Invoke(this, EventArgs.Empty);
             Form.FormClosing += OnFormClosing;
             Form.FormClosed += (sender, e) => host.OnDocumentClosed(this);
@@ -444,6 +452,15 @@ namespace torneTec.XDeskFrame
             bounds = new Rectangle(parts[0], parts[1], parts[2], parts[3]);
             state = (FormWindowState)parts[4];
             return true;
+        }
+
+        /// <summary>Raises <see cref="Activated"/> if the window is still the active one.</summary>
+        private void OnActivated()
+        {
+            if (!IsDestroyed && IsDocumentActive)
+            {
+                Activated?.Invoke(this, EventArgs.Empty);
+            }
         }
 
         /// <summary>The user closes the window: the frame asks the document (its close command), which destroys the window.</summary>

@@ -63,8 +63,6 @@ namespace torneTec.Common.MessageHandler
 
         public DialogFormat DialogFormat { get; set; }
 
-        public IList<string> Parameters => parameters;
-
         public IList<IMessage> SubMessages { get; } = new List<IMessage>();
 
         /// <summary>

@@ -135,14 +135,6 @@ namespace torneTec.Common.PythonInterpreter
         private int nextCookie = 1;
 
         /// <summary>
-        /// Gets the global variables set in the context.
-        /// </summary>
-        public IDictionary<string, object> Variables
-        {
-            get { return variables; }
-        }
-
-        /// <summary>
         /// Gets the code handed to the context, in order.
         /// </summary>
         public List<string> Code { get; } = new List<string>();

@@ -18,14 +18,6 @@ namespace torneTec.Common.Types.Utilities
         }
 
         /// <summary>
-        /// Removes the service registered under the type <typeparamref name="T"/>.
-        /// </summary>
-        public static void RemoveService<T>() where T : class
-        {
-            Registry.Remove(typeof(T));
-        }
-
-        /// <summary>
         /// Gets the service registered under the type <typeparamref name="T"/>, or null. Asked for an
         /// <see cref="IServiceProvider"/> that was not registered, it returns the registry itself.
         /// </summary>
@@ -43,14 +35,6 @@ namespace torneTec.Common.Types.Utilities
                 lock (services)
                 {
                     services[type] = service;
-                }
-            }
-
-            public void Remove(Type type)
-            {
-                lock (services)
-                {
-                    services.Remove(type);
                 }
             }
 

@@ -7,9 +7,6 @@ namespace torneTec.Common.UndoService
     /// </summary>
     public interface IUndoAction
     {
-        /// <summary>The text shown for the action.</summary>
-        string Description { get; }
-
         void Undo();
 
         void Redo();

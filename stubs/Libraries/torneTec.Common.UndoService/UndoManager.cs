@@ -89,7 +89,7 @@ namespace torneTec.Common.UndoService
         {
             if (recordingDepth++ == 0)
             {
-                recording = new Entry(undoText);
+                recording = new Entry();
             }
         }
 
@@ -126,7 +126,7 @@ namespace torneTec.Common.UndoService
             }
             else
             {
-                var entry = new Entry(action.Description);
+                var entry = new Entry();
                 entry.Actions.Add(action);
                 Push(entry);
             }
@@ -195,13 +195,6 @@ namespace torneTec.Common.UndoService
 
         private sealed class Entry
         {
-            public Entry(string text)
-            {
-                Text = text;
-            }
-
-            public string Text { get; }
-
             public List<IUndoAction> Actions { get; } = new List<IUndoAction>();
         }
     }

@@ -26,26 +26,6 @@ namespace torneTec.Common.VariableAccessLib
         {
         }
 
-        /// <summary>
-        /// Gets the application the manager was initialized for.
-        /// </summary>
-        public object Application { get; private set; }
-
-        /// <summary>
-        /// Gets the product name the manager was initialized for.
-        /// </summary>
-        public string ProductName { get; private set; }
-
-        /// <summary>
-        /// Gets the mode the manager was initialized for.
-        /// </summary>
-        public string Mode { get; private set; }
-
-        /// <summary>
-        /// Gets whether the manager is initialized (and not destroyed).
-        /// </summary>
-        public bool IsInitialized { get; private set; }
-
         /// <inheritdoc />
         public bool IsConnectionConversionPossible { get; set; } = true;
 
@@ -98,10 +78,6 @@ namespace torneTec.Common.VariableAccessLib
         /// <inheritdoc />
         public void Initialize(object application, string productName, string mode)
         {
-            Application = application;
-            ProductName = productName;
-            Mode = mode;
-            IsInitialized = true;
         }
 
         /// <inheritdoc />
@@ -109,8 +85,6 @@ namespace torneTec.Common.VariableAccessLib
         {
             Clear();
             ClearSinks();
-            Application = null;
-            IsInitialized = false;
         }
 
         /// <inheritdoc />

@@ -51,14 +51,11 @@ namespace torneTec.ControlDesk.ProgressBar
     /// </summary>
     public class ProgressWindowFactory
     {
-        private readonly IApplication application;
-
         /// <summary>
         /// Initializes a new factory for the given frame application.
         /// </summary>
         public ProgressWindowFactory(IApplication application)
         {
-            this.application = application;
         }
 
         /// <summary>

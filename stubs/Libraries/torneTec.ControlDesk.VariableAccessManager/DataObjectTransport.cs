@@ -1,16 +1,13 @@
-// Stand-in for torneTec.ControlDesk.VariableAccessManager (the host's variable access manager library): the switch
-// that tells the variable access manager whether the clipboard's content may be pasted as variables.
+// Stand-in for torneTec.ControlDesk.VariableAccessManager (the host's variable access manager library). src/ only
+// imports this namespace (LayoutDocument.cs, ConnectionFileExporter.cs); the DataObjectTransport that
+// LayoutDocument.cs sets resolves to torneTec.Visualization.DataObjectTransport (the enclosing namespace wins), so
+// this placeholder only makes the namespace exist.
 namespace torneTec.ControlDesk.VariableAccessManager
 {
     /// <summary>
-    /// Transport of variables through the clipboard and drag and drop.
+    /// The host's variable access manager types.
     /// </summary>
-    public static class DataObjectTransport
+    internal static class NamespaceDoc
     {
-        /// <summary>
-        /// Whether the clipboard's content may be pasted as variables; a component that puts plain text on the
-        /// clipboard switches it off.
-        /// </summary>
-        public static bool PasteAllowed { get; set; } = true;
     }
 }

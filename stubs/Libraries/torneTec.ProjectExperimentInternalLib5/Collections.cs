@@ -24,14 +24,8 @@ namespace torneTec.ProjectExperimentInternalLib5
     /// </summary>
     public interface ILongs : IEnumerable<int>
     {
-        /// <summary>Gets the number of numbers.</summary>
-        int Count { get; }
-
         /// <summary>Appends a number.</summary>
         void Add(int value);
-
-        /// <summary>Gets the number at the index.</summary>
-        int Item(int index);
     }
 
     /// <summary>
@@ -41,9 +35,6 @@ namespace torneTec.ProjectExperimentInternalLib5
     {
         /// <summary>Gets the number of objects.</summary>
         int Count { get; }
-
-        /// <summary>Appends an object.</summary>
-        void Add(object value);
 
         /// <summary>Gets the object at the index.</summary>
         object Item(int index);
@@ -103,22 +94,10 @@ namespace torneTec.ProjectExperimentInternalLib5
     }
 
     /// <summary>
-    /// A list of objects kept in memory.
-    /// </summary>
-    public class UnknownsClass : ListCollection<object>, IUnknowns
-    {
-    }
-
-    /// <summary>
     /// A list of navigator items (the children of an item, the selected items).
     /// </summary>
     public class NavigatorItems : ListCollection<IDSNavigatorItem>
     {
-        /// <summary>Initializes a new instance of the <see cref="NavigatorItems"/> class.</summary>
-        public NavigatorItems()
-        {
-        }
-
         /// <summary>Initializes a new instance of the <see cref="NavigatorItems"/> class with items.</summary>
         /// <param name="items">The items.</param>
         public NavigatorItems(IEnumerable<IDSNavigatorItem> items)

@@ -40,9 +40,6 @@ namespace torneTec.ProjectExperimentInternalLib5
         /// <summary>Gets the local settings of the active experiment (a service of the frame).</summary>
         public DSLocalExperimentSettings LocalSettings { get; }
 
-        /// <summary>Gets the icons added with <see cref="AddIcon"/>; the id of an icon is 100 + its index.</summary>
-        public IReadOnlyList<object> Icons => this.icons;
-
         /// <summary>Registers a component: its name, the caption of its root folder in each experiment and its support.</summary>
         /// <param name="componentName">The component's name (IDSNavigatorItem.ComponentName of its items).</param>
         /// <param name="rootFolderName">The name of the component's root folder item.</param>

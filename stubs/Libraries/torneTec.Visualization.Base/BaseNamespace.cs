@@ -8,7 +8,5 @@ namespace torneTec.Visualization.Base
     /// </summary>
     public static class BaseNamespace
     {
-        /// <summary>The name of this namespace.</summary>
-        public const string Name = "torneTec.Visualization.Base";
     }
 }

@@ -8,7 +8,5 @@ namespace torneTec.Visualization.Helping
     /// </summary>
     public static class HelpingNamespace
     {
-        /// <summary>The name of this namespace.</summary>
-        public const string Name = "torneTec.Visualization.Helping";
     }
 }

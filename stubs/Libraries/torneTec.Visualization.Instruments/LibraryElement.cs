@@ -11,11 +11,6 @@ namespace torneTec.Visualization.Instruments
     public interface ILibraryElement
     {
         /// <summary>
-        /// Gets the name of the entry.
-        /// </summary>
-        string Name { get; }
-
-        /// <summary>
         /// Creates an instrument of the entry's type.
         /// </summary>
         /// <param name="container">The instrument container (an <see cref="InstrumentManager"/>).</param>

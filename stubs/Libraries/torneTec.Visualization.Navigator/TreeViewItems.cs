@@ -209,22 +209,6 @@ namespace torneTec.Visualization.Navigator
         }
 
         /// <summary>
-        /// Gets the number of nodes.
-        /// </summary>
-        public int Count
-        {
-            get { return this.nodes.Count; }
-        }
-
-        /// <summary>
-        /// Gets the node at an index.
-        /// </summary>
-        public BaseTreeViewItem this[int index]
-        {
-            get { return (BaseTreeViewItem)this.nodes[index]; }
-        }
-
-        /// <summary>
         /// Adds a node at the end, taking it away from where it was.
         /// </summary>
         public void Add(BaseTreeViewItem item)

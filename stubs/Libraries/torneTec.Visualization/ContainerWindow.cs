@@ -157,12 +157,6 @@ namespace torneTec.Visualization
         /// <summary>Gets the overlay of the selection frames.</summary>
         public TransparentWindow TransparentWindow { get; }
 
-        /// <summary>Gets the container shown by the window.</summary>
-        internal InstrumentManager Manager
-        {
-            get { return manager; }
-        }
-
         /// <summary>
         /// Shows the window in <paramref name="parent"/>.
         /// </summary>

@@ -70,11 +70,6 @@ namespace torneTec.Visualization
     /// </summary>
     public interface IInstrumentManager
     {
-        /// <summary>Gets the top-level instruments.</summary>
-        IInstrumentList ToplevelInstruments { get; }
-
-        /// <summary>Gets the selection.</summary>
-        ISelectionList Selection { get; }
     }
 
     /// <summary>

@@ -281,11 +281,6 @@ namespace torneTec.Visualization
                 this.after = after;
             }
 
-            public string Description
-            {
-                get { return "Change instruments"; }
-            }
-
             public void Undo()
             {
                 container.Restore(before);

@@ -12,9 +12,6 @@ namespace torneTec.Visualization
     /// </summary>
     public interface ILibrary
     {
-        /// <summary>Gets the library's name.</summary>
-        string Name { get; }
-
         /// <summary>Gets the elements (instrument kinds) of the library.</summary>
         IEnumerable<ILibraryElement> LibraryElements { get; }
     }

@@ -91,9 +91,6 @@ namespace torneTec.Visualization
     {
         private bool isChecked;
 
-        /// <summary>Raised after <see cref="Checked"/> changed.</summary>
-        public event EventHandler CheckedChanged;
-
         /// <summary>Gets or sets whether missing connections are highlighted.</summary>
         public bool Checked
         {
@@ -106,7 +103,6 @@ namespace torneTec.Visualization
                 if (value != isChecked)
                 {
                     isChecked = value;
-                    CheckedChanged?.Invoke(this, EventArgs.Empty);
                     foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                     {
                         form.Invalidate(true);
@@ -120,40 +116,18 @@ namespace torneTec.Visualization
     }
 
     /// <summary>
-    /// Counts nested connection modifications; listeners learn when the outermost one starts and ends.
+    /// Takes the notes that connections are being modified; nothing in the solution listens to them.
     /// </summary>
     public class ConnectionModificationNotifier : IConnectionModificationNotifier
     {
-        private int depth;
-
-        /// <summary>Raised when the outermost modification starts.</summary>
-        public event EventHandler ModificationStarted;
-
-        /// <summary>Raised when the outermost modification ends.</summary>
-        public event EventHandler ModificationEnded;
-
-        /// <summary>Gets whether a modification is in progress.</summary>
-        public bool IsModifying
-        {
-            get { return depth > 0; }
-        }
-
         /// <summary>Begins a modification.</summary>
         public void StartConnectionModification(ConnectionModificationType type)
         {
-            if (depth++ == 0)
-            {
-                ModificationStarted?.Invoke(this, EventArgs.Empty);
-            }
         }
 
         /// <summary>Ends a modification.</summary>
         public void EndConnectionModification(ConnectionModificationType type)
         {
-            if (depth > 0 && --depth == 0)
-            {
-                ModificationEnded?.Invoke(this, EventArgs.Empty);
-            }
         }
     }
 
@@ -162,19 +136,6 @@ namespace torneTec.Visualization
     /// </summary>
     public class CommandManager
     {
-        private readonly Dictionary<string, Func<bool>> handlers = new Dictionary<string, Func<bool>>();
-
-        /// <summary>Registers the handler of the command <paramref name="id"/>.</summary>
-        public void Add(string id, Func<bool> handler)
-        {
-            handlers[id] = handler;
-        }
-
-        /// <summary>Executes the command <paramref name="id"/>; false when it is unknown.</summary>
-        public bool Execute(string id)
-        {
-            return handlers.TryGetValue(id, out Func<bool> handler) && handler();
-        }
     }
 
     /// <summary>
@@ -292,8 +253,6 @@ namespace torneTec.Visualization
     /// </summary>
     public sealed class InstrumentFactory
     {
-        private readonly HashSet<string> createdTypes = new HashSet<string>();
-
         private InstrumentFactory()
         {
         }
@@ -304,19 +263,12 @@ namespace torneTec.Visualization
         /// <summary>Gets the one factory of the process.</summary>
         public static InstrumentFactory Instance { get; } = new InstrumentFactory();
 
-        /// <summary>Gets the instrument types created since the last reset.</summary>
-        public IEnumerable<string> CreatedTypes
-        {
-            get { return createdTypes.ToArray(); }
-        }
-
         /// <summary>
         /// Creates an instrument of the type <paramref name="typeName"/> (a group for "Group").
         /// </summary>
         public InstrumentCore Create(string typeName)
         {
             string type = string.IsNullOrEmpty(typeName) ? "Instrument" : typeName;
-            createdTypes.Add(type);
             return type == GroupInstrumentCore.GroupTypeName ? (InstrumentCore)new GroupInstrumentCore() : new Instrument(type);
         }
 
@@ -325,7 +277,6 @@ namespace torneTec.Visualization
         /// </summary>
         public void Reset()
         {
-            createdTypes.Clear();
         }
     }
 }
