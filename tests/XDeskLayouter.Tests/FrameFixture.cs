@@ -55,13 +55,13 @@ namespace torneTec.Visualization.Layouter.Tests
 
         /// <summary>
         /// Runs <paramref name="steps"/> on the frame's thread and passes on their exceptions; fails when the frame
-        /// reported an error meanwhile.
+        /// reported an error meanwhile or did not finish them within a minute.
         /// </summary>
         public void Run(Action steps)
         {
             ExceptionDispatchInfo failure = null;
             int errors = Host.ErrorCount;
-            Host.MainWindow.Invoke((Action)(() =>
+            IAsyncResult done = Host.MainWindow.BeginInvoke((Action)(() =>
             {
                 try
                 {
@@ -72,6 +72,7 @@ namespace torneTec.Visualization.Layouter.Tests
                     failure = ExceptionDispatchInfo.Capture(ex);
                 }
             }));
+            Assert.True(done.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(60)), "The frame did not finish the steps within 60 s.");
             failure?.Throw();
             Assert.True(errors == Host.ErrorCount, string.Join(Environment.NewLine, Host.Log.Lines.Where(l => l.Contains("[Error]"))));
         }
@@ -126,7 +127,7 @@ namespace torneTec.Visualization.Layouter.Tests
         /// <summary>Shuts the frame down, ends its thread and deletes the project folder.</summary>
         public void Dispose()
         {
-            Host.MainWindow.Invoke((Action)Host.Shutdown);
+            Host.MainWindow.BeginInvoke((Action)Host.Shutdown);
             thread.Join(TimeSpan.FromSeconds(30));
             Directory.Delete(projectFolder, true);
         }
