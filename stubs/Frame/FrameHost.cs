@@ -440,6 +440,7 @@ namespace torneTec.XDeskFrame
             services.AddService<IPlatformNameProvider>(PlatformNames);
             services.AddService<IMessageHandler>(Log);
             services.AddService<PropertyGrid>(MainWindow.PropertyGrid);
+            services.AddService<IVariableBrowser>(MainWindow.VariableBrowser);
             services.AddService<IPythonExecutionContextFactory>(new PythonExecutionContextFactory());
             services.AddService<IEventHandlerSerializationHelper>(new EventHandlerSerializationHelper());
             services.AddService<IDSProjectManager>(ProjectManager);
@@ -452,7 +453,8 @@ namespace torneTec.XDeskFrame
 
         /// <summary>
         /// Fills the variable access manager with the demo platforms (the display name is the device name, as the
-        /// platform names list shows it), their variables and two recorded data items.
+        /// platform names list shows it), their variables and two recorded data items, and shows them in the variable
+        /// browser.
         /// </summary>
         private void AddDemoVariables()
         {
@@ -475,6 +477,7 @@ namespace torneTec.XDeskFrame
 
             manager.AddRecordedDataItem("Measurement1");
             manager.AddRecordedDataItem("Measurement2");
+            MainWindow.VariableBrowser.ShowVariables(manager);
         }
 
         private IDocumentType CreateDocumentType(string templateId)

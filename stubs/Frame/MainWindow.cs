@@ -1,6 +1,6 @@
 // Stand-in for the XDesk frame program: the main window. An MDI frame with a menu of the registered commands (grouped
-// by id prefix, state asked when a menu opens), the project navigator, the component's tool windows docked on the
-// left, the property grid on the right and the message log at the bottom.
+// by id prefix, state asked when a menu opens), the project navigator, the variable browser and the component's tool
+// windows docked on the left, the property grid on the right and the message log at the bottom.
 using System.Windows.Forms;
 using torneTec.Common.FrameComponent;
 using torneTec.ProjectExperimentInternalLib5;
@@ -32,10 +32,20 @@ namespace torneTec.XDeskFrame
 
             MessageLog = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false, HorizontalScrollbar = true };
             PropertyGrid = new PropertyGrid { Dock = DockStyle.Fill };
+            object[] watched = new object[0];
+            System.ComponentModel.PropertyChangedEventHandler refresh = (sender, e) => PropertyGrid.Refresh();
+            PropertyGrid.SelectedObjectsChanged += (sender, e) =>
+            {
+                // like the frame's grid, it shows the changes its objects report
+                watched.OfType<System.ComponentModel.INotifyPropertyChanged>().ToList().ForEach(o => o.PropertyChanged -= refresh);
+                watched = PropertyGrid.SelectedObjects ?? new object[0];
+                watched.OfType<System.ComponentModel.INotifyPropertyChanged>().ToList().ForEach(o => o.PropertyChanged += refresh);
+            };
 
             Panel left = new Panel { Dock = DockStyle.Left, Width = 280 };
             left.Controls.Add(toolWindowArea);
             AddToolWindowPanel("Project").Controls.Add(projectTree);
+            AddToolWindowPanel("Variable Browser").Controls.Add(VariableBrowser);
             Panel right = new Panel { Dock = DockStyle.Right, Width = 280 };
             right.Controls.Add(PropertyGrid);
             Panel bottom = new Panel { Dock = DockStyle.Bottom, Height = 160 };
@@ -66,6 +76,9 @@ namespace torneTec.XDeskFrame
 
         /// <summary>The frame's property grid (a service for the components).</summary>
         public PropertyGrid PropertyGrid { get; }
+
+        /// <summary>The variable browser (a service for the instrument library).</summary>
+        public VariableBrowser VariableBrowser { get; } = new VariableBrowser();
 
         /// <summary>The project navigator's tree.</summary>
         public TreeView ProjectTree => projectTree;
@@ -283,7 +296,9 @@ namespace torneTec.XDeskFrame
             ContextMenuStrip contextMenu = new ContextMenuStrip();
             foreach ((string caption, string id) in ProvideCommands(item, out _))
             {
-                contextMenu.Items.Add(caption, null, (s, a) => RunItemCommand(item, id));
+                // an entry without an id is a separator; the state of the others comes from their command bindings
+                contextMenu.Items.Add(string.IsNullOrEmpty(id) ? new ToolStripSeparator()
+                    : new ToolStripMenuItem(caption, null, (s, a) => RunItemCommand(item, id)) { Enabled = host.QueryCommandState(id).IsEnabled });
             }
 
             if (contextMenu.Items.Count > 0)
@@ -343,6 +358,7 @@ namespace torneTec.XDeskFrame
             }
 
             RefreshMenus();
+            RefreshProjectTree();
         }
 
         private void MainWindow_FormClosing(object sender, FormClosingEventArgs e)

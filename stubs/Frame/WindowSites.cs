@@ -360,6 +360,13 @@ namespace torneTec.XDeskFrame
             if (!IsDestroyed)
             {
                 Form.Activate();
+
+                // Mono raises Form.Activated for an MDI child only when the main window's active control changes
+                if (host.MainWindow.IsHandleCreated)
+                {
+                    host.MainWindow.BeginInvoke(new Action(OnActivated));
+                }
+
                 if (FocusOnActivating)
                 {
                     (Document.WindowContent as Control)?.Focus();

@@ -104,6 +104,24 @@ namespace torneTec.Visualization.Layouter.Tests
             });
         }
 
+        [Fact]
+        public void DeleteInvalidConnectionsRemovesThoseOfGroupedInstruments()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                InstrumentCore gauge = FrameFixture.AddInstrument(layout, "Gauge", 20);
+                InstrumentCore slider = FrameFixture.AddInstrument(layout, "Slider", 140);
+                InstrumentCore display = FrameFixture.AddInstrument(layout, "Display", 260);
+                frame.Connect(gauge, Speed);
+                frame.Connect(slider, "Platform8://X/Y");
+                frame.Connect(display, "Platform9://A/B");
+                layout.InstrumentContainerInternal.GroupInstruments(new[] { display, FrameFixture.AddInstrument(layout, "Display", 380) });
+                frame.Host.ExecuteCommand("Layouter.DeleteInvalidConnections");
+                Assert.Equal(new[] { Speed, string.Empty, string.Empty }, new[] { gauge, slider, display }.Select(FrameFixture.Connections));
+            });
+        }
+
         private static IEnumerable<MenuButton> Buttons(MenuItems menu)
         {
             return menu.Entries.SelectMany(e => e.Entry is MenuItems submenu ? Buttons(submenu) : e.Entry is MenuButton button ? new[] { button } : Enumerable.Empty<MenuButton>());

@@ -1,4 +1,6 @@
+using System.Reflection;
 using System.Windows.Forms;
+using torneTec.Visualization.Navigator;
 using AutomationFlag = torneTec.Common.Automation.AutomationFlag;
 
 namespace torneTec.Visualization.Layouter.Tests
@@ -148,6 +150,22 @@ namespace torneTec.Visualization.Layouter.Tests
             });
         }
 
+        [Fact]
+        public void LayoutNavigatorMenuActsOnClickedLayout()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                frame.CreateLayout();
+                Clipboard.SetText("Platform1://Model Root/Signals/Speed");
+                NavigatorMenuItem(layout, "Paste Connection").PerformClick();
+                Assert.Equal("Platform1://Model Root/Signals/Speed", FrameFixture.Connections(layout.InstrumentContainerInternal.ToplevelInstruments.Cast<IInstrumentCore>().Single()));
+                NavigatorMenuItem(layout, "Lock Layout").PerformClick();
+                Assert.True(layout.Locked);
+                Assert.True(NavigatorMenuItem(layout, "Lock Layout").Checked);
+            });
+        }
+
         private string Export(LayoutDocument layout, string name)
         {
             string file = Path.Combine(Path.GetDirectoryName(frame.StorageFolder), name + Guid.NewGuid().ToString("N").Substring(0, 6) + ".lay");
@@ -162,6 +180,17 @@ namespace torneTec.Visualization.Layouter.Tests
         private static string[] Instruments(LayoutDocument layout)
         {
             return layout.InstrumentContainerInternal.ToplevelInstruments.Cast<InstrumentCore>().Select(i => i.TypeName + "@" + i.Position.X).ToArray();
+        }
+
+        private static ToolStripMenuItem NavigatorMenuItem(LayoutDocument layout, string text)
+        {
+            NavigatorTreeViewBase tree = LayoutNavigatorAccess.Instance.LayoutNavigator;
+            TreeNode node = Nodes(tree.Nodes).OfType<TreeViewItem>().Single(n => (n.Info as LayoutNavigatorLayoutItem)?.LayoutDocument == layout);
+            typeof(NavigatorTreeViewBase).GetMethod("OnNodeMouseClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(tree, new object[] { new TreeNodeMouseClickEventArgs(node, MouseButtons.Right, 1, node.Bounds.X, node.Bounds.Y) });
+            Application.DoEvents();
+            ContextMenuStrip menu = (ContextMenuStrip)typeof(NavigatorTreeViewBase).GetField("contextMenu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tree);
+            return menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == text);
         }
 
         private static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)

@@ -12,14 +12,32 @@ namespace torneTec.Visualization.Layouter.Tests
     public class FrameScriptSearchJobsTests(FrameFixture frame)
     {
         [Fact]
-        public void LayoutScriptCodeIsKeptAcrossCloseAndOpen()
+        public void LayoutScriptHandlesLayoutOpenedAfterReopen()
         {
             frame.Run(() =>
             {
                 LayoutDocument layout = frame.CreateLayout();
-                ((LayoutScript)((ILayoutDocument)layout).Script).Code = "x = 1\n";
+                string file = Path.Combine(frame.StorageFolder, "opened.txt");
+                ((LayoutScript)((ILayoutDocument)layout).Script).Code = "from win32com.client import DispatchWithEvents\n" +
+                    "class LayoutEventsClass(object):\n    def OnLayoutOpened(self, sender):\n" +
+                    "        open(r'" + file + "', 'w').write(Layout.Name)\n" +
+                    "LayoutWithEvents = DispatchWithEvents(LayoutEvents, LayoutEventsClass)\n";
                 LayoutDocument reopened = frame.Reopen(layout);
-                Assert.Equal("x = 1\n", ((LayoutScript)((ILayoutDocument)reopened).Script).Code);
+                Assert.True(((LayoutScript)((ILayoutDocument)reopened).Script).IsAttached);
+                Assert.Equal(reopened.Title, File.ReadAllText(file));
+            });
+        }
+
+        [Fact]
+        public void LayoutScriptWithSyntaxErrorIsRefused()
+        {
+            frame.Run(() =>
+            {
+                LayoutScript script = (LayoutScript)((ILayoutDocument)frame.CreateLayout()).Script;
+                script.Code = "class C(object):\n    def OnLayoutOpened(self sender):\n        pass\n";
+                Assert.False(script.IsAttached);
+                Assert.Contains("line 2", script.LastErrorString);
+                Assert.Contains("SyntaxError", script.LastErrorString);
             });
         }
 

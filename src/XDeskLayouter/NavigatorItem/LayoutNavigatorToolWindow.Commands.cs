@@ -19,12 +19,9 @@ namespace torneTec.Visualization.Layouter
             this.commandManager.Add(new Command("Layouter.ToggleLockLayout", this.OnToggleLockedMode, this.OnUpdateToggleLockedMode, null));
             this.commandManager.Add(new Command("Layouter.ExportLayout", this.OnExportLayout, this.OnUpdateExportLayout, null));
             this.commandManager.Add(new Command("Layouter.ExportConnectionsLayout", this.OnExportConnections, this.OnUpdateExportConnections, null));
-
-            ICommand toggle = this.GetComponentCommand("Layouter.ToggleLockLayout");
-            if (toggle != null)
-            {
-                this.commandManager.ConfigureToggleCommand("Layouter.ToggleLockLayout", () => toggle.Checked);
-            }
+            this.commandManager.ConfigureToggleCommand(
+                "Layouter.ToggleLockLayout",
+                () => LayoutNavigatorAccess.Instance.Selection?.Any(s => (s.Info as LayoutNavigatorLayoutItem)?.LayoutDocument?.Locked == true) == true);
         }
 
         /// <summary>

@@ -1,6 +1,8 @@
-// Stand-in for torneTec.Common.PythonInterpreter (the XDesk frame's embedded Python interpreter). No Python engine
-// is available here: an execution context keeps the variables and the code handed to it and reports honestly that
-// the code was not executed.
+// Stand-in for torneTec.Common.PythonInterpreter (the XDesk frame's embedded Python interpreter). IronPython runs the
+// code: each execution context has its own engine and scope, with a small win32com.client module in place of pywin32's.
+using IronPython.Hosting;
+using Microsoft.Scripting.Hosting;
+
 namespace torneTec.Common.PythonInterpreter
 {
     /// <summary>
@@ -120,50 +122,96 @@ namespace torneTec.Common.PythonInterpreter
     }
 
     /// <summary>
-    /// An execution context without a Python engine: it keeps the variables and the code it is given,
-    /// keeps the event sinks, and reports that code was not executed.
+    /// An execution context on an IronPython engine of its own (private binding: the members of internal automation
+    /// objects are reachable, as through COM): one scope for variables and code; handler exceptions go to the sinks.
     /// </summary>
     public class PythonExecutionContext : IPythonExecutionContext
     {
         /// <summary>
-        /// The error text <see cref="ExecuteCode"/> reports.
+        /// pywin32's win32com.client as scripts use it: Dispatch hands the object back, DispatchWithEvents connects
+        /// the On&lt;EventName&gt; methods of a new instance of the class to the object's .NET events.
         /// </summary>
-        public const string NotExecutedText = "The code was not executed: no Python interpreter is available.";
+        private const string Win32ComClient = @"
+import builtins
+_connected = []
+_opened = []
 
-        private readonly Dictionary<string, object> variables = new Dictionary<string, object>();
+def _open(*args, **kwargs):
+    _opened.append(_builtin_open(*args, **kwargs))
+    return _opened[-1]
+
+_builtin_open, builtins.open = builtins.open, _open
+
+def Dispatch(obj):
+    return obj
+
+def DispatchWithEvents(obj, cls):
+    instance = cls()
+    for event in obj.GetType().GetEvents():
+        method = getattr(instance, 'On' + event.Name, None)
+        if method is not None:
+            def handler(*args, method=method):
+                try:
+                    method(*args)
+                except Exception as e:
+                    _report(e.clsException)
+                # CPython writes a file nobody refers to at once, IronPython only when it is collected
+                for f in _opened:
+                    if not f.closed:
+                        f.flush()
+                del _opened[:]
+            getattr(obj, event.Name).__iadd__(handler)
+            _connected.append((obj, event.Name, handler))
+    return instance
+
+def _disconnect():
+    for obj, name, handler in _connected:
+        getattr(obj, name).__isub__(handler)
+";
+
+        private readonly ScriptEngine engine = Python.CreateEngine(new Dictionary<string, object> { ["PrivateBinding"] = true });
+        private readonly ScriptScope scope;
+        private readonly ScriptScope client;
         private readonly Dictionary<int, IPythonExecutionContextEvents> sinks = new Dictionary<int, IPythonExecutionContextEvents>();
         private int nextCookie = 1;
 
         /// <summary>
-        /// Gets the code handed to the context, in order.
+        /// Creates the context with an empty scope and its win32com.client module.
         /// </summary>
-        public List<string> Code { get; } = new List<string>();
-
-        /// <summary>
-        /// Gets whether the context was deleted.
-        /// </summary>
-        public bool IsDeleted { get; private set; }
+        public PythonExecutionContext()
+        {
+            scope = engine.CreateScope();
+            Python.CreateModule(engine, "win32com");
+            client = Python.CreateModule(engine, "win32com.client");
+            client.SetVariable("_report", new Action<Exception>(Report));
+            engine.Execute(Win32ComClient, client);
+        }
 
         /// <inheritdoc />
         public void SetVariable(string name, object value)
         {
-            CheckNotDeleted();
-            variables[name] = value;
+            scope.SetVariable(name, value);
         }
 
         /// <inheritdoc />
         public bool ExecuteCode(string code, out string errorText)
         {
-            CheckNotDeleted();
-            Code.Add(code);
-            errorText = NotExecutedText;
-            return false;
+            try
+            {
+                engine.Execute(code, scope);
+                errorText = string.Empty;
+                return true;
+            }
+            catch (Exception ex)
+            {
+                errorText = engine.GetService<ExceptionOperations>().FormatException(ex);
+                return false;
+            }
         }
 
         /// <inheritdoc />
         public int AdviseEvents(IPythonExecutionContextEvents sink)
         {
-            CheckNotDeleted();
             int cookie = nextCookie++;
             sinks.Add(cookie, sink ?? throw new ArgumentNullException(nameof(sink)));
             return cookie;
@@ -179,15 +227,16 @@ namespace torneTec.Common.PythonInterpreter
         public void Delete()
         {
             sinks.Clear();
-            variables.Clear();
-            IsDeleted = true;
+            engine.Execute("_disconnect()", client);
+            engine.Runtime.Shutdown();
         }
 
-        private void CheckNotDeleted()
+        private void Report(Exception exception)
         {
-            if (IsDeleted)
+            string text = engine.GetService<ExceptionOperations>().FormatException(exception);
+            foreach (IPythonExecutionContextEvents sink in sinks.Values.ToList())
             {
-                throw new InvalidOperationException("The Python execution context was deleted.");
+                sink.ExceptionOccurred(text);
             }
         }
     }

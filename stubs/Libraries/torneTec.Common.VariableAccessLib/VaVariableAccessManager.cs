@@ -35,6 +35,14 @@ namespace torneTec.Common.VariableAccessLib
             get { return recordedDataItems.ToArray(); }
         }
 
+        /// <summary>
+        /// Gets the variables of the platforms' variable descriptions.
+        /// </summary>
+        public IEnumerable<VaVariableInfo> Variables
+        {
+            get { return variables.Values; }
+        }
+
         /// <inheritdoc />
         public string[] SourceDeviceNames
         {

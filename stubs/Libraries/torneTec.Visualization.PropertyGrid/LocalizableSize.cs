@@ -7,12 +7,12 @@ namespace torneTec.Visualization.PropertyGrid
     /// <summary>
     /// Wraps a <see cref="Size"/> so that the property grid shows and edits its width and height.
     /// </summary>
-    public class LocalizableSize
+    public struct LocalizableSize
     {
         private Size size;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="LocalizableSize"/> class.
+        /// Initializes a new instance of the <see cref="LocalizableSize"/> struct.
         /// </summary>
         /// <param name="size">The size to wrap.</param>
         public LocalizableSize(Size size)

@@ -1,7 +1,8 @@
 // Stand-in for torneTec.Visualization (the instrument library): instruments. An instrument has a type, a name, a
 // position, a unique id and (for plain instruments) connections to variables; a group holds child instruments.
-// Each instrument draws itself as a labelled rectangle.
+// Each instrument draws itself as a labelled rectangle and reports a new position to the property grid.
 using System.Collections;
+using System.ComponentModel;
 using System.Drawing;
 using torneTec.Common;
 using torneTec.Common.Automation.Events;
@@ -33,7 +34,7 @@ namespace torneTec.Visualization
     /// <summary>
     /// The base of all instruments of a container.
     /// </summary>
-    public abstract class InstrumentCore : IInstrumentCore, IPosition, IEventSourceInformation, IEventSourceInformationDynamic
+    public abstract class InstrumentCore : IInstrumentCore, IPosition, IEventSourceInformation, IEventSourceInformationDynamic, INotifyPropertyChanged
     {
         private static readonly IInstrumentList NoChilds = new InstrumentList();
         private string name = string.Empty;
@@ -54,6 +55,11 @@ namespace torneTec.Visualization
         /// Raised after the name changed.
         /// </summary>
         public event EventHandler NameChanged;
+
+        /// <summary>
+        /// Raised after the position changed (the property grid shows the new one).
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// Gets the child instruments (empty for a plain instrument).
@@ -126,6 +132,7 @@ namespace torneTec.Visualization
                 if (value != position)
                 {
                     position = value;
+                    OnPropertyChanged(nameof(Position));
                     Container?.OnModified();
                 }
             }
@@ -269,6 +276,14 @@ namespace torneTec.Visualization
         }
 
         /// <summary>
+        /// Raises <see cref="PropertyChanged"/> for the given property.
+        /// </summary>
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
         /// Sets the name without notifications.
         /// </summary>
         internal void SetNameSilently(string value)
@@ -335,7 +350,7 @@ namespace torneTec.Visualization
     /// <summary>
     /// A group of instruments; its position is the union of its children's positions.
     /// </summary>
-    public class GroupInstrumentCore : InstrumentCore, IGroupInstrumentCore
+    public class GroupInstrumentCore : InstrumentCore, IGroupInstrumentCore, IInternalInstrumentServices
     {
         /// <summary>
         /// The type name of groups.
@@ -391,10 +406,22 @@ namespace torneTec.Visualization
                         Math.Max(1, (int)Math.Round(r.Width * scaleX)),
                         Math.Max(1, (int)Math.Round(r.Height * scaleY)));
                 }
+                OnPropertyChanged(nameof(Position));
             }
         }
 
         internal InstrumentList Children { get; } = new InstrumentList();
+
+        /// <summary>
+        /// Removes the connections of the children whose variable is missing.
+        /// </summary>
+        public void RemoveInvalidConnections()
+        {
+            foreach (IInternalInstrumentServices child in Children.Items.OfType<IInternalInstrumentServices>())
+            {
+                child.RemoveInvalidConnections();
+            }
+        }
 
         /// <summary>
         /// Dissolves the group: its children take its place in the parent list.

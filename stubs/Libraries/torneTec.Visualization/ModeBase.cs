@@ -246,10 +246,13 @@ namespace torneTec.Visualization
         }
 
         /// <summary>
-        /// Selects the variables of the instruments in the variable browser (a host feature; nothing to do here).
+        /// Selects the variables the instruments are connected to in the host's variable browser
+        /// (<see cref="IVariableBrowser"/>).
         /// </summary>
         public void SelectInVarBrowser(List<InstrumentCore> instruments)
         {
+            IEnumerable<IVaVariableInfo> variables = instruments.OfType<IConnectableInstrument>().SelectMany(instrument => instrument.ConnectionObject.ConnectedVariables);
+            ServiceProvider.Instance.GetService<IVariableBrowser>()?.SelectVariables(variables.Where(variable => variable != null).ToList());
         }
 
         void IDropTarget.OnDragDrop(DragEventArgs e)

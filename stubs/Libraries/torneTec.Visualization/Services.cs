@@ -1,11 +1,12 @@
 // Stand-in for torneTec.Visualization (the instrument library): small services and helpers of the library: the
 // clipboard formats, the instrumentation options, the "assign properties" and "highlight missing connections"
-// switches, the connection modification notifier, snapping, the context menu of a container, the binder for
-// stored library types and the instrument factory.
+// switches, the host's variable browser, the connection modification notifier, snapping, the context menu of a
+// container, the binder for stored library types and the instrument factory.
 using System.Drawing;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using torneTec.Common;
+using torneTec.Common.VariableAccessLib;
 
 namespace torneTec.Visualization
 {
@@ -82,6 +83,15 @@ namespace torneTec.Visualization
 
         /// <summary>Gets or sets the instrument whose properties are applied.</summary>
         object Source { get; set; }
+    }
+
+    /// <summary>
+    /// The host's variable browser (registered by the frame): the library selects the variables of instruments in it.
+    /// </summary>
+    public interface IVariableBrowser
+    {
+        /// <summary>Selects the given variables (and only them).</summary>
+        void SelectVariables(IEnumerable<IVaVariableInfo> variables);
     }
 
     /// <summary>
