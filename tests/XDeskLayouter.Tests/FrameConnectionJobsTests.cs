@@ -36,6 +36,33 @@ namespace torneTec.Visualization.Layouter.Tests
         }
 
         [Fact]
+        public void SelectedInstrumentSelectsItsVariableInVariableBrowserOnlyWhenAutoSelectIsOn()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                InstrumentCore instrument = FrameFixture.AddInstrument(layout);
+                frame.Connect(instrument, Speed);
+                TreeNode speed = frame.Host.MainWindow.VariableBrowser.Nodes.Find(Speed, true).Single();
+                SelectionList selection = (SelectionList)layout.InstrumentContainerInternal.Selection;
+                selection.DeselectAll();
+                selection.Add(instrument);
+                Assert.NotEqual(System.Drawing.SystemColors.Highlight, speed.BackColor);
+                Assert.True(frame.Host.ExecuteCommand("Layouter.AutoSelectVariablesInVariableBrowser"));
+                try
+                {
+                    selection.DeselectAll();
+                    selection.Add(instrument);
+                    Assert.Equal(System.Drawing.SystemColors.Highlight, speed.BackColor);
+                }
+                finally
+                {
+                    frame.Host.ExecuteCommand("Layouter.AutoSelectVariablesInVariableBrowser");
+                }
+            });
+        }
+
+        [Fact]
         public void ImportConnectionsRestoresExportedConnection()
         {
             frame.Run(() =>
