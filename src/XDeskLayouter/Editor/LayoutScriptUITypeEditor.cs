@@ -34,7 +34,7 @@ namespace torneTec.Visualization.Layouter
                 lay.LayoutScript?.ShowEditor();
             }
 
-            return null;
+            return lay?.LayoutScript ?? value;
         }
         
         /// <summary>

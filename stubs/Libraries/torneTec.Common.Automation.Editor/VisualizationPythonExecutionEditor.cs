@@ -1,5 +1,5 @@
 // Stand-in for torneTec.Common.Automation.Editor (the XDesk frame's Python script editor): a plain text editor
-// dialog for a script's code.
+// dialog for a script's code, which OK runs in the owner's context to check it.
 using System.Drawing;
 using System.Windows.Forms;
 using torneTec.Common.PythonInterpreter;
@@ -48,6 +48,15 @@ namespace torneTec.Common.Automation.Editor
                 form.Controls.AddRange(new Control[] { textBox, okButton, cancelButton });
                 form.AcceptButton = okButton;
                 form.CancelButton = cancelButton;
+                form.FormClosing += (sender, e) =>
+                {
+                    // OK keeps the dialog open while the code does not run in the owner's context
+                    if (form.DialogResult == DialogResult.OK && !context.ExecuteCode(textBox.Text, out string errorText))
+                    {
+                        MessageBox.Show(form, errorText, form.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        e.Cancel = true;
+                    }
+                };
 
                 if (form.ShowDialog() == DialogResult.OK)
                 {
