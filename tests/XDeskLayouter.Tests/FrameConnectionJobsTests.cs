@@ -44,15 +44,12 @@ namespace torneTec.Visualization.Layouter.Tests
                 InstrumentCore instrument = FrameFixture.AddInstrument(layout);
                 frame.Connect(instrument, Speed);
                 TreeNode speed = frame.Host.MainWindow.VariableBrowser.Nodes.Find(Speed, true).Single();
-                SelectionList selection = (SelectionList)layout.InstrumentContainerInternal.Selection;
-                selection.DeselectAll();
-                selection.Add(instrument);
+                FrameFixture.Select(layout, instrument);
                 Assert.NotEqual(System.Drawing.SystemColors.Highlight, speed.BackColor);
                 Assert.True(frame.Host.ExecuteCommand("Layouter.AutoSelectVariablesInVariableBrowser"));
                 try
                 {
-                    selection.DeselectAll();
-                    selection.Add(instrument);
+                    FrameFixture.Select(layout, instrument);
                     Assert.Equal(System.Drawing.SystemColors.Highlight, speed.BackColor);
                 }
                 finally

@@ -105,6 +105,17 @@ namespace torneTec.Visualization.Layouter.Tests
             return Opened("Layouter.OpenLayout", file);
         }
 
+        /// <summary>Makes <paramref name="instruments"/> the layout's selection.</summary>
+        public static void Select(LayoutDocument layout, params InstrumentCore[] instruments)
+        {
+            SelectionList selection = (SelectionList)layout.InstrumentContainerInternal.Selection;
+            selection.DeselectAll();
+            foreach (InstrumentCore instrument in instruments)
+            {
+                selection.Add(instrument);
+            }
+        }
+
         /// <summary>Creates an instrument in the layout.</summary>
         public static InstrumentCore AddInstrument(LayoutDocument layout, string type = "Display", int x = 20)
         {

@@ -31,7 +31,7 @@ namespace torneTec.Visualization.Layouter.Tests
                 LayoutDocument layout = frame.CreateLayout();
                 InstrumentCore first = FrameFixture.AddInstrument(layout, "Display", 150);
                 InstrumentCore second = FrameFixture.AddInstrument(layout, "Gauge", 300);
-                Select(layout, first, second);
+                FrameFixture.Select(layout, first, second);
                 Assert.True(frame.Host.ExecuteCommand("Layouter.Instruments.AlignLeft"));
                 Assert.Equal(150, second.Position.X);
                 Assert.True(frame.Host.ExecuteCommand("Visualization.UipBase.Undo"));
@@ -47,7 +47,7 @@ namespace torneTec.Visualization.Layouter.Tests
                 LayoutDocument layout = frame.CreateLayout();
                 InstrumentCore first = FrameFixture.AddInstrument(layout, "Display", 20);
                 InstrumentCore second = FrameFixture.AddInstrument(layout, "Gauge", 200);
-                Select(layout, first, second);
+                FrameFixture.Select(layout, first, second);
                 Assert.True(frame.Host.ExecuteCommand("Layouter.GroupInstruments"));
                 InstrumentCore group = Assert.Single(layout.InstrumentContainerInternal.ToplevelInstruments.Cast<InstrumentCore>());
                 Assert.Equal(new[] { first, second }, group.Childs.Cast<InstrumentCore>());
@@ -60,7 +60,7 @@ namespace torneTec.Visualization.Layouter.Tests
             frame.Run(() =>
             {
                 LayoutDocument layout = frame.CreateLayout();
-                Select(layout, FrameFixture.AddInstrument(layout, "Plotter"));
+                FrameFixture.Select(layout, FrameFixture.AddInstrument(layout, "Plotter"));
                 Assert.True(frame.Host.ExecuteCommand("Layouter.SelectionDelete"));
                 Assert.Empty(layout.InstrumentContainerInternal.ToplevelInstruments);
                 Assert.True(frame.Host.ExecuteCommand("Visualization.UipBase.Undo"));
@@ -83,16 +83,6 @@ namespace torneTec.Visualization.Layouter.Tests
                 Mouse(layout, "OnMouseUp", 70, 37);
                 Assert.Equal(new Rectangle(60, 30, 100, 50), instrument.Position);
             });
-        }
-
-        private static void Select(LayoutDocument layout, params InstrumentCore[] instruments)
-        {
-            SelectionList selection = (SelectionList)layout.InstrumentContainerInternal.Selection;
-            selection.DeselectAll();
-            foreach (InstrumentCore instrument in instruments)
-            {
-                selection.Add(instrument);
-            }
         }
 
         private static void Mouse(LayoutDocument layout, string handler, int x, int y)
