@@ -1,3 +1,6 @@
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+
 namespace torneTec.Visualization.Layouter.Tests
 {
     /// <summary>
@@ -41,6 +44,54 @@ namespace torneTec.Visualization.Layouter.Tests
             reopened.Close();
         }
 
+        /// <summary>
+        /// A connection file holding a type that does not belong in it is not read: no object of that type is made.
+        /// </summary>
+        [Fact]
+        public void OpenMakesNoObjectOfATypeThatDoesNotBelongInTheFile()
+        {
+            string file = Path.Combine(folder, "Experiment", "Experiment1" + Configuration.Instance.ConnectionFileExtension);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            using (FileStream stream = File.Create(file))
+            {
+                new BinaryFormatter().Serialize(stream, new List<object> { new Marker() });
+            }
+
+            Marker.Made = false;
+            Open(file).Close();
+            Assert.False(Marker.Made);
+        }
+
+        /// <summary>
+        /// A connection file that is locked by someone else is reported on save and on open, instead of being opened
+        /// empty; its connections are there again when it is free.
+        /// </summary>
+        [Fact]
+        public void LockedFileIsReportedOnSaveAndOpenAndKeepsItsConnections()
+        {
+            string file = Path.Combine(folder, "Experiment", "Experiment1" + Configuration.Instance.ConnectionFileExtension);
+            ConnectionFile connections = Open(file);
+            Write(connections, "Layout1", 1, 2);
+            connections.SaveToDisk();
+            using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.ThrowsAny<IOException>(() => connections.SaveToDisk());
+                Assert.ThrowsAny<IOException>(() => Open(file));
+            }
+
+            connections.Close();
+            ConnectionFile reopened = Open(file);
+            Assert.Equal(new byte[] { 1, 2 }, Read(reopened, "Layout1"));
+            reopened.Close();
+        }
+
+        private static ConnectionFile Open(string file)
+        {
+            var connections = new ConnectionFile(file, ItemLocation.ProjectFolder);
+            connections.Open(!File.Exists(file), ItemLocation.ProjectFolder);
+            return connections;
+        }
+
         private static void Write(ConnectionFile connections, string layout, params byte[] content)
         {
             connections.GetConnectionStreamWrite(layout).Stream.Write(content, 0, content.Length);
@@ -53,6 +104,28 @@ namespace torneTec.Visualization.Layouter.Tests
             var copy = new MemoryStream();
             stream.Stream.CopyTo(copy);
             return copy.ToArray();
+        }
+
+        /// <summary>
+        /// A serializable type of the tests that notes when an object of it is made from a stream.
+        /// </summary>
+        [Serializable]
+        public sealed class Marker : ISerializable
+        {
+            public Marker()
+            {
+            }
+
+            private Marker(SerializationInfo info, StreamingContext context)
+            {
+                Made = true;
+            }
+
+            public static bool Made { get; set; }
+
+            public void GetObjectData(SerializationInfo info, StreamingContext context)
+            {
+            }
         }
     }
 }

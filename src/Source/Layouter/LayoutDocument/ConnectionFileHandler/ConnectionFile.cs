@@ -98,14 +98,17 @@ namespace torneTec.Visualization.Layouter
                             {
                                 try
                                 {
-                                    FileStream fs = new FileStream(System.IO.Path.Combine(Path, FileName), FileMode.Open, FileAccess.Read);
-                                    fs.CopyTo(stream);
-                                    fs.Close();
+                                    using (FileStream fs = new FileStream(System.IO.Path.Combine(Path, FileName), FileMode.Open, FileAccess.Read))
+                                    {
+                                        fs.CopyTo(stream);
+                                    }
                                     stream.Position = 0;
                                     isOpen = true;
                                 }
                                 catch (Exception e)
                                 {
+                                    stream = null;
+                                    ExceptionDispatchInfo.Capture(e).Throw();
                                 }
                             } else if (!LayouterExperimentAccess.Instance.IsLoading)
                             {
@@ -145,7 +148,7 @@ namespace torneTec.Visualization.Layouter
                     try
                     {
                         BinaryFormatter formatter = new BinaryFormatter();
-                        formatter.Binder = new InstrumentDeserializationBinder();
+                        formatter.Binder = new ConnectionFileBinder();
                         connectionStreams = (List<ConnectionStream>)formatter.Deserialize(stream);
                     }
                     catch (Exception e)
@@ -203,6 +206,7 @@ namespace torneTec.Visualization.Layouter
                 }
                 catch (Exception e)
                 {
+                    ExceptionDispatchInfo.Capture(e).Throw();
                 }
                 finally
                 {
@@ -294,7 +298,7 @@ namespace torneTec.Visualization.Layouter
             ConnectionStream oldCS = GetConnectionStream(key);
             if (oldCS.Stream.Length < cs.Stream.Length)
             {
-                RemoveConnectionStream(key);
+                connectionStreams.Remove(oldCS);
                 ConnectionStream newCS = new ConnectionStream(key);
                 Add(newCS);
                 cs.Stream.Position = 0;
