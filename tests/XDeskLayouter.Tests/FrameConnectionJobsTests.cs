@@ -95,6 +95,31 @@ namespace torneTec.Visualization.Layouter.Tests
         }
 
         [Fact]
+        public void ReplaceVariablesInOpenAndExperimentLayoutsReportsSuccess()
+        {
+            frame.Run(() =>
+            {
+                foreach (LayoutDocument other in frame.Layouts.ToList())
+                {
+                    other.Close(false);
+                }
+
+                LayoutDocument layout = frame.CreateLayout();
+                InstrumentCore instrument = FrameFixture.AddInstrument(layout);
+                LayoutDocumentManager documents = (LayoutDocumentManager)((IXDeskLayouter)frame.Host.Component).DocumentManager;
+                using (new AutomationFlag(true))
+                {
+                    frame.Connect(instrument, Speed);
+                    Assert.True(new ConnectionConverter().ConvertVariablesOpenLayouts(documents));
+                    frame.Connect(instrument, Speed);
+                    Assert.True(new ConnectionConverter().ConvertVariablesExperiment(documents, new[] { layout.FileName }));
+                }
+
+                Assert.Equal("mapping:" + Speed, FrameFixture.Connections(instrument));
+            });
+        }
+
+        [Fact]
         public void SwitchDataSourceFromTabMenuSwitchesInstruments()
         {
             frame.Run(() =>

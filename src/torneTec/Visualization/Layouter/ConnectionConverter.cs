@@ -226,7 +226,7 @@ namespace torneTec.Visualization.Layouter
                 this.ReportConversionFinished(conversions, warningText.ToString());
             }
 
-            return false;
+            return conversions == 0;
         }
 
         public bool ConvertVariablesExperiment(LayoutDocumentManager documentManager, IEnumerable<string> layoutPaths)
@@ -283,7 +283,7 @@ namespace torneTec.Visualization.Layouter
                 this.ReportConversionFinished(conversions, warningText.ToString());
             }
 
-            return false;
+            return conversions == 0;
         }
 
         private IProgressWindow ShowProgressBar(LayoutDocumentManager documentManager, ConversionType conversionType)
@@ -354,9 +354,9 @@ namespace torneTec.Visualization.Layouter
 
         private int ConvertMappingsToVariables(ILayoutDocument layoutDocument)
         {
+            this.failedConversionCounter = 0;
             if (layoutDocument.InstrumentContainer is InstrumentManager instrumentContainer && instrumentContainer.ToplevelInstruments != null)
             {
-                this.failedConversionCounter = 0;
                 foreach (InstrumentCore instrument in instrumentContainer.ToplevelInstruments)
                 {
                     if (instrument.GetType() == typeof(GroupInstrumentCore))
@@ -389,9 +389,9 @@ namespace torneTec.Visualization.Layouter
 
         private int ConvertVariablesToMappings(ILayoutDocument layoutDocument)
         {
+            this.failedConversionCounter = 0;
             if (layoutDocument.InstrumentContainer is InstrumentManager instrumentContainer && instrumentContainer.ToplevelInstruments != null)
             {
-                this.failedConversionCounter = 0;
                 foreach (InstrumentCore instrument in instrumentContainer.ToplevelInstruments)
                 {
                     if (instrument.GetType() == typeof(GroupInstrumentCore))
