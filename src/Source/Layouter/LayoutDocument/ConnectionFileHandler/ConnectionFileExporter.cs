@@ -14,7 +14,7 @@ namespace torneTec.Visualization.Layouter
     {
 
         private XmlTextWriter writer;
-        private readonly bool writeUnconnectedInstruments = true;
+        private readonly bool writeUnconnectedInstruments = false;
 
         public ConnectionFileExporter()
         {
@@ -56,6 +56,7 @@ namespace torneTec.Visualization.Layouter
                     {
                         AddInstruments(instrumentManager.ToplevelInstruments, null);
                     }
+                    result = true;
                 }
                 catch (Exception e)
                 {

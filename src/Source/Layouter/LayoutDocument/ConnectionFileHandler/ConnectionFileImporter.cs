@@ -64,6 +64,7 @@ namespace torneTec.Visualization.Layouter
                         ReadFile(file);
                     }
                 }
+                dlg.Dispose();
             }
 
 
@@ -181,6 +182,7 @@ namespace torneTec.Visualization.Layouter
             }
             catch (Exception e)
             {
+                MessageHandlerAccess.Instance.SubmitMessage(new ErrorException(e.Message));
             }
         }
 
@@ -232,7 +234,7 @@ namespace torneTec.Visualization.Layouter
                         {
                             ErrorLayoutIsOpenOrExist(layoutName);
                         }      
-                        reader.Read();
+                        reader.MoveToElement();
                     }
                     else if(instrumentManager != null)
                     {
@@ -263,6 +265,8 @@ namespace torneTec.Visualization.Layouter
                                 if (instBlock.Name.Equals(ConnectionFileStrings.ConnectionString))
                                 {
                                     connectionsRead++;
+                                    identifier = null;
+                                    keyString = string.Empty;
                                     instBlock.MoveToAttribute(ConnectionFileStrings.ConnectionIdentifier);
                                     if (instBlock.Name.Equals(ConnectionFileStrings.ConnectionIdentifier))
                                     {
@@ -380,6 +384,7 @@ namespace torneTec.Visualization.Layouter
             }
             catch (Exception e)
             {
+                throw;
             }
             finally
             {
