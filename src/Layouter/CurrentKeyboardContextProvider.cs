@@ -23,7 +23,7 @@ namespace torneTec.Visualization.Layouter
                     context = provideLocalKeyboardContext.Context;
 
                 this.ConnectKeyboardContext(this.baseKeyboardContext.Context, context);
-                keyboardContext = context;
+                keyboardContext = context ?? keyboardContext;
             }
             else if (sender is IInstrumentCore && this.clientComponentCollection != null)
             {
@@ -33,14 +33,14 @@ namespace torneTec.Visualization.Layouter
                     keyboardContext = provideLocalKeyboardContext.Context;
                     var baseContext = keyboardContext;
                     var startContext = keyboardContext;
-                    while (baseContext != null)
+                    while (baseContext != null && baseContext != this.baseKeyboardContext.Context)
                     {
                         baseContext.GetParent(out baseContext);
                         if (baseContext != null)
                             startContext = baseContext;
                     }
 
-                    if (startContext != null)
+                    if (startContext != null && startContext != this.baseKeyboardContext.Context)
                         startContext.SetParent(this.baseKeyboardContext.Context);
                 }
             }
@@ -52,13 +52,13 @@ namespace torneTec.Visualization.Layouter
         {
             IKeyboardContext context = child;
             IKeyboardContext current = child;
-            while (current != null)
+            while (current != null && current != parent)
             {
                 current.GetParent(out current);
                 if (current != null)
                     context = current;
             }
-            if (context != null)
+            if (context != null && context != parent)
                 context.SetParent(parent);
         }
     }

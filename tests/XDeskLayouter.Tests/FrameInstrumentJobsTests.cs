@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
+using IKeyboardContext = torneTec.Common.Keyboard.IKeyboardContext;
 
 namespace torneTec.Visualization.Layouter.Tests
 {
@@ -83,6 +84,37 @@ namespace torneTec.Visualization.Layouter.Tests
                 Mouse(layout, "OnMouseUp", 70, 37);
                 Assert.Equal(new Rectangle(60, 30, 100, 50), instrument.Position);
             });
+        }
+
+        [Fact]
+        public void KeyboardContextOfInstrumentAndModeStaysOneChainWhenAskedAgain()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                InstrumentCore instrument = FrameFixture.AddInstrument(layout);
+                LayouterKeyboardContext layouterContext = new LayouterKeyboardContext();
+                layouterContext.Context.SetParent(new torneTec.Common.KeyboardContextImpl("Frame"));
+                CurrentKeyboardContextProvider provider = new CurrentKeyboardContextProvider(layout.ClientComponents, layouterContext);
+                IUserInputProcessor mode = layout.ClientComponents.Component<IUserInputProcessor>();
+                foreach (object sender in new object[] { instrument, instrument, mode, mode })
+                {
+                    Assert.Equal("Visualization.UipBase/LayouterBase/Frame", Chain(provider.GetContext(sender)));
+                }
+            });
+        }
+
+        private static string Chain(IKeyboardContext context)
+        {
+            List<string> ids = new List<string>();
+            for (int i = 0; context != null && i < 10; i++)
+            {
+                context.GetContextID(out string id);
+                ids.Add(id);
+                context.GetParent(out context);
+            }
+
+            return string.Join("/", ids);
         }
 
         private static void Mouse(LayoutDocument layout, string handler, int x, int y)
