@@ -210,6 +210,7 @@ namespace torneTec.Visualization.Layouter
                 LayouterExperimentAccess.Instance.UnregisterEvents(this);
                 connectionPoint.Unadvise(cookie);
                 connectionPoint = null;
+                cookie = 0;
             }
         }
 

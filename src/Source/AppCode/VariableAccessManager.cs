@@ -134,6 +134,7 @@ namespace torneTec.Visualization.Layouter
             if (connectionPoint != null && cookie != 0)
             {
                 connectionPoint.Unadvise(cookie);
+                cookie = 0;
             }
         }
         #endregion
