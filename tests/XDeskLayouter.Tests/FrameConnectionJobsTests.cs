@@ -154,6 +154,26 @@ namespace torneTec.Visualization.Layouter.Tests
         }
 
         [Fact]
+        public void PlatformOfTwoLayoutsStaysUnassignedWhenOnlyTheFirstLayoutNoLongerMissesIt()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument first = frame.CreateLayout();
+                frame.Connect(FrameFixture.AddInstrument(first), "LostPlatform://Model Root/Signals/Torque");
+                first = frame.Reopen(first);
+                LayoutDocument second = frame.CreateLayout();
+                frame.Connect(FrameFixture.AddInstrument(second), "LostPlatform://Model Root/Signals/Speed");
+                frame.Reopen(second);
+                FieldInfo platformInfo = typeof(PlatformMapping).GetField("platformInfo", BindingFlags.Instance | BindingFlags.NonPublic);
+                IVaVariableAccessor accessor = ((PlatformItemInfo)platformInfo.GetValue(PlatformMapping.Instance)).LayoutToMissingPlatforms[first.Title]["LostPlatform"].VariableAccessors.Single();
+                ((IVaVariableAccessorModification)accessor).SwitchDevice("Platform1");
+                Assert.False(PlatformMapping.Instance.UnassignedPlatformsForLayout(first));
+                FieldInfo missingDevices = typeof(PlatformMapping).GetField("missingDevices", BindingFlags.Instance | BindingFlags.NonPublic);
+                Assert.Contains("LostPlatform", ((Dictionary<string, PlatformItem>)missingDevices.GetValue(PlatformMapping.Instance)).Keys);
+            });
+        }
+
+        [Fact]
         public void DeleteInvalidConnectionsRemovesThoseOfGroupedInstruments()
         {
             frame.Run(() =>

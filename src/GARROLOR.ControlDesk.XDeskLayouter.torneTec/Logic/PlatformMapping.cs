@@ -179,6 +179,7 @@ namespace torneTec.Visualization.Layouter
             if (connectionPoint is not null && cookie != 0)
             {
                 connectionPoint.Unadvise(cookie);
+                cookie = 0;
             }
         }
 
@@ -217,11 +218,13 @@ namespace torneTec.Visualization.Layouter
                 {
                     var missingItem = new PlatformItem(displayName, guid);
 
-                    // item is pointers to one object, add or update list
+                    // the global list has an item of its own, which tracks the accessors of all layouts
                     if (missingDevices != null && !missingDevices.ContainsKey(guid))
                     {
-                        missingDevices.Add(guid, missingItem);
+                        missingDevices.Add(guid, new PlatformItem(displayName, guid));
                     }
+
+                    missingDevices?[guid].AddVariableAccessor(conflictAccessor);
 
                     if (platformInfo.LayoutToMissingPlatforms.TryGetValue(currentLayoutString, out Dictionary<string, PlatformItem> l2mPlatf))
                     {
@@ -257,7 +260,7 @@ namespace torneTec.Visualization.Layouter
         {
             if (platformNameProvider is not null)
             {
-                PlatformMappingDialog dlg = new PlatformMappingDialog(layouts, platformInfo, platformNameProvider, deviceNameReplacement);
+                using PlatformMappingDialog dlg = new PlatformMappingDialog(layouts, platformInfo, platformNameProvider, deviceNameReplacement);
                 dlg.ApplyResolvePlatform += PlatformMapping_ApplyResolvePlatform;
                 dlg.ShowDialog();
             }
