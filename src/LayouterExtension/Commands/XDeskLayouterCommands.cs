@@ -373,7 +373,7 @@ namespace torneTec.Visualization.Layouter
                 else
                 {
                     // Ask for the path to store the connection file
-                    var fileDialog = new SaveFileDialog
+                    using var fileDialog = new SaveFileDialog
                                          {
                                              Title = Resources.CAPTION_ExportConnections_Dialog,
                                              AutoUpgradeEnabled = true,
@@ -401,12 +401,14 @@ namespace torneTec.Visualization.Layouter
 
                         fileExporter.Initialize(filePath);
 
+                        var failed = false;
                         foreach (var layoutDocument in this.documentManager.OpenLayoutDocuments)
                         {
                             var d = layoutDocument as LayoutDocument;
                             if (d != null)
                             {
-                                check = fileExporter.Export(d);
+                                failed |= !fileExporter.Export(d);
+                                check = !failed;
                             }
                         }
 
@@ -419,6 +421,7 @@ namespace torneTec.Visualization.Layouter
 
                         if (torneTec.Visualization.AutomationFlag.IsAutomated)
                         {
+                            fileExporter.Dispose();
                             throw;
                         }
                     }
@@ -2106,7 +2109,7 @@ namespace torneTec.Visualization.Layouter
                 if (!AutomationFlag.IsAutomated)
                 {
                     // show OpenFileDialog
-                    var fileDialog = new OpenFileDialog
+                    using var fileDialog = new OpenFileDialog
                                          {
                                              Title = linked ? "Import Linked Layout" : "Import Layouts",
                                              Filter =

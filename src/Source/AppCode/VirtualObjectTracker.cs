@@ -118,7 +118,7 @@ namespace torneTec.Visualization.Layouter
                 if (keyObjectBindings.TryGetValue(oldKey, out VirtualObject virtObject))
                 {
                     keyObjectBindings.Remove(oldKey);
-                    keyObjectBindings.Add(newKey, virtObject);
+                    virtObject.Bindings.ForEach(binding => Bind(newKey, binding));
                 }
             }
         }
