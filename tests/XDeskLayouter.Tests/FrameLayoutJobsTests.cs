@@ -166,6 +166,42 @@ namespace torneTec.Visualization.Layouter.Tests
             });
         }
 
+        [Fact]
+        public void RenameLayoutAfterItsNavigatorItemIsDisposed()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                LayoutNavigatorLayoutItem item = new LayoutNavigatorLayoutItem();
+                item.Initialize(layout);
+                Assert.Same(layout, item.LayoutDocument);
+                item.Dispose();
+                string newName = "Renamed" + layout.Title;
+                using (new AutomationFlag(true))
+                {
+                    frame.Host.ExecuteCommand("Layouter.RenameLayout", layout.Title, newName);
+                }
+
+                Assert.Equal(newName, layout.Title);
+            });
+        }
+
+        [Fact]
+        public void LayoutNavigatorFindsLayoutInGroupFollowedByAnotherGroup()
+        {
+            frame.Run(() =>
+            {
+                LayoutNavigatorLayoutItem layout = new LayoutNavigatorLayoutItem();
+                layout.Initialize(frame.StorageFolder, "Grouped.lay");
+                LayoutNavigatorGroupItem group = new LayoutNavigatorGroupItem("1");
+                ((LayoutNavigatorItems)group.Children).Add(layout);
+                LayoutNavigatorItems items = new LayoutNavigatorItems();
+                items.Add(group);
+                items.Add(new LayoutNavigatorGroupItem("2"));
+                Assert.Same(layout, items.Find("Grouped"));
+            });
+        }
+
         private string Export(LayoutDocument layout, string name)
         {
             string file = Path.Combine(Path.GetDirectoryName(frame.StorageFolder), name + Guid.NewGuid().ToString("N").Substring(0, 6) + ".lay");

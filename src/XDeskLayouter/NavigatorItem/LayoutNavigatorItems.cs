@@ -111,6 +111,10 @@ namespace torneTec.Visualization.Layouter
                     if (iss != null)
                     {
                         foundItem = iss.Find(itemName);
+                        if (foundItem != null)
+                        {
+                            break;
+                        }
                     }
                 }
             }

@@ -440,7 +440,7 @@ namespace torneTec.Visualization.Layouter
                 this.naviTextElement = null;
             }
 
-            this.layoutDocument = null;
+            this.LayoutDocument_Closed(this.layoutDocument);
         }
 
         private void LayoutDocument_Closed(ILayoutDocument lay)
