@@ -40,9 +40,10 @@ namespace torneTec.Visualization.Layouter
                 if (this.navItem != null)
                 {
                     this.Unadvise();
-                    this.navItem = value;
-                    this.Advise();
                 }
+
+                this.navItem = value;
+                this.Advise();
             }
         }
 

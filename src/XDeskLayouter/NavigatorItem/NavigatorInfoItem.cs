@@ -432,7 +432,7 @@ namespace torneTec.Visualization.Layouter
         void INavigatorInfoCallback.Select()
         {
             this.Selected = true;
-            this.NavigatorCallback.Select();
+            this.NavigatorCallback?.Select();
         }
 
         internal virtual void Initialize(string path, string newTitle)

@@ -119,7 +119,7 @@ namespace torneTec.Visualization.Layouter
     {
       get
       {
-        return this.toplevelNavigator.InstrumentNavigator;
+        return this.toplevelNavigator?.InstrumentNavigator;
       }
     }
 
@@ -136,7 +136,7 @@ namespace torneTec.Visualization.Layouter
     {
       get
       {
-        return this.toplevelNavigator.LayoutNavigator;
+        return this.toplevelNavigator?.LayoutNavigator;
       }
     }
 
@@ -413,7 +413,7 @@ namespace torneTec.Visualization.Layouter
     {
       if (Configuration.Instance.LayoutNavigatorSupported)
       {
-        this.toplevelNavigator.LayoutNavigator.TreeView.OnCollectionChanged();
+        this.toplevelNavigator?.LayoutNavigator.TreeView.OnCollectionChanged();
       }
     }
 

@@ -683,7 +683,7 @@ namespace torneTec.Visualization.Layouter
                 LayoutDocument doc = VirtualObjectTracker.Instance.GetBinding<LayoutDocument>(name);
                 if (doc != null)
                 {
-                    ConnectionFileProvider.Instance.GetConnectionFile(LayouterExperimentAccess.Instance.ActiveExperiment).RemoveConnectionStream(Path.GetFileNameWithoutExtension(doc.Title));
+                    ConnectionFileProvider.Instance.GetConnectionFile(LayouterExperimentAccess.Instance.ActiveExperiment)?.RemoveConnectionStream(Path.GetFileNameWithoutExtension(doc.Title));
                     ((LayoutAutomationInfoProvider)doc.LayoutAutomationInfo)?.RemoveEventSource();
                     LayoutUniqueIDAgent.Instance.Unregister(doc);
                     doc.Close(false);
@@ -990,7 +990,7 @@ namespace torneTec.Visualization.Layouter
                                             }
                                             else
                                             {
-                                                this.FileToWindowPlacement.Add(Path.GetFileNameWithoutExtension(fileInfo[0]), dataName);
+                                                this.FileToWindowPlacement[Path.GetFileNameWithoutExtension(fileInfo[0])] = dataName;
                                             }
                                         }
                                     }
