@@ -1488,7 +1488,7 @@ namespace torneTec.Visualization.Layouter
             error = string.Empty;
             try
             {
-                File.Open(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.Read).Close();
+                File.Open(fileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read).Close();
             }
             catch (Exception ex)
             {
@@ -1512,8 +1512,9 @@ namespace torneTec.Visualization.Layouter
                             eventHelper.CreateEventHandlerEx(child, info.Name, info.ParameterNames, info.Body, info.Enabled, info.Context, version < 2 ? "2.7" : "3.6");
                             return;
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            MessageHandlerAccess.Instance.SubmitMessage(new ErrorException(ex.Message));
                             return;
                         }
                     }
@@ -1525,10 +1526,11 @@ namespace torneTec.Visualization.Layouter
         private string CreateUniqueInstrumentName(IInstrumentList instrumentList, InstrumentCore baseInstrument, string baseName)
         {
             int counter = 0;
+            int suffix = 0;
             string uniqueName = baseName;
             foreach (InstrumentCore instrument in instrumentList)
             {
-                if (instrument != baseInstrument && string.Equals(instrument.Name, baseName))
+                if (instrument != baseInstrument && instrument.Name.StartsWith(baseName))
                 {
                     string name = instrument.Name;
                     if (name == baseName)
@@ -1539,10 +1541,10 @@ namespace torneTec.Visualization.Layouter
                     {
                         try
                         {
-                            int number = Convert.ToInt32(name.Substring(name.Length - 1));
-                            if (number > counter + 1)
+                            int number = Convert.ToInt32(name.Substring(baseName.Length + 1));
+                            if (number >= suffix)
                             {
-                                counter = number;
+                                suffix = number + 1;
                             }
                         }
                         catch (Exception)
@@ -1553,7 +1555,7 @@ namespace torneTec.Visualization.Layouter
             }
             if (counter > 0)
             {
-                uniqueName = baseName + "_" + counter;
+                uniqueName = baseName + "_" + Math.Max(counter, suffix);
             }
             return uniqueName;
         }
@@ -1875,7 +1877,7 @@ namespace torneTec.Visualization.Layouter
             bool result = false;
             if (readStream != null)
             {
-                IFormatter formatter = new BinaryFormatter();
+                IFormatter formatter = new BinaryFormatter { Binder = new LayoutFileBinder() };
                 try
                 {
                     int layoutVersion = (int)formatter.Deserialize(readStream);
@@ -1925,7 +1927,7 @@ namespace torneTec.Visualization.Layouter
 
         private bool LoadVersion9(Stream readStream, bool reload)
         {
-            BinaryFormatter formatter = new BinaryFormatter();
+            BinaryFormatter formatter = new BinaryFormatter { Binder = new LayoutFileBinder() };
             if (grid != null)
             {
                 grid.EnabledStateChanged -= Grid_EnabledStateChanged;
@@ -2006,7 +2008,7 @@ namespace torneTec.Visualization.Layouter
 
         private bool LoadVersion8(Stream readStream, bool reload)
         {
-            BinaryFormatter formatter = new BinaryFormatter();
+            BinaryFormatter formatter = new BinaryFormatter { Binder = new LayoutFileBinder() };
             if (grid != null)
             {
                 grid.EnabledStateChanged -= Grid_EnabledStateChanged;
@@ -2113,7 +2115,7 @@ namespace torneTec.Visualization.Layouter
             {
                 EventSourceSerializationVersion sourceVersion = null;
                 long position = stream.Position;
-                BinaryFormatter formatter = new BinaryFormatter();
+                BinaryFormatter formatter = new BinaryFormatter { Binder = new LayoutFileBinder() };
                 try
                 {
                     sourceVersion = (EventSourceSerializationVersion)formatter.Deserialize(stream);
@@ -2156,7 +2158,7 @@ namespace torneTec.Visualization.Layouter
                         RestoreEventSource_NoVersion(eventHelper, child, stream);
                     }
                 }
-                BinaryFormatter formatter = new BinaryFormatter();
+                BinaryFormatter formatter = new BinaryFormatter { Binder = new LayoutFileBinder() };
                 if (stream.Position != stream.Length)
                 {
                     int handlerCount = (int)formatter.Deserialize(stream);
@@ -2466,9 +2468,9 @@ namespace torneTec.Visualization.Layouter
                                             ISwitchDataSourceItem child = dataSource.Children[j];
                                             if (child != null)
                                             {
-                                                CommandInfo commandInfo = new CommandInfo(commandPrefix + j, child.Name, true, false);
+                                                CommandInfo commandInfo = new CommandInfo(commandPrefix + i + "." + j, child.Name, true, false);
                                                 LayouterExperimentAccess.Instance.CreateCommand(commandInfo);
-                                                IMenuButton childButton = childMenu.AddButton(commandPrefix + j);
+                                                IMenuButton childButton = childMenu.AddButton(commandPrefix + i + "." + j);
                                                 childButton.Visible = true;
                                                 childButton.Caption = child.Name;
                                                 childButton.Executed += child.SwitchTo;
@@ -2711,7 +2713,10 @@ namespace torneTec.Visualization.Layouter
                             throw;
                         }
                     }
-                    exporter.Dispose();
+                    finally
+                    {
+                        exporter.Dispose();
+                    }
                 }
             }
             return result;
@@ -3341,6 +3346,28 @@ namespace torneTec.Visualization.Layouter
                 command.CommandParams.Remove(this);
             }
             return result;
+        }
+        #endregion
+        #region LayoutFileBinder
+        /// <summary>
+        /// Restricts the deserialization of the layout and automation-events streams of a layout file to the types
+        /// such a file holds.
+        /// </summary>
+        private sealed class LayoutFileBinder : SerializationBinder
+        {
+            private static readonly Type[] LayoutFileTypes =
+            {
+                typeof(int), typeof(bool), typeof(string), typeof(Color), typeof(Size), typeof(Point),
+                typeof(LayoutGrid), typeof(LayoutScript), typeof(EventSourceSerializationVersion)
+            };
+
+            /// <summary>
+            /// Returns the layout file type named <paramref name="typeName"/>; throws for any other type.
+            /// </summary>
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                return LayoutFileTypes.FirstOrDefault(type => type.FullName == typeName) ?? throw new SerializationException(typeName);
+            }
         }
         #endregion
     }

@@ -1170,12 +1170,13 @@ public sealed class LayoutDocumentManager : ILayoutDocumentManager, ILayoutDocum
     {
         bool succeeded = false;
         LayoutDocumentFactory.Instance.IsLoading = true;
+        LayoutConnectionModificationNotifier? notifier = null;
 
         try
         {
             DocumentOpen?.Invoke(documentName);
 
-            LayoutConnectionModificationNotifier notifier = new(ConnectionModificationType.OpenDocument);
+            notifier = new(ConnectionModificationType.OpenDocument);
             // Get the parameters of the document in the settings file until now
             DocumentWindowSettings settings = LayouterExperimentAccess.Instance.LoadLocalFileSettings(documentName);
 
@@ -1184,6 +1185,7 @@ public sealed class LayoutDocumentManager : ILayoutDocumentManager, ILayoutDocum
 
             LayoutDocument? doc = documentType.OpenDocument(documentName, false, settings) as LayoutDocument;
             notifier.End();
+            notifier = null;
 
             if (doc != null && !OpenLayoutDocuments.Contains(doc))
             {
@@ -1252,6 +1254,7 @@ public sealed class LayoutDocumentManager : ILayoutDocumentManager, ILayoutDocum
                 }
                 catch (Exception)
                 {
+                    succeeded = false;
                     MessageHandlerAccess.Instance.SubmitMessage(new ErrorLayoutLoad(documentName));
                     MessageHandlerAccess.Instance.SubmitMessage(new InfoFileClosing(documentName));
 
@@ -1260,8 +1263,11 @@ public sealed class LayoutDocumentManager : ILayoutDocumentManager, ILayoutDocum
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            notifier?.End();
+            MessageHandlerAccess.Instance.SubmitMessage(new ErrorLayoutLoad(documentName));
+            MessageHandlerAccess.Instance.SubmitMessage(new ErrorException(ex.Message));
         }
         LayoutDocumentFactory.Instance.IsLoading = false;
         return succeeded;

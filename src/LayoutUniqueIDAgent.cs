@@ -308,7 +308,7 @@ namespace torneTec.Visualization.Layouter
         foreach (int id in ids)
         {
           string value = this.uniqueLayoutIDs[id];
-          value = value.Replace(this.invalidFileKey, newKey);
+          value = newKey + value.Substring(this.invalidFileKey.Length);
 
           this.uniqueLayoutIDs[id] = value;
         }

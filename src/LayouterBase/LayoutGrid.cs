@@ -61,14 +61,14 @@ namespace torneTec.Visualization.Layouter
                 // dummy values to avoid first line
                 if (ptOffsetDummy != Point.Empty)
                 {
-                    Matrix m1 = e.Graphics.Transform;
-                    Matrix m2 = new Matrix();
-
-                    m2.Translate(-ptOffsetDummy.X, -ptOffsetDummy.Y, MatrixOrder.Prepend);
-                    e.Graphics.Transform = m2;
-                    ControlPaint.DrawGrid(e.Graphics, new Rectangle(ptPos.X, ptPos.Y, lay.Size.Width, lay.Size.Height), gridSize, lay.BackgroundColor);
-                    e.Graphics.Transform = m1;
-                    m2.Dispose();
+                    using (Matrix m1 = e.Graphics.Transform)
+                    using (Matrix m2 = new Matrix())
+                    {
+                        m2.Translate(-ptOffsetDummy.X, -ptOffsetDummy.Y, MatrixOrder.Prepend);
+                        e.Graphics.Transform = m2;
+                        ControlPaint.DrawGrid(e.Graphics, new Rectangle(ptPos.X, ptPos.Y, lay.Size.Width, lay.Size.Height), gridSize, lay.BackgroundColor);
+                        e.Graphics.Transform = m1;
+                    }
                 }
                 else
                 {

@@ -37,7 +37,7 @@ namespace torneTec.Visualization.Layouter
             {
                 if (!string.IsNullOrWhiteSpace(value) && !XDeskLayouterHelpers.ContainsInvalidCharacters(value))
                 {
-                    string fileName = LayouterExperimentAccess.Instance.GetDocumentPath(Configuration.Instance.DocumentExtension) + Path.DirectorySeparatorChar + value + Configuration.Instance.DocumentExtension;
+                    string fileName = LayouterExperimentAccess.Instance.GetDocumentPath(Configuration.Instance.DocumentExtension) + Path.DirectorySeparatorChar + value.Trim() + Configuration.Instance.DocumentExtension;
                     if (fileName.Length > 259)
                     {
                         MessageHandlerAccess.Instance.SubmitMessage(new ErrorException("Could not rename the layout with the new path '" + fileName + "' because the path would be longer than 259 characters."));

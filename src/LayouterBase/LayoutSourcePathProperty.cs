@@ -73,7 +73,7 @@ namespace torneTec.Visualization.Layouter
 
                 if(Enabled)
                 {
-                    relativeEnabled = RelativeSourcePath || LinkedSourcePath.Split(Path.VolumeSeparatorChar)[0].Equals(layout.FileLocation.Split(Path.VolumeSeparatorChar)[0]);
+                    relativeEnabled = RelativeSourcePath || LinkedSourcePath.Split(Path.VolumeSeparatorChar)[0].Equals(layout.FileLocation.Split(Path.VolumeSeparatorChar)[0], StringComparison.OrdinalIgnoreCase);
                 }
 
                 return relativeEnabled;

@@ -49,7 +49,7 @@ namespace torneTec.Visualization.Layouter
             bool result = false;
             try
             {
-                fileStream = File.OpenWrite(this.FileName);
+                fileStream = File.Create(this.FileName);
                 this.SaveToStream(fileStream);
                 result = true;
             }
@@ -126,6 +126,11 @@ namespace torneTec.Visualization.Layouter
                 }
                 else
                 {
+                    if (this.layoutStreams.Count == 0)
+                    {
+                        this.layoutStreams.Add(new MemoryStream());
+                    }
+
                     this.layoutStreams.Add(new MemoryStream());
                     this.layoutStreams.Add(new MemoryStream());
                     layoutEventsStream = this.layoutStreams[2];
@@ -225,6 +230,7 @@ namespace torneTec.Visualization.Layouter
                 // change the extension
                 string tempLayoutAndDirectory = Path.GetDirectoryName(this.FileName);
                 string tempFileName = Path.GetFileNameWithoutExtension(tempFilename);
+                File.Delete(tempFilename);
                 tempFilename = Path.Combine(tempLayoutAndDirectory, tempFileName);
                 tempFilename = Path.ChangeExtension(tempFilename, Configuration.Instance.DocumentExtension);
 
@@ -316,8 +322,10 @@ namespace torneTec.Visualization.Layouter
                     catch (SerializationException)
                     {
                     }
-
-                    fileStream.Close();
+                    finally
+                    {
+                        fileStream.Close();
+                    }
                 }
                 catch (Exception)
                 {

@@ -70,6 +70,22 @@ namespace torneTec.Visualization.Layouter.Tests
         }
 
         [Fact]
+        public void RenamingInstrumentToSiblingsNameGivesUnusedName()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                InstrumentCore first = FrameFixture.AddInstrument(layout, "Display", 20);
+                InstrumentCore second = FrameFixture.AddInstrument(layout, "Display", 200);
+                InstrumentCore third = FrameFixture.AddInstrument(layout, "Display", 400);
+                first.Name = "Speed";
+                second.Name = "Speed_1";
+                third.Name = "Speed";
+                Assert.Equal(new[] { "Speed", "Speed_1", "Speed_2" }, new[] { first.Name, second.Name, third.Name });
+            });
+        }
+
+        [Fact]
         public void MovingWithTheMouseSnapsToGrid()
         {
             frame.Run(() =>

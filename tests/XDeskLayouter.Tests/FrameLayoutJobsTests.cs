@@ -1,4 +1,6 @@
+using System.Drawing;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using torneTec.Visualization.Navigator;
 using AutomationFlag = torneTec.Common.Automation.AutomationFlag;
@@ -65,6 +67,20 @@ namespace torneTec.Visualization.Layouter.Tests
                 Assert.Equal(newName, layout.Title);
                 Assert.False(File.Exists(oldFile));
                 Assert.True(File.Exists(Path.Combine(frame.StorageFolder, newName + ".lay")));
+            });
+        }
+
+        [Fact]
+        public void RenameLayoutToNameWithSpacesNamesFileAsTitle()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                string newName = "Spaced" + layout.Title;
+                ((LayoutProperties)layout.Properties).Name = " " + newName + " ";
+                Assert.Equal(newName, layout.Title);
+                Assert.Equal(Path.Combine(frame.StorageFolder, newName + ".lay"), layout.FileName);
+                Assert.True(File.Exists(layout.FileName));
             });
         }
 
@@ -202,6 +218,38 @@ namespace torneTec.Visualization.Layouter.Tests
             });
         }
 
+        [Fact]
+        public void OpenLayoutCreatesNoObjectOfOtherType()
+        {
+            frame.Run(() =>
+            {
+                string file = Path.Combine(frame.StorageFolder, "Other" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".lay");
+                using (var store = new LayoutDocumentStore(file))
+                {
+                    new BinaryFormatter().Serialize(store.GetWriteStream(), new ConnectionFileTests.Marker());
+                    Assert.True(store.Export());
+                }
+
+                ConnectionFileTests.Marker.Made = false;
+                frame.Host.ExecuteCommand("Layouter.OpenLayout", file);
+                Assert.False(ConnectionFileTests.Marker.Made);
+            });
+        }
+
+        [Fact]
+        public void AutomationBoundsOfLayoutAreItsScreenRectangle()
+        {
+            frame.Run(() =>
+            {
+                LayoutDocument layout = frame.CreateLayout();
+                layout.Dock = DockStyle.None;
+                layout.Location = new Point(30, 40);
+                object provider = typeof(LayoutDocument).GetProperty("Provider", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(layout);
+                Rectangle bounds = (Rectangle)provider.GetType().GetMethod("GetBounds", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(provider, null);
+                Assert.Equal(new Rectangle(layout.PointToScreen(Point.Empty), layout.Size), bounds);
+            });
+        }
+
         private string Export(LayoutDocument layout, string name)
         {
             string file = Path.Combine(Path.GetDirectoryName(frame.StorageFolder), name + Guid.NewGuid().ToString("N").Substring(0, 6) + ".lay");
@@ -233,5 +281,6 @@ namespace torneTec.Visualization.Layouter.Tests
         {
             return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
         }
+
     }
 }

@@ -75,6 +75,18 @@ namespace torneTec.Visualization.Layouter.Tests
             }
         }
 
+        /// <summary>
+        /// A new (empty) file gives an empty automation-events stream.
+        /// </summary>
+        [Fact]
+        public void NewFileGivesEmptyEventsStream()
+        {
+            using (var store = new LayoutDocumentStore(Path.Combine(folder, "New.lay")))
+            {
+                Assert.Equal(0, store.GetLayoutEventsStream().Length);
+            }
+        }
+
         private static byte[] Bytes(int length, int seed)
         {
             var bytes = new byte[length];

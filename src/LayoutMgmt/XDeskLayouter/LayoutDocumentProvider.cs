@@ -129,7 +129,7 @@ namespace torneTec.Visualization.UIAutomation
             else
             {
                 // We get a screen-relative Rectangle instance.
-                return layoutDocument.RectangleToScreen(layoutDocument.Bounds);
+                return layoutDocument.RectangleToScreen(layoutDocument.ClientRectangle);
             }
         }
 

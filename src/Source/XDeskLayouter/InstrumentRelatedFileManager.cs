@@ -127,7 +127,7 @@ namespace torneTec.Visualization.Layouter
             if (!string.IsNullOrEmpty(path))
             {
                 resultPath = path;
-                string projectRoot = LayouterExperimentAccess.Instance.ActiveExperiment.Project.ProjectRoot;
+                string projectRoot = LayouterExperimentAccess.Instance.ActiveExperiment?.Project.ProjectRoot;
                 if (!Path.IsPathRooted(path))
                 {
                     // if the experiment API is available:
@@ -171,7 +171,7 @@ namespace torneTec.Visualization.Layouter
                 }
 
                 // add it as a shortcut to the navigator
-                if (Configuration.Instance.NavigatorSupported && File.Exists(resultPath))
+                if (Configuration.Instance.NavigatorSupported && File.Exists(resultPath) && LayouterExperimentAccess.Instance.ActiveExperiment != null)
                 {
                     string relativeCopyPath = GetRelativeFilePath(resultPath, layout.FileLocation);
                     string relativeCopyPathSource = relativeCopyPath == null ? DefaultSubfolder : Path.GetDirectoryName(relativeCopyPath);
@@ -244,7 +244,7 @@ namespace torneTec.Visualization.Layouter
             {
                 DestroyIcon(LinkOverlayIcon);
                 LinkOverlayIcon = IntPtr.Zero;
-                LinkOverlayIconIndex = 0;
+                LinkOverlayIconIndex = -1;
             }
         }
 
@@ -317,7 +317,7 @@ namespace torneTec.Visualization.Layouter
         {
             string relativePath = null;
             string directory = Path.GetDirectoryName(path);
-            if (directory != null && directory.Length > root.Length && directory.ToLower().StartsWith(root.ToLower()))
+            if (directory != null && directory.Length > root.Length && directory.ToLower().StartsWith(root.ToLower()) && (directory[root.Length] == Path.DirectorySeparatorChar || root.EndsWith(Path.DirectorySeparatorChar.ToString())))
             {
                 relativePath = path[root.Length..];
                 if (relativePath[0] == Path.DirectorySeparatorChar)

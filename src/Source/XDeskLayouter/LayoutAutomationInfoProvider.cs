@@ -148,7 +148,7 @@ namespace torneTec.Visualization.Layouter
                 {
                     OnAncestorChanged(item);
                 }
-                if (item.Children?.Count > 0)
+                else if (item.Children?.Count > 0)
                 {
                     foreach (object item2 in item.Children)
                     {
@@ -174,7 +174,7 @@ namespace torneTec.Visualization.Layouter
                 {
                     this.OnAncestorChanged(toplevelInstrument);
                 }
-                if (toplevelInstrument.Children?.Count > 0)
+                else if (toplevelInstrument.Children?.Count > 0)
                 {
                     foreach (object instrument in toplevelInstrument.Children)
                     {
