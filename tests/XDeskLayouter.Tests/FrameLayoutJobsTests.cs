@@ -281,6 +281,5 @@ namespace torneTec.Visualization.Layouter.Tests
         {
             return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
         }
-
     }
 }
