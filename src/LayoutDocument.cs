@@ -1877,7 +1877,7 @@ namespace torneTec.Visualization.Layouter
             bool result = false;
             if (readStream != null)
             {
-                IFormatter formatter = new BinaryFormatter { Binder = new LayoutFileBinder() };
+                IFormatter formatter = new BinaryFormatter { Binder = KnownTypesBinder.LayoutFile };
                 try
                 {
                     int layoutVersion = (int)formatter.Deserialize(readStream);
@@ -1927,7 +1927,7 @@ namespace torneTec.Visualization.Layouter
 
         private bool LoadVersion9(Stream readStream, bool reload)
         {
-            BinaryFormatter formatter = new BinaryFormatter { Binder = new LayoutFileBinder() };
+            BinaryFormatter formatter = new BinaryFormatter { Binder = KnownTypesBinder.LayoutFile };
             if (grid != null)
             {
                 grid.EnabledStateChanged -= Grid_EnabledStateChanged;
@@ -2008,7 +2008,7 @@ namespace torneTec.Visualization.Layouter
 
         private bool LoadVersion8(Stream readStream, bool reload)
         {
-            BinaryFormatter formatter = new BinaryFormatter { Binder = new LayoutFileBinder() };
+            BinaryFormatter formatter = new BinaryFormatter { Binder = KnownTypesBinder.LayoutFile };
             if (grid != null)
             {
                 grid.EnabledStateChanged -= Grid_EnabledStateChanged;
@@ -2115,7 +2115,7 @@ namespace torneTec.Visualization.Layouter
             {
                 EventSourceSerializationVersion sourceVersion = null;
                 long position = stream.Position;
-                BinaryFormatter formatter = new BinaryFormatter { Binder = new LayoutFileBinder() };
+                BinaryFormatter formatter = new BinaryFormatter { Binder = KnownTypesBinder.LayoutFile };
                 try
                 {
                     sourceVersion = (EventSourceSerializationVersion)formatter.Deserialize(stream);
@@ -2158,7 +2158,7 @@ namespace torneTec.Visualization.Layouter
                         RestoreEventSource_NoVersion(eventHelper, child, stream);
                     }
                 }
-                BinaryFormatter formatter = new BinaryFormatter { Binder = new LayoutFileBinder() };
+                BinaryFormatter formatter = new BinaryFormatter { Binder = KnownTypesBinder.LayoutFile };
                 if (stream.Position != stream.Length)
                 {
                     int handlerCount = (int)formatter.Deserialize(stream);
@@ -3346,28 +3346,6 @@ namespace torneTec.Visualization.Layouter
                 command.CommandParams.Remove(this);
             }
             return result;
-        }
-        #endregion
-        #region LayoutFileBinder
-        /// <summary>
-        /// Restricts the deserialization of the layout and automation-events streams of a layout file to the types
-        /// such a file holds.
-        /// </summary>
-        private sealed class LayoutFileBinder : SerializationBinder
-        {
-            private static readonly Type[] LayoutFileTypes =
-            {
-                typeof(int), typeof(bool), typeof(string), typeof(Color), typeof(Size), typeof(Point),
-                typeof(LayoutGrid), typeof(LayoutScript), typeof(EventSourceSerializationVersion)
-            };
-
-            /// <summary>
-            /// Returns the layout file type named <paramref name="typeName"/>; throws for any other type.
-            /// </summary>
-            public override Type BindToType(string assemblyName, string typeName)
-            {
-                return LayoutFileTypes.FirstOrDefault(type => type.FullName == typeName) ?? throw new SerializationException(typeName);
-            }
         }
         #endregion
     }

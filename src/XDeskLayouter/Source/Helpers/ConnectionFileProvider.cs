@@ -116,7 +116,7 @@ namespace torneTec.Visualization.Layouter
                                     Stream resultStream = null;
                                     try
                                     {
-                                        var formatter = new BinaryFormatter { Binder = new ConnectionFileBinder() };
+                                        var formatter = new BinaryFormatter { Binder = KnownTypesBinder.ConnectionFile };
                                         List<ConnectionStream> cStreams = (List<ConnectionStream>)formatter.Deserialize(fs);
                                         if (cStreams.Count == 1)
                                         {

@@ -148,7 +148,7 @@ namespace torneTec.Visualization.Layouter
                     try
                     {
                         BinaryFormatter formatter = new BinaryFormatter();
-                        formatter.Binder = new ConnectionFileBinder();
+                        formatter.Binder = KnownTypesBinder.ConnectionFile;
                         connectionStreams = (List<ConnectionStream>)formatter.Deserialize(stream);
                     }
                     catch (Exception e)
