@@ -241,10 +241,10 @@ namespace torneTec.Visualization.Layouter
                         ((XDeskLayouter)this.Owner).Application_ClosingMultipleDocuments(this, null);
                         for (int i = 0; i < items.Count; i++)
                         {
-                            IDSNavigatorItem item7 = items.Item(i) as IDSNavigatorItem;
-                            if ((item7 != null) && (item7.Type == (int)NavigatorItemType.LayoutFile))
+                            IDSNavigatorItem item = items.Item(i) as IDSNavigatorItem;
+                            if ((item != null) && (item.Type == (int)NavigatorItemType.LayoutFile))
                             {
-                                this.Command(item7, commandId);
+                                this.Command(item, commandId);
                             }
                         }
 
@@ -255,10 +255,10 @@ namespace torneTec.Visualization.Layouter
                         XDeskLayouterHelpers.OpeningMultipleDocuments = true;
                         for (int i = 0; i < items.Count; i++)
                         {
-                            IDSNavigatorItem item7 = items.Item(i) as IDSNavigatorItem;
-                            if ((item7 != null) && (item7.Type == (int)NavigatorItemType.LayoutFile))
+                            IDSNavigatorItem item = items.Item(i) as IDSNavigatorItem;
+                            if ((item != null) && (item.Type == (int)NavigatorItemType.LayoutFile))
                             {
-                                this.Command(item7, commandId);
+                                this.Command(item, commandId);
                             }
                         }
 
@@ -302,10 +302,10 @@ namespace torneTec.Visualization.Layouter
                     default:
                         for (int i = 0; i < items.Count; i++)
                         {
-                            IDSNavigatorItem item7 = items.Item(i) as IDSNavigatorItem;
-                            if ((item7 != null) && (item7.Type == (int)NavigatorItemType.LayoutFile))
+                            IDSNavigatorItem item = items.Item(i) as IDSNavigatorItem;
+                            if ((item != null) && (item.Type == (int)NavigatorItemType.LayoutFile))
                             {
-                                this.Command(item7, commandId);
+                                this.Command(item, commandId);
                             }
                         }
 
@@ -1229,16 +1229,16 @@ namespace torneTec.Visualization.Layouter
                                 if (this.ActiveExperiment.GetRootItem(XDeskLayouterHelpers.ComponentName, string.Empty) == item)
                                 {
                                     // root
-                                    ContextMenuLayoutBaseFolder m = new ContextMenuLayoutBaseFolder(cmdTarget);
-                                    for (int i = 0; i < m.Items.Count; i++)
+                                    ContextMenuLayoutBaseFolder menu = new ContextMenuLayoutBaseFolder(cmdTarget);
+                                    for (int i = 0; i < menu.Items.Count; i++)
                                     {
-                                        commands.Add(m.Items[i].Text);
-                                        string cmd = (string)m.Items[i].Tag;
-                                        CommandInfo info = new CommandInfo(cmd, m.Items[i].Text, m.Items[i].Enabled, false);
+                                        commands.Add(menu.Items[i].Text);
+                                        string cmd = (string)menu.Items[i].Tag;
+                                        CommandInfo info = new CommandInfo(cmd, menu.Items[i].Text, menu.Items[i].Enabled, false);
                                         commandInfos.Add(info);
-                                        if (m.Items[i].Font.Bold)
+                                        if (menu.Items[i].Font.Bold)
                                         {
-                                            defaultValue = (string)m.Items[i].Tag;
+                                            defaultValue = (string)menu.Items[i].Tag;
                                         }
                                     }
                                 }
@@ -1343,15 +1343,15 @@ namespace torneTec.Visualization.Layouter
                     }
 
                     string name = "Data";
-                    int activeIndex = 0;
-                    string activePrefix = "Layout{0}";
+                    int sectionIndex = 0;
+                    string sectionNameFormat = "Layout{0}";
                     foreach (ILayoutDocument doc in ((LayoutDocumentManager)this.Owner.DocumentManager).OpenLayoutDocuments)
                     {
                         if (doc is LayoutDocument)
                         {
                             var layout = (LayoutDocument)doc;
 
-                            sectionName = String.Format(activePrefix, ++activeIndex);
+                            sectionName = String.Format(sectionNameFormat, ++sectionIndex);
                             if (stream.OpenSection(ref sectionName) == 0)
                             {
                                 if (this.ActiveExperiment.Contains(layout.FileName) != 0)
@@ -1377,7 +1377,7 @@ namespace torneTec.Visualization.Layouter
                     /* now for hidden open files */
                     foreach (KeyValuePair<string, string> item in LayouterExperimentAccess.Instance.FileToWindowPlacement)
                     {
-                        sectionName = String.Format(activePrefix, ++activeIndex);
+                        sectionName = String.Format(sectionNameFormat, ++sectionIndex);
                         if (stream.OpenSection(ref sectionName) == 0)
                         {
                             string[] data = item.Value.Split('|');
