@@ -129,7 +129,7 @@ namespace torneTec.Visualization.Layouter
                     ProjectNavigatorLayoutItem prLayItem = ProjectNavigatorAccess.Instance.GetItem(((IDSNavigatorItem4)item).UniqueID) as ProjectNavigatorLayoutItem;
                     if (prLayItem?.Layout != null && prLayItem.Layout is var lay && lay != null)
                     {
-                        ICommand command = ((LayoutDocument)lay).CommandManager.GetCommand(commandId);
+                        ICommand command = lay.CommandManager.GetCommand(commandId);
                         if (command != null)
                         {
                             if (commandId == "Layouter.CreateLayoutCopy")
@@ -1345,7 +1345,7 @@ namespace torneTec.Visualization.Layouter
                     string name = "Data";
                     int sectionIndex = 0;
                     string sectionNameFormat = "Layout{0}";
-                    foreach (ILayoutDocument doc in ((LayoutDocumentManager)this.Owner.DocumentManager).OpenLayoutDocuments)
+                    foreach (ILayoutDocument doc in this.Owner.DocumentManager.OpenLayoutDocuments)
                     {
                         if (doc is LayoutDocument)
                         {
