@@ -515,8 +515,6 @@ namespace torneTec.Visualization.Layouter
 
         public int ReleaseFileForExternalUse(string fileName)
         {
-            int result = 0;
-
             LayoutDocumentManager manager = this.Owner.DocumentManager as LayoutDocumentManager;
             LayoutDocument layout = manager?.GetDocument(fileName);
             if (layout != null && layout.IsLinked)
@@ -524,7 +522,7 @@ namespace torneTec.Visualization.Layouter
                 manager.CommitLayout(layout);
             }
 
-            return result;
+            return 0;
         }
 
         public void ReloadItemData(IDSNavigatorItem item)
@@ -599,8 +597,7 @@ namespace torneTec.Visualization.Layouter
 
         public int UpdateItem(IDSNavigatorItem item)
         {
-            int result = 0;
-            return result;
+            return 0;
         }
         #endregion
 
@@ -717,9 +714,8 @@ namespace torneTec.Visualization.Layouter
             string storagePath = LayouterExperimentAccess.Instance.ActiveExperiment.GetStoragePath(XDeskLayouterHelpers.ComponentName, Configuration.Instance.DocumentExtension, 0);
             if (filename.StartsWith(storagePath))
             {
-                string oldPath = filename;
                 int newStartIndex = filename.IndexOf(storagePath, StringComparison.Ordinal) + storagePath.Length + 1;
-                filename = oldPath[newStartIndex..];
+                filename = filename[newStartIndex..];
             }
 
             // fileName|requestType|key|placement
@@ -1360,9 +1356,8 @@ namespace torneTec.Visualization.Layouter
                                     string storagePath = LayouterExperimentAccess.Instance.ActiveExperiment.GetStoragePath(XDeskLayouterHelpers.ComponentName, Configuration.Instance.DocumentExtension, 0);
                                     if (filename.StartsWith(storagePath))
                                     {
-                                        string oldPath = filename;
                                         int newStartIndex = filename.IndexOf(storagePath, StringComparison.Ordinal) + storagePath.Length + 1;
-                                        filename = oldPath[newStartIndex..];
+                                        filename = filename[newStartIndex..];
                                     }
 
                                     // fileName|requestType|key|placement
