@@ -73,7 +73,7 @@ namespace torneTec.Visualization.Layouter
 
         internal bool JustCreated { get; private set; }
 
-        internal int LayoutIconId => 8;
+        internal int LayoutIconId => (int)ItemIcon.ITMICON_XDESKLAYOUTER_FILE;
 
         internal string LayoutStoragePath
         {
