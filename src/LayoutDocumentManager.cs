@@ -576,9 +576,9 @@ public sealed class LayoutDocumentManager : ILayoutDocumentManager, ILayoutDocum
         cmdSynchronize?.Execute();
     }
 
-    internal LayoutDocument? GetDocument(string doc)
+    internal LayoutDocument? GetDocument(string fileName)
     {
-        documents.TryGetValue(doc, out LayoutDocument? layoutDocument);
+        documents.TryGetValue(fileName, out LayoutDocument? layoutDocument);
         return layoutDocument;
     }
 
@@ -641,9 +641,9 @@ public sealed class LayoutDocumentManager : ILayoutDocumentManager, ILayoutDocum
         }
     }
 
-    private void RemoveDocument(string doc)
+    private void RemoveDocument(string fileName)
     {
-        documents.Remove(doc);
+        documents.Remove(fileName);
     }
 
     /// <summary>
@@ -834,14 +834,14 @@ public sealed class LayoutDocumentManager : ILayoutDocumentManager, ILayoutDocum
                 }
                 else
                 {
-                    bool recv = false;
+                    bool askOverwrite = false;
                     IInstrumentationProperties? prop = ServiceProvider.Instance.GetService<IInstrumentationProperties>();
                     if (prop != null)
                     {
-                        recv = prop.AskOverwriteLayoutsWithSameName;
+                        askOverwrite = prop.AskOverwriteLayoutsWithSameName;
                     }
 
-                    if (recv)
+                    if (askOverwrite)
                     {
                         IMessage messageGroup = MessageHandlerAccess.Instance.AddMessage(new OverwriteLayoutQuestion(selectedLayoutName));
                         object result = MessageHandlerAccess.Instance.DisplayMessages(messageGroup);
