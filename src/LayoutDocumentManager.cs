@@ -191,7 +191,7 @@ public sealed class LayoutDocumentManager : ILayoutDocumentManager, ILayoutDocum
     /// </summary>
     public void CreateNewDocument()
     {
-        CreateNewDocument((string?)null);
+        CreateNewDocument(null);
     }
 
     /// <summary>
@@ -783,8 +783,7 @@ public sealed class LayoutDocumentManager : ILayoutDocumentManager, ILayoutDocum
         {
             name = title + "_" + ++i;
         }
-        title = name;
-        return title;
+        return name;
     }
 
     /// <summary>
