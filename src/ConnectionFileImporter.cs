@@ -6,7 +6,6 @@ using System.Xml;
 using torneTec.Common.Automation;
 using torneTec.Common.VariableAccessLib;
 using torneTec.Visualization.Instruments;
-using torneTec.Visualization.Layouter.ExperimentAccess;
 using torneTec.Visualization.Layouter.Messages;
 using torneTec.Visualization.Layouter.Properties;
 

@@ -18,15 +18,11 @@ using Instrument = torneTec.Visualization.Instrument;
 using CommandManager = torneTec.Visualization.CommandManager;
 using ConnectionModificationNotifier = torneTec.Visualization.ConnectionModificationNotifier;
 using ConnectionModificationType = torneTec.Common.ConnectionModificationType;
-using torneTec.Visualization.Layouter.InstrumentLibraries;
 using torneTec.Visualization.Layouter.Connections;
-using torneTec.Visualization.Layouter.VisualStudio.Navigator.Items;
-using torneTec.Visualization.Layouter.VisualStudio.Navigator;
 using IProjectNavigatorAccess = torneTec.Visualization.Layouter.Connections.IProjectNavigatorAccess;
 using ProjectNavigatorAccess = torneTec.Visualization.Layouter.ProjectNavigatorAccess;
 using AutomationFlag = torneTec.Visualization.AutomationFlag;
 using MessageHandlerBaseMessage = torneTec.Common.MessageHandler.BaseMessage;
-using torneTec.Visualization.Layouter.Util;
 
 #nullable enable
 
