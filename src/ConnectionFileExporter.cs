@@ -20,8 +20,8 @@ namespace torneTec.Visualization.Layouter
         {
             try
             {
-                torneTec.Common.Configuration.IReadSettings _readSettings = torneTec.Common.Types.Utilities.ServiceAccess.GetService<torneTec.Common.Configuration.IReadSettings>();
-                writeUnconnectedInstruments = _readSettings != null && _readSettings.ReadInt32("InstrumentationProperties", "ExportEmptyConnections", 0) == 1;
+                torneTec.Common.Configuration.IReadSettings readSettings = torneTec.Common.Types.Utilities.ServiceAccess.GetService<torneTec.Common.Configuration.IReadSettings>();
+                writeUnconnectedInstruments = readSettings != null && readSettings.ReadInt32("InstrumentationProperties", "ExportEmptyConnections", 0) == 1;
             }
             catch
             { }
