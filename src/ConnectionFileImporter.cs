@@ -22,9 +22,9 @@ namespace torneTec.Visualization.Layouter
         {
             try
             {
-                torneTec.Common.Configuration.IReadSettings _readSettings = torneTec.Common.Types.Utilities.ServiceAccess.GetService<torneTec.Common.Configuration.IReadSettings>();
-                importKeyBased = _readSettings != null && _readSettings.ReadInt32("InstrumentationProperties", "ImportKeyBasedConnections", 0) == 1;
-                keepInvalidConnections = _readSettings != null && _readSettings.ReadInt32("InstrumentationProperties", "KeepInvalidConnections", 0) == 1;
+                torneTec.Common.Configuration.IReadSettings readSettings = torneTec.Common.Types.Utilities.ServiceAccess.GetService<torneTec.Common.Configuration.IReadSettings>();
+                importKeyBased = readSettings != null && readSettings.ReadInt32("InstrumentationProperties", "ImportKeyBasedConnections", 0) == 1;
+                keepInvalidConnections = readSettings != null && readSettings.ReadInt32("InstrumentationProperties", "KeepInvalidConnections", 0) == 1;
             }
             catch
             { }
@@ -85,9 +85,9 @@ namespace torneTec.Visualization.Layouter
                 {
                     if (i > 0 && parts[i-1].EndsWith(@"\"))
                     {
-                        string nValue = ci.Key[ci.Key.Count - 1];
-                        nValue = nValue.Remove(nValue.Length - 1, 1);
-                        ci.Key[ci.Key.Count - 1] = nValue + '\'' + parts[i];
+                        string lastKeyPart = ci.Key[ci.Key.Count - 1];
+                        lastKeyPart = lastKeyPart.Remove(lastKeyPart.Length - 1, 1);
+                        ci.Key[ci.Key.Count - 1] = lastKeyPart + '\'' + parts[i];
                     }
                     else if (!string.IsNullOrWhiteSpace(parts[i]))
                     {
