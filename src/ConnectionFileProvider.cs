@@ -52,7 +52,7 @@ namespace torneTec.Visualization.Layouter
         /// </returns>
         public ConnectionFile GetConnectionFile(ILayoutDocument lay, ItemLocation location = ItemLocation.CurrentFolder)
         {
-            ConnectionFile tmp = null;
+            ConnectionFile connectionFile = null;
             ItemLocation loc = Configuration.Instance.ConnectionFileLocation;
             if (location != ItemLocation.CurrentFolder)
             {
@@ -64,13 +64,13 @@ namespace torneTec.Visualization.Layouter
                 // Attempt to find the connection file in the associated experiment context
                 if (this.experimentConnectionFiles.ContainsKey(LayouterExperimentAccess.Instance.ActiveExperiment))
                 {
-                    this.experimentConnectionFiles.TryGetValue(LayouterExperimentAccess.Instance.ActiveExperiment, out tmp);
+                    this.experimentConnectionFiles.TryGetValue(LayouterExperimentAccess.Instance.ActiveExperiment, out connectionFile);
                 }
                 else
                 {
-                    tmp = new ConnectionFile(Path.Combine(LayouterExperimentAccess.Instance.GetDocumentPath(Configuration.Instance.ConnectionFileExtension), Path.GetFileNameWithoutExtension(LayouterExperimentAccess.Instance.ActiveExperiment.Name) + Configuration.Instance.ConnectionFileExtension), loc);
+                    connectionFile = new ConnectionFile(Path.Combine(LayouterExperimentAccess.Instance.GetDocumentPath(Configuration.Instance.ConnectionFileExtension), Path.GetFileNameWithoutExtension(LayouterExperimentAccess.Instance.ActiveExperiment.Name) + Configuration.Instance.ConnectionFileExtension), loc);
 
-                    this.experimentConnectionFiles.Add(LayouterExperimentAccess.Instance.ActiveExperiment, tmp);
+                    this.experimentConnectionFiles.Add(LayouterExperimentAccess.Instance.ActiveExperiment, connectionFile);
                 }
             }
             else if (loc == ItemLocation.LayoutFolder)
@@ -78,16 +78,16 @@ namespace torneTec.Visualization.Layouter
                 // Locate or load the layout connection file in the appropriate directory
                 if (this.layoutConnectionFiles.ContainsKey(lay))
                 {
-                    this.layoutConnectionFiles.TryGetValue(lay, out tmp);
+                    this.layoutConnectionFiles.TryGetValue(lay, out connectionFile);
                 }
                 else
                 {
                     if (lay is LayoutDocument layout)
                     {
                         // Create a new layout connection file instance linked to the appropriate location
-                        tmp = new ConnectionFile(lay.Title, loc);
-                        tmp.Open(true, loc);
-                        var cs = tmp.GetConnectionStreamWrite(lay.Title);
+                        connectionFile = new ConnectionFile(lay.Title, loc);
+                        connectionFile.Open(true, loc);
+                        var cs = connectionFile.GetConnectionStreamWrite(lay.Title);
                         if (cs != null)
                         {
                             var stream = layout.DocumentStore.GetLayoutConnectionStreamRead();
@@ -141,11 +141,11 @@ namespace torneTec.Visualization.Layouter
                         }
                     }
 
-                    this.layoutConnectionFiles.Add(lay, tmp);
+                    this.layoutConnectionFiles.Add(lay, connectionFile);
                 }
             }
 
-            return tmp;
+            return connectionFile;
         }
 
         /// <summary>
@@ -160,14 +160,14 @@ namespace torneTec.Visualization.Layouter
         public ConnectionFile GetConnectionFile(IDSExperiment exp)
         {
             // Retrieve or create the connection file for the specified experiment, only in project folder
-            ConnectionFile tmp = null;
+            ConnectionFile connectionFile = null;
             if (Configuration.Instance.ConnectionFileLocation == ItemLocation.ProjectFolder)
             {
                 if (exp != null)
                 {
                     if (this.experimentConnectionFiles.ContainsKey(exp))
                     {
-                        this.experimentConnectionFiles.TryGetValue(exp, out tmp);
+                        this.experimentConnectionFiles.TryGetValue(exp, out connectionFile);
                     }
                     else
                     {
@@ -178,20 +178,20 @@ namespace torneTec.Visualization.Layouter
                         {
                             if (File.Exists(file) == true)
                             {
-                                tmp = new ConnectionFile(file, ItemLocation.ProjectFolder);
-                                this.experimentConnectionFiles.Add(exp, tmp);
+                                connectionFile = new ConnectionFile(file, ItemLocation.ProjectFolder);
+                                this.experimentConnectionFiles.Add(exp, connectionFile);
                             }
                         }
                         else
                         {
-                            tmp = new ConnectionFile(file, ItemLocation.ProjectFolder);
-                            this.experimentConnectionFiles.Add(exp, tmp);
+                            connectionFile = new ConnectionFile(file, ItemLocation.ProjectFolder);
+                            this.experimentConnectionFiles.Add(exp, connectionFile);
                         }
                     }
                 }
             }
 
-            return tmp;
+            return connectionFile;
         }
 
         /// <summary>
