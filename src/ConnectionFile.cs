@@ -335,8 +335,7 @@ namespace torneTec.Visualization.Layouter
 
         private bool FileExists()
         {
-            String currentPath = System.IO.Path.Combine(Path, FileName);
-            return File.Exists(currentPath);
+            return File.Exists(System.IO.Path.Combine(Path, FileName));
         }
     }
 }
