@@ -74,10 +74,9 @@ namespace torneTec.Visualization.Layouter
                         }
                         else
                         {
-                            string targetNameAndPath = resultPath;
-                            string targetFilename = Path.GetFileNameWithoutExtension(targetNameAndPath);
-                            string extension = Path.GetExtension(targetNameAndPath);
-                            string path = Path.GetDirectoryName(targetNameAndPath);
+                            string targetFilename = Path.GetFileNameWithoutExtension(resultPath);
+                            string extension = Path.GetExtension(resultPath);
+                            string path = Path.GetDirectoryName(resultPath);
                             resultPath = Path.Combine(path, $"{targetFilename} (2)" + extension);
                             int i = 3;
                             while (File.Exists(resultPath))
