@@ -201,19 +201,16 @@ namespace torneTec.Visualization.Layouter
 
                 // check, if content size is fixed
                 var conSizeManager = layProp.ContentSize?.ContentSizeManager;
-                if ((ContentSizeManager)conSizeManager != null && ((ContentSizeManager)conSizeManager).ContentSizeFixed)
+                if (conSizeManager != null && conSizeManager.ContentSizeFixed)
                 {
-                    Size clientSize = ((IContainerWindowPosition2)(object)this.layoutDocument.InstrumentContainerInternal.ContainerWindow).ContentSize;
+                    Size clientSize = this.layoutDocument.InstrumentContainerInternal.ContainerWindow.ContentSize;
                     int sizeX = 1;
                     int sizeY = 1;
                     ILayoutGrid layGrid = this.layoutDocument.Grid;
                     if (layGrid != null && layGrid.Enabled)
                     {
-                        var tempWidth = this.layoutDocument.Grid.Size.Width;
-                        var tempHeight = this.layoutDocument.Grid.Size.Height;
-
-                        sizeX = (int)tempWidth;
-                        sizeY = (int)tempHeight;
+                        sizeX = this.layoutDocument.Grid.Size.Width;
+                        sizeY = this.layoutDocument.Grid.Size.Height;
                     }
 
                     while (x1 > clientSize.Width && snapBottomRightX)
@@ -248,7 +245,7 @@ namespace torneTec.Visualization.Layouter
                 {
                     var sizeX = this.layoutDocument.Grid.Size.Width;
 
-                    x1 = x1 + (int)sizeX;
+                    x1 = x1 + sizeX;
                 }
 
                 // check if start and end y coordinates are the same
@@ -256,7 +253,7 @@ namespace torneTec.Visualization.Layouter
                 {
                     var sizeY = this.layoutDocument.Grid.Size.Height;
 
-                    y1 = y1 + (int)sizeY;
+                    y1 = y1 + sizeY;
                 }
             }
         }
