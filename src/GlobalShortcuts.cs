@@ -1,6 +1,4 @@
 using System.Windows.Input;
-using Keyboard = System.Windows.Forms.Control;
-using Key = System.Windows.Input.Key;
 using torneTec.Visualization.Interfaces;
 using System.Windows.Forms;
 
@@ -45,17 +43,17 @@ namespace torneTec.Visualization.Layouter
         private ModifierKeys GetModifierKeys()
         {
             ModifierKeys result = ModifierKeys.None;
-            if (Keyboard.ModifierKeys.HasFlag(Keys.Shift))
+            if (Control.ModifierKeys.HasFlag(Keys.Shift))
             {
                 result |= ModifierKeys.Shift;
             }
 
-            if (Keyboard.ModifierKeys.HasFlag(Keys.Alt))
+            if (Control.ModifierKeys.HasFlag(Keys.Alt))
             {
                 result |= ModifierKeys.Alt;
             }
 
-            if (Keyboard.ModifierKeys.HasFlag(Keys.Control))
+            if (Control.ModifierKeys.HasFlag(Keys.Control))
             {
                 result |= ModifierKeys.Control;
             }
