@@ -1,4 +1,3 @@
-using static ControlDeskWpfUtilities.Localization;
 using torneTec.Common.FrameComponent;
 
 namespace torneTec.Visualization.Layouter
