@@ -103,20 +103,20 @@ namespace torneTec.Visualization.Layouter
                     }
                 }
 
-                var resolvePlatformCommand = ((XDeskLayouter)PlatformMapping.Instance.Owner).CommandTarget.GetCommand("Layouter.AssignPlatforms") as Command;
+                var resolvePlatformCommand = PlatformMapping.Instance.Owner.CommandTarget.GetCommand("Layouter.AssignPlatforms") as Command;
                 if (resolvePlatformCommand != null)
                 {
                     resolvePlatformCommand.CommandParams.Add(lay);
-                    this.toolStripMenuItemResolvePlatformMapping.Enabled = ((XDeskLayouter)PlatformMapping.Instance.Owner).CommandTarget.GetCommand("Layouter.AssignPlatforms").Execute(true);
+                    this.toolStripMenuItemResolvePlatformMapping.Enabled = PlatformMapping.Instance.Owner.CommandTarget.GetCommand("Layouter.AssignPlatforms").Execute(true);
                     resolvePlatformCommand.CommandParams.Remove(lay);
                     this.toolStripMenuItemResolvePlatformMapping.Text = resolvePlatformCommand.DisplayName;
                 }
 
-                var renameCommand = ((XDeskLayouter)PlatformMapping.Instance.Owner).CommandTarget.GetCommand("Layouter.RenameLayout") as Command;
+                var renameCommand = PlatformMapping.Instance.Owner.CommandTarget.GetCommand("Layouter.RenameLayout") as Command;
                 if (renameCommand != null)
                 {
                     renameCommand.CommandParams.Add(lay.Title);
-                    this.toolStripMenuItemRename.Enabled = ((XDeskLayouter)PlatformMapping.Instance.Owner).CommandTarget.GetCommand("Layouter.RenameLayout").Execute(true);
+                    this.toolStripMenuItemRename.Enabled = PlatformMapping.Instance.Owner.CommandTarget.GetCommand("Layouter.RenameLayout").Execute(true);
                     renameCommand.CommandParams.Remove(lay.Title);
                 }
 
