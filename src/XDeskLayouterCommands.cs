@@ -86,19 +86,19 @@ namespace torneTec.Visualization.Layouter
         /// <returns>The command.</returns>
         public ICommand GetCommand(string id)
         {
-            var c = this.commandManager.GetCommand(id);
+            var command = this.commandManager.GetCommand(id);
 
-            if (c == null)
+            if (command == null)
             {
                 // first get active layout
                 var activeDocument = this.documentManager.ActiveDocument as LayoutDocument;
                 if (activeDocument != null)
                 {
-                    c = activeDocument.CommandManager.GetCommand(id);
+                    command = activeDocument.CommandManager.GetCommand(id);
                 }
             }
 
-            return c;
+            return command;
         }
 
         #endregion
@@ -281,11 +281,11 @@ namespace torneTec.Visualization.Layouter
         {
             if (VisualizationFeatures.Full && !string.IsNullOrEmpty(LayouterExperimentAccess.Instance.LayoutStoragePath))
             {
-                var c = new ConnectionConverter();
+                var converter = new ConnectionConverter();
                 var layoutFiles = Directory.EnumerateFiles(
                     LayouterExperimentAccess.Instance.LayoutStoragePath,
                     "*.lay");
-                return c.ConvertMappingsExperiment(this.documentManager, layoutFiles);
+                return converter.ConvertMappingsExperiment(this.documentManager, layoutFiles);
             }
 
             return false;
@@ -404,10 +404,10 @@ namespace torneTec.Visualization.Layouter
                         var failed = false;
                         foreach (var layoutDocument in this.documentManager.OpenLayoutDocuments)
                         {
-                            var d = layoutDocument as LayoutDocument;
-                            if (d != null)
+                            var layout = layoutDocument as LayoutDocument;
+                            if (layout != null)
                             {
-                                failed |= !fileExporter.Export(d);
+                                failed |= !fileExporter.Export(layout);
                                 check = !failed;
                             }
                         }
@@ -984,9 +984,9 @@ namespace torneTec.Visualization.Layouter
             {
                 var groupList = new List<GroupInstrumentCore>();
 
-                foreach (InstrumentCore o in lDoc.InstrumentContainerInternal.Selection)
+                foreach (InstrumentCore instrument in lDoc.InstrumentContainerInternal.Selection)
                 {
-                    var grpInst = o as GroupInstrumentCore;
+                    var grpInst = instrument as GroupInstrumentCore;
                     if (grpInst != null)
                     {
                         groupList.Add(grpInst);
@@ -1155,7 +1155,7 @@ namespace torneTec.Visualization.Layouter
         /// </summary>
         private bool OnUpdateGroupInstruments(List<object> paramList)
         {
-            var full = false;
+            var groupable = false;
             if (this.UpdateAlignment(0))
             {
                 var selection = this.GetSelectionList();
@@ -1163,12 +1163,12 @@ namespace torneTec.Visualization.Layouter
                 {
                     if (selection.IsGroupable)
                     {
-                        full = true;
+                        groupable = true;
                     }
                 }
             }
 
-            return full;
+            return groupable;
         }
 
         /// <summary>
@@ -1212,32 +1212,32 @@ namespace torneTec.Visualization.Layouter
         /// </summary>
         private bool OnUpdateInsertInstrument(List<object> paramList)
         {
-            var isCondition = false;
+            var enabled = false;
             if (this.IsDocumentActive())
             {
-                isCondition = Configuration.Instance.InstrumentSelectorSupported;
-                if (isCondition)
+                enabled = Configuration.Instance.InstrumentSelectorSupported;
+                if (enabled)
                 {
-                    var lowerManager = this.documentManager.ActiveDocument.InstrumentContainer as InstrumentManager;
-                    if (lowerManager != null)
+                    var instrumentManager = this.documentManager.ActiveDocument.InstrumentContainer as InstrumentManager;
+                    if (instrumentManager != null)
                     {
-                        if (lowerManager.Client != null)
+                        if (instrumentManager.Client != null)
                         {
-                            if ((lowerManager.Client.Component<IUserInputProcessor>() as ILockedMode != null)
+                            if ((instrumentManager.Client.Component<IUserInputProcessor>() as ILockedMode != null)
                                 || !VisualizationFeatures.Full)
                             {
-                                isCondition = false;
+                                enabled = false;
                             }
                         }
                         else
                         {
-                            isCondition = false;
+                            enabled = false;
                         }
                     }
                 }
             }
 
-            return isCondition;
+            return enabled;
         }
 
         /// <summary>
@@ -1457,15 +1457,15 @@ namespace torneTec.Visualization.Layouter
                     {
                         // more than one instrument selected
                         var onlyGroups = true;
-                        foreach (InstrumentCore o in doc.InstrumentContainerInternal.Selection)
+                        foreach (InstrumentCore instrument in doc.InstrumentContainerInternal.Selection)
                         {
-                            if (!(o is GroupInstrumentCore))
+                            if (!(instrument is GroupInstrumentCore))
                             {
                                 onlyGroups = false;
                                 break;
                             }
 
-                            if (o is GroupInstrumentCore && (o.Parent != null))
+                            if (instrument is GroupInstrumentCore && (instrument.Parent != null))
                             {
                                 onlyGroups = false;
                                 break;
@@ -1480,9 +1480,9 @@ namespace torneTec.Visualization.Layouter
 
                         // no instrument is group => return false
                         var noGroups = true;
-                        foreach (InstrumentCore o in doc.InstrumentContainerInternal.Selection)
+                        foreach (InstrumentCore instrument in doc.InstrumentContainerInternal.Selection)
                         {
-                            if (o.Parent != null)
+                            if (instrument.Parent != null)
                             {
                                 noGroups = false;
                                 break;
@@ -1497,11 +1497,11 @@ namespace torneTec.Visualization.Layouter
                         // check child instruments inside a group => return false
                         var haveGroupChild = false;
                         var haveNormalChild = false;
-                        foreach (InstrumentCore o in doc.InstrumentContainerInternal.Selection)
+                        foreach (InstrumentCore instrument in doc.InstrumentContainerInternal.Selection)
                         {
-                            if (o.Parent != null)
+                            if (instrument.Parent != null)
                             {
-                                if (o is GroupInstrumentCore)
+                                if (instrument is GroupInstrumentCore)
                                 {
                                     haveGroupChild = true;
                                     break;
@@ -1903,7 +1903,7 @@ namespace torneTec.Visualization.Layouter
         /// </returns>
         private bool OnLayoutCommand(string command, bool update = false, bool multi = false)
         {
-            var resultType = false;
+            var result = false;
 
             // if used with Multiselect, all selected LayoutDocuments executeit's command
             if (multi)
@@ -1914,13 +1914,13 @@ namespace torneTec.Visualization.Layouter
                     {
                         if (ld?.InstrumentContainer != null)
                         {
-                            var comInfo = ld.CommandManager.GetCommand(command);
-                            if (comInfo != null)
+                            var layoutCommand = ld.CommandManager.GetCommand(command);
+                            if (layoutCommand != null)
                             {
-                                resultType = comInfo.Execute(update);
+                                result = layoutCommand.Execute(update);
                             }
 
-                            if (update && !resultType)
+                            if (update && !result)
                             {
                                 break;
                             }
@@ -1932,10 +1932,10 @@ namespace torneTec.Visualization.Layouter
                     var doc = this.documentManager?.ActiveDocument as LayoutDocument;
                     if (doc?.InstrumentContainer != null)
                     {
-                        var comInfo = doc.CommandManager.GetCommand(command);
-                        if (comInfo != null)
+                        var layoutCommand = doc.CommandManager.GetCommand(command);
+                        if (layoutCommand != null)
                         {
-                            resultType = comInfo.Execute(update);
+                            result = layoutCommand.Execute(update);
                         }
                     }
                 }
@@ -1955,15 +1955,15 @@ namespace torneTec.Visualization.Layouter
 
                 if (doc?.InstrumentContainer != null)
                 {
-                    var comInfo = doc.CommandManager.GetCommand(command);
-                    if (comInfo != null)
+                    var layoutCommand = doc.CommandManager.GetCommand(command);
+                    if (layoutCommand != null)
                     {
-                        resultType = comInfo.Execute(update);
+                        result = layoutCommand.Execute(update);
                     }
                 }
             }
 
-            return resultType;
+            return result;
         }
 
         /// <summary>
@@ -2007,10 +2007,10 @@ namespace torneTec.Visualization.Layouter
 
                     foreach (var doc in this.documentManager.OpenLayoutDocuments)
                     {
-                        var doc2 = doc as LayoutDocument;
-                        if (doc2 != null && doc2 != layout)
+                        var openLayout = doc as LayoutDocument;
+                        if (openLayout != null && openLayout != layout)
                         {
-                            invalidNames.Add(doc2.Title);
+                            invalidNames.Add(openLayout.Title);
                         }
                     }
 
@@ -2023,13 +2023,13 @@ namespace torneTec.Visualization.Layouter
                         {
                             var layouts = Directory.GetFiles(layoutPath, "*" + extension);
 
-                            foreach (var lay in layouts)
+                            foreach (var layoutFile in layouts)
                             {
-                                var t = XDeskLayouterHelpers.ExtractLayoutTitle(lay);
+                                var fileTitle = XDeskLayouterHelpers.ExtractLayoutTitle(layoutFile);
 
-                                if (layout.Title != t)
+                                if (layout.Title != fileTitle)
                                 {
-                                    invalidNames.Add(t);
+                                    invalidNames.Add(fileTitle);
                                 }
                             }
                         }
@@ -2080,25 +2080,25 @@ namespace torneTec.Visualization.Layouter
         /// <returns></returns>
         private bool UpdateAlignment(int greaterValue)
         {
-            var resultType = false;
+            var result = false;
 
             if (this.IsDocumentActive())
             {
-                var lowerManager = this.documentManager.ActiveDocument.InstrumentContainer as InstrumentManager;
-                if (lowerManager != null && (lowerManager.Selection.Count > greaterValue))
+                var instrumentManager = this.documentManager.ActiveDocument.InstrumentContainer as InstrumentManager;
+                if (instrumentManager != null && (instrumentManager.Selection.Count > greaterValue))
                 {
                     var doc = this.documentManager.ActiveDocument as LayoutDocument;
                     if (doc?.Uip != null && !(doc.Uip is ILockedMode))
                     {
                         if (VisualizationFeatures.Full)
                         {
-                            resultType = true;
+                            result = true;
                         }
                     }
                 }
             }
 
-            return resultType;
+            return result;
         }
 
         private bool ImportLayout(List<object> paramList, bool linked)
