@@ -803,7 +803,7 @@ namespace torneTec.Visualization.Layouter
                         {
                             foreach (IDSNavigatorItem item in ProjectNavigatorAccess.Instance.UnusedNavigatorItems)
                             {
-                                if (Path.GetFileNameWithoutExtension(((IDSNavigatorItem4)item).Name) == layoutName)
+                                if (Path.GetFileNameWithoutExtension(item.Name) == layoutName)
                                 {
                                     navItem = item as IDSNavigatorItem6;
                                     break;
@@ -2038,7 +2038,7 @@ namespace torneTec.Visualization.Layouter
                     //check unused layouts if layout can be aded into the project/experiment
                     foreach (IDSNavigatorItem navItem in ProjectNavigatorAccess.Instance.UnusedNavigatorItems)
                     {
-                        var layoutTitle = Path.GetFileNameWithoutExtension(((IDSNavigatorItem4)navItem).Name);
+                        var layoutTitle = Path.GetFileNameWithoutExtension(navItem.Name);
                         invalidNames.Add(layoutTitle);
                     }
 
