@@ -10,11 +10,8 @@ namespace torneTec.Visualization.Layouter
     using torneTec.Common.Automation;
     using torneTec.Common.FrameComponent;
     using torneTec.ProjectExperimentInternalLib5;
-    using torneTec.Singleton;
     using torneTec.Visualization.Layouter.Messages;
     using torneTec.Visualization.Layouter.Properties;
-    using CmnDSGlobalTypes;
-    using XDeskLayouterTypes;
     #endregion
 
     /// <summary>
