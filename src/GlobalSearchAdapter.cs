@@ -480,7 +480,7 @@ namespace torneTec.Visualization.Layouter
         private void RegisterSearchResultCallback()
         {
             AddSearchResultCallbackCommand cmd = new AddSearchResultCallbackCommand(XDeskLayouterHelpers.ComponentName, OnSearchResultAvailable);
-            ((IApplicationCommandDispatcher)this.CommandDispatcher).Dispatch(cmd);
+            this.CommandDispatcher.Dispatch(cmd);
         }
 
         /// <summary>
@@ -490,7 +490,7 @@ namespace torneTec.Visualization.Layouter
         {
             AddCategoryCommand cmd = new AddCategoryCommand(new SearchCategoryDto(VariablesCategoryName, VariablesCategoryName,
                         torneTec.Visualization.Layouter.Properties.Resources.InstrumentConnectionsCategory.ToBitmapSource()));
-            ((IApplicationCommandDispatcher)this.CommandDispatcher).Dispatch(cmd);
+            this.CommandDispatcher.Dispatch(cmd);
         }
 
         /// <summary>
