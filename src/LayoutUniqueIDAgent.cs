@@ -170,10 +170,10 @@ namespace torneTec.Visualization.Layouter
 
       if (this.uniqueLayoutIDs.ContainsKey(id))
       {
-        string s;
-        if (this.uniqueLayoutIDs.TryGetValue(id, out s))
+        string registeredKey;
+        if (this.uniqueLayoutIDs.TryGetValue(id, out registeredKey))
         {
-          if (!string.Equals(itemKey, s))
+          if (!string.Equals(itemKey, registeredKey))
           {
             /* Found same ID -> It is the same Layout, but the items have different IDs */
             /* Note that layout names must be unique therefore it is ok to use this search */
@@ -330,9 +330,9 @@ namespace torneTec.Visualization.Layouter
 
       if (this.uniqueLayoutIDs.ContainsKey(id))
       {
-        this.uniqueLayoutIDs.TryGetValue(id, out string s);
+        this.uniqueLayoutIDs.TryGetValue(id, out string registeredKey);
 
-        if (s == oldString)
+        if (registeredKey == oldString)
         {
           this.uniqueLayoutIDs.Remove(id);
           this.uniqueLayoutIDs.Add(id, newString);
@@ -361,58 +361,58 @@ namespace torneTec.Visualization.Layouter
     private void LoadAndConvertVersion1(IDSSerialize stream, string name)
     {
       string countString = "Count";
-      stream.ReadData(ref countString, out var buf);
-      long count = Convert.ToInt32(buf);
+      stream.ReadData(ref countString, out var countValue);
+      long count = Convert.ToInt32(countValue);
 
       for (long i = 1; i <= count; ++i)
       {
-        string sectionName = "File" + i.ToString();
-        stream.ReadData(ref sectionName, out var buf1);
+        string dataName = "File" + i.ToString();
+        stream.ReadData(ref dataName, out var fileValue);
 
-        sectionName = "Id" + i.ToString();
-        stream.ReadData(ref sectionName, out var buf2);
-        int id = Convert.ToInt32(buf2);
+        dataName = "Id" + i.ToString();
+        stream.ReadData(ref dataName, out var idValue);
+        int id = Convert.ToInt32(idValue);
 
         if (this.uniqueLayoutIDs.ContainsKey(id))
         {
           id = this.CreateUniqueId();
         }
 
-        this.uniqueLayoutIDs.Add(id, name + this.separatorString + (string)buf1);
+        this.uniqueLayoutIDs.Add(id, name + this.separatorString + (string)fileValue);
       }
     }
 
     private void LoadVersion1(IDSSerialize stream)
     {
       string countString = "Count";
-      stream.ReadData(ref countString, out var buf);
-      long count = Convert.ToInt32(buf);
+      stream.ReadData(ref countString, out var countValue);
+      long count = Convert.ToInt32(countValue);
 
       for (long i = 1; i <= count; ++i)
       {
-        string sectionName = "File" + i.ToString();
-        stream.ReadData(ref sectionName, out var buf1);
+        string dataName = "File" + i.ToString();
+        stream.ReadData(ref dataName, out var fileValue);
 
-        sectionName = "Id" + i.ToString();
-        stream.ReadData(ref sectionName, out var buf2);
-        int id = Convert.ToInt32(buf2);
+        dataName = "Id" + i.ToString();
+        stream.ReadData(ref dataName, out var idValue);
+        int id = Convert.ToInt32(idValue);
 
-        this.uniqueLayoutIDs.Add(id, (string)buf1);
+        this.uniqueLayoutIDs.Add(id, (string)fileValue);
       }
     }
 
     private void LoadVersion2(IDSSerialize stream)
     {
       string section = string.Empty;
-      string counterKey = "DisplayName";
+      string displayNameKey = "DisplayName";
       stream.GetSubsection(ref section);
 
       while (stream.OpenSection(ref section) == 0)
       {
         string upperName;
 
-        stream.ReadData(ref counterKey, out var buf1);
-        upperName = (string)buf1;
+        stream.ReadData(ref displayNameKey, out var displayNameValue);
+        upperName = (string)displayNameValue;
 
         this.LoadAndConvertVersion1(stream, upperName);
         section = null;
@@ -424,24 +424,24 @@ namespace torneTec.Visualization.Layouter
     private void LoadVersion3(IDSSerialize stream)
     {
       string countString = "Count";
-      stream.ReadData(ref countString, out var buf);
-      long count = Convert.ToInt32(buf);
+      stream.ReadData(ref countString, out var countValue);
+      long count = Convert.ToInt32(countValue);
 
       for (long i = 1; i <= count; ++i)
       {
-        string sectionName = "File" + i.ToString();
-        stream.ReadData(ref sectionName, out var buf1);
+        string dataName = "File" + i.ToString();
+        stream.ReadData(ref dataName, out var fileValue);
 
-        sectionName = "Id" + i.ToString();
-        stream.ReadData(ref sectionName, out var buf2);
-        int id = Convert.ToInt32(buf2);
+        dataName = "Id" + i.ToString();
+        stream.ReadData(ref dataName, out var idValue);
+        int id = Convert.ToInt32(idValue);
 
         if (this.uniqueLayoutIDs.ContainsKey(id))
         {
           id = this.CreateUniqueId();
         }
 
-        this.uniqueLayoutIDs.Add(id, (string)buf1);
+        this.uniqueLayoutIDs.Add(id, (string)fileValue);
       }
     }
 
