@@ -56,8 +56,8 @@ namespace torneTec.Visualization.Layouter
 
         public void OnBeginGroup(string name, int left, int top, int right, int bottom)
         {
-            GroupItem name2 = new GroupItem(name, new Rectangle(left, top, right - left, bottom - top));
-            this.groupItems.Push(name2);
+            GroupItem groupItem = new GroupItem(name, new Rectangle(left, top, right - left, bottom - top));
+            this.groupItems.Push(groupItem);
         }
 
         public void OnConnectionStream(object connectionStream)
@@ -66,16 +66,16 @@ namespace torneTec.Visualization.Layouter
             if (vIStreamConnections != null)
             {
                 ConnectionFile cf = ConnectionFileProvider.Instance.GetConnectionFile(LayouterExperimentAccess.Instance.ActiveExperiment);
-                ConnectionStream cs2 = cf?.GetConnectionStream(this.layoutDocument.Title, true);
-                if (cs2 != null)
+                ConnectionStream layoutStream = cf?.GetConnectionStream(this.layoutDocument.Title, true);
+                if (layoutStream != null)
                 {
-                    cs2.CopyFrom(vIStreamConnections);
+                    layoutStream.CopyFrom(vIStreamConnections);
                     cf.Save();
 
                     this.layoutDocument.ClientComponents.Remove(this.layoutDocument.ClientComponents.Component<ConnectionSerializer>());
 
 
-                    ConnectionSerializer conSer = new ConnectionSerializer(cs2.Stream);
+                    ConnectionSerializer conSer = new ConnectionSerializer(layoutStream.Stream);
                     this.layoutDocument.ClientComponents.AddComponent(conSer);
                 }
             }
@@ -132,18 +132,18 @@ namespace torneTec.Visualization.Layouter
                 IInstrumentList childs = ic.Childs;
                 if ((childs != null) && (childs.Count > 0))
                 {
-                    string name2 = ic.Name;
+                    string fullName = ic.Name;
                     if ((this.groupItems != null) && (this.groupItems.Count > 0))
                     {
                         foreach (GroupItem item in this.groupItems.ToArray())
                         {
-                            name2 = item.Name + "/" + name2;
+                            fullName = item.Name + "/" + fullName;
                         }
                     }
 
-                    if (!this.needsArrayMapping.ContainsKey(name2))
+                    if (!this.needsArrayMapping.ContainsKey(fullName))
                     {
-                        this.needsArrayMapping.Add(name2, (name2 + "/" + ic.Childs.GetItem(0).Name));
+                        this.needsArrayMapping.Add(fullName, (fullName + "/" + ic.Childs.GetItem(0).Name));
                     }
                 }
 
@@ -301,10 +301,10 @@ namespace torneTec.Visualization.Layouter
                     }
                     else
                     {
-                        IPersistStreamInit iPersistStreamInit2 = ic as IPersistStreamInit;
-                        if (iPersistStreamInit2 != null)
+                        IPersistStreamInit persistStreamInit = ic as IPersistStreamInit;
+                        if (persistStreamInit != null)
                         {
-                            iPersistStreamInit2.Load(instrumentStream as IStream);
+                            persistStreamInit.Load(instrumentStream as IStream);
                         }
                         else
                         {
