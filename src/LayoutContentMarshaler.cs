@@ -19,7 +19,7 @@ namespace torneTec.Visualization.Layouter
         private const string RegKeyMapping = @"Instrumentation\InstrumentMapping";
 
         private readonly Dictionary<string, InstrumentCore> createdInstruments;
-        private readonly string[] discardedGuiDs = new string[] { "{3F3B0210-CA5C-11D1-8B9A-0060973496AF}" };
+        private readonly string[] discardedGuids = new string[] { "{3F3B0210-CA5C-11D1-8B9A-0060973496AF}" };
         private readonly ILibraryManager libraryManager;
         private readonly IReadSettings readSettings;
         private readonly Stack<GroupItem> groupItems = new Stack<GroupItem>();
@@ -372,7 +372,7 @@ namespace torneTec.Visualization.Layouter
 
         private bool IsDiscardedGuid(string guid)
         {
-            return discardedGuiDs.Contains(guid);
+            return discardedGuids.Contains(guid);
         }
 
         private sealed class GroupItem
