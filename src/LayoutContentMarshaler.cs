@@ -209,14 +209,14 @@ namespace torneTec.Visualization.Layouter
 
         public void OnLayoutStorage(object layoutStorage)
         {
-            if (layoutStorage is IStorage isFile)
+            if (layoutStorage is IStorage storage)
             {
                 if (Configuration.Instance.PlatformMappingSupported)
                     PlatformMapping.Instance.StartMissingPlatformRecording(layoutDocument.Title);
 
                 try
                 {
-                    ((InstrumentManager)this.layoutDocument.InstrumentContainer).Load(isFile);
+                    ((InstrumentManager)this.layoutDocument.InstrumentContainer).Load(storage);
                 }
                 catch (Exception e)
                 {
