@@ -263,21 +263,21 @@ namespace torneTec.Visualization.Layouter
             get
             {
                 var enabled = true;
-                IContainerProcessControl tmp = Owner.Uip;
-                if (tmp != null)
+                IContainerProcessControl processControl = Owner.Uip;
+                if (processControl != null)
                 {
-                    enabled = tmp.GrabberEnabled;
+                    enabled = processControl.GrabberEnabled;
                 }
                 return enabled;
             }
             set
             {
-                IContainerProcessControl tmp = Owner.Uip;
-                if (tmp != null)
+                IContainerProcessControl processControl = Owner.Uip;
+                if (processControl != null)
                 {
-                    if (tmp.GrabberEnabled != value)
+                    if (processControl.GrabberEnabled != value)
                     {
-                        tmp.GrabberEnabled = value;
+                        processControl.GrabberEnabled = value;
                         Owner.Dirty = true;
 
                         OnPropertyChanged(nameof(SelectionHelperEnabled));
