@@ -133,7 +133,7 @@ namespace torneTec.Visualization.Layouter
                     IContainerWindowPosition2 pos = Owner.InstrumentContainerInternal?.ContainerWindow as IContainerWindowPosition2;
                     if (pos?.ContentSizeManager != null)
                     {
-                        csoptions = ((ContainerContentSizeManager)pos.ContentSizeManager).ContentSizeOptions;
+                        csoptions = pos.ContentSizeManager.ContentSizeOptions;
                     }
                 }
                 return csoptions;
@@ -145,8 +145,8 @@ namespace torneTec.Visualization.Layouter
                 {
                     if (value?.ContentSizeManager != null)
                     {
-                        lay.Fixed = ((ContentSizeManager)value.ContentSizeManager).ContentSizeFixed;
-                        lay.Size = ((ContentSizeManager)value.ContentSizeManager).ContentSize;
+                        lay.Fixed = value.ContentSizeManager.ContentSizeFixed;
+                        lay.Size = value.ContentSizeManager.ContentSize;
                     }
                 }
             }
