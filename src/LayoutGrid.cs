@@ -61,13 +61,13 @@ namespace torneTec.Visualization.Layouter
                 // dummy values to avoid first line
                 if (ptOffsetDummy != Point.Empty)
                 {
-                    using (Matrix m1 = e.Graphics.Transform)
-                    using (Matrix m2 = new Matrix())
+                    using (Matrix previousTransform = e.Graphics.Transform)
+                    using (Matrix offsetTransform = new Matrix())
                     {
-                        m2.Translate(-ptOffsetDummy.X, -ptOffsetDummy.Y, MatrixOrder.Prepend);
-                        e.Graphics.Transform = m2;
+                        offsetTransform.Translate(-ptOffsetDummy.X, -ptOffsetDummy.Y, MatrixOrder.Prepend);
+                        e.Graphics.Transform = offsetTransform;
                         ControlPaint.DrawGrid(e.Graphics, new Rectangle(ptPos.X, ptPos.Y, lay.Size.Width, lay.Size.Height), gridSize, lay.BackgroundColor);
-                        e.Graphics.Transform = m1;
+                        e.Graphics.Transform = previousTransform;
                     }
                 }
                 else
