@@ -150,9 +150,9 @@ namespace torneTec.Visualization.Layouter
                 }
                 else if (item.Children?.Count > 0)
                 {
-                    foreach (object item2 in item.Children)
+                    foreach (object child in item.Children)
                     {
-                        ((IEventSourceInformationDynamic)item2)?.OnAncestorChanged();
+                        ((IEventSourceInformationDynamic)child)?.OnAncestorChanged();
                     }
                 }
                 (item as IEventSourceInformationDynamic)?.OnAncestorChanged();
