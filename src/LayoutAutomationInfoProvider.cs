@@ -1,7 +1,6 @@
 using torneTec.Common.Automation.Events;
 using torneTec.Visualization.Layouter.Properties;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace torneTec.Visualization.Layouter
@@ -168,7 +167,7 @@ namespace torneTec.Visualization.Layouter
         {
             callbacks?.NameChanged();
             var instrumentManager = (InstrumentManager)layoutDocument.InstrumentContainer;
-            foreach (IEventSourceInformation toplevelInstrument in (IEnumerable)instrumentManager.ToplevelInstruments)
+            foreach (IEventSourceInformation toplevelInstrument in instrumentManager.ToplevelInstruments)
             {
                 if (toplevelInstrument is GroupInstrumentCore)
                 {
