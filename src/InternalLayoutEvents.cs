@@ -10,7 +10,7 @@ namespace torneTec.Visualization.Layouter
     /// <summary>
     /// Delegate for instrument events.
     /// </summary>
-    public delegate void InstrumentEventHandler(object obj);
+    public delegate void InstrumentEventHandler(object sender);
 
     /// <summary>
     /// Delegate for variable events.
@@ -76,24 +76,24 @@ namespace torneTec.Visualization.Layouter
         /// <summary>
         /// Raises the InstrumentCreated-Event.
         /// </summary>
-        /// <param name="obj"></param>
-        public static void FireInstrumentCreated(object obj)
+        /// <param name="sender"></param>
+        public static void FireInstrumentCreated(object sender)
         {
-            InstrumentCreated?.Invoke(obj);
+            InstrumentCreated?.Invoke(sender);
         }
 
         /// <summary>
         /// Raises the  InstrumentDeleting-Event.
         /// </summary>
-        /// <param name="obj"></param>
-        public static void FireInstrumentDeleting(object obj)
+        /// <param name="sender"></param>
+        public static void FireInstrumentDeleting(object sender)
         {
-            InstrumentDeleting?.Invoke(obj);
+            InstrumentDeleting?.Invoke(sender);
         }
 
-        public static void FireInstrumentSelectionChanged(object obj)
+        public static void FireInstrumentSelectionChanged(object sender)
         {
-            InstrumentSelectionChanged?.Invoke(obj);
+            InstrumentSelectionChanged?.Invoke(sender);
         }
 
         public static void FireVariablesDropped(ILayoutDocument lay, object[] variables, object result)
