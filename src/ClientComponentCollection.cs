@@ -54,9 +54,9 @@ namespace torneTec.Visualization.Layouter
 
         #region Internal Members
 
-        internal void Remove(object obj)
+        internal void Remove(object component)
         {
-            components.Remove(obj);
+            components.Remove(component);
         }
 
         #endregion
