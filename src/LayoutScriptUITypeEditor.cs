@@ -65,9 +65,9 @@ namespace torneTec.Visualization.Layouter
         /// <param name="e">A <see cref="System.Drawing.Design.PaintValueEventArgs"/> that indicates what to paint and where to paint it.</param>
         public override void PaintValue(System.Drawing.Design.PaintValueEventArgs e)
         {
-            LayoutScript codeStructure = e.Value as LayoutScript;
+            LayoutScript script = e.Value as LayoutScript;
 
-            if (codeStructure != null && !string.IsNullOrEmpty(codeStructure.Code))
+            if (script != null && !string.IsNullOrEmpty(script.Code))
             {
                 int minSize = Math.Min(e.Bounds.Width, e.Bounds.Height);
                 e.Graphics.DrawImage(PythonImage, new Rectangle(e.Bounds.X, e.Bounds.Y + 1, minSize, minSize));
