@@ -25,8 +25,7 @@ namespace torneTec.Visualization.Layouter.Navigator
         /// <returns></returns>
         public IDragDataMerger CreateDragDataMerger(string format)
         {
-            DragDataMergerLayout dragDataMergerLayout = new DragDataMergerLayout();
-            return dragDataMergerLayout;
+            return new DragDataMergerLayout();
         }
 
         /// <summary>

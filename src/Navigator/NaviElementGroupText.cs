@@ -33,8 +33,7 @@ namespace torneTec.Visualization.Layouter.Navigator
         public override void UpdateContent()
         {
             base.UpdateContent();
-            string text = layoutNavigatorItem.Title;
-            Text = text;
+            Text = layoutNavigatorItem.Title;
             ToolTipText = layoutNavigatorItem.Title;
             Enabled = true;
         }
