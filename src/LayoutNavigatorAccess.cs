@@ -424,9 +424,7 @@ namespace torneTec.Visualization.Layouter
 
     private void GroupAdded(torneTec.ProjectExperimentInternalLib5.IDSNavigatorItem6 item, string parentKey)
     {
-      var uniqueId = item.UniqueID;
-
-      string key = uniqueId.ToString();
+      string key = item.UniqueID.ToString();
       LayoutNavigatorGroupItem lgi = VirtualObjectTracker.Instance.GetBinding<LayoutNavigatorGroupItem>(key);
 
       if (lgi == null)
