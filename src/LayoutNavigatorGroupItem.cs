@@ -57,7 +57,7 @@ namespace torneTec.Visualization.Layouter
         {
           for (int i = 0; i < commandList.Count; i++)
           {
-            string temp = commandList[i];
+            string commandId = commandList[i];
 
             if (commandList[i] == "Layouter.ItemSeparator")
             {
@@ -66,7 +66,7 @@ namespace torneTec.Visualization.Layouter
             }
 
             var command = new LayoutNavigatorCommand();
-            if (command.Initialize(this, temp))
+            if (command.Initialize(this, commandId))
             {
               // If it is the first item in the context menu (also doesnt matter whether or not within the original ctx menu or a customer added one), dont add a seperator
               if (i > 0 && commandList[i - 1] == "Layouter.ItemSeparator")
@@ -137,11 +137,11 @@ namespace torneTec.Visualization.Layouter
               {
                 if (dragedItem is LayoutNavigatorItem item)
                 {
-                  BaseTreeViewItem node2 = LayoutNavigatorAccess.Instance.LayoutNavigator.Find(LayoutNavigatorAccess.Instance.LayoutNavigator.Items, item) as BaseTreeViewItem;
-                  if (node2 != null && node2 != node && !node2.Items.Contains(node) && node2.Parent != node)
+                  BaseTreeViewItem itemNode = LayoutNavigatorAccess.Instance.LayoutNavigator.Find(LayoutNavigatorAccess.Instance.LayoutNavigator.Items, item) as BaseTreeViewItem;
+                  if (itemNode != null && itemNode != node && !itemNode.Items.Contains(node) && itemNode.Parent != node)
                   {
-                    node2.Remove();
-                    node.Items.Add(node2);
+                    itemNode.Remove();
+                    node.Items.Add(itemNode);
 
                     // Action in Project Navigator: MoveTo
                     var srcNaviInfoItem = VirtualObjectTracker.Instance.GetBinding<ProjectNavigatorItem>(item.Key);
