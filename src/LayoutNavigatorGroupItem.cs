@@ -130,14 +130,14 @@ namespace torneTec.Visualization.Layouter
           var items = e.Data.GetData(ClipboardDataFormats.LayoutNavigatorData) as List<NavigatorInfoItem>;
           if (items != null && items.Count > 0)
           {
-            BaseTreeViewItem node = LayoutNavigatorAccess.Instance.LayoutNavigator.Find(LayoutNavigatorAccess.Instance.LayoutNavigator.Items, this) as BaseTreeViewItem;
+            BaseTreeViewItem node = LayoutNavigatorAccess.Instance.LayoutNavigator.Find(LayoutNavigatorAccess.Instance.LayoutNavigator.Items, this);
             if (node != null)
             {
               foreach (var dragedItem in items)
               {
                 if (dragedItem is LayoutNavigatorItem item)
                 {
-                  BaseTreeViewItem itemNode = LayoutNavigatorAccess.Instance.LayoutNavigator.Find(LayoutNavigatorAccess.Instance.LayoutNavigator.Items, item) as BaseTreeViewItem;
+                  BaseTreeViewItem itemNode = LayoutNavigatorAccess.Instance.LayoutNavigator.Find(LayoutNavigatorAccess.Instance.LayoutNavigator.Items, item);
                   if (itemNode != null && itemNode != node && !itemNode.Items.Contains(node) && itemNode.Parent != node)
                   {
                     itemNode.Remove();
