@@ -160,8 +160,7 @@ namespace torneTec.Visualization.Layouter
             }
 
             // Update instrument navigator
-            var service = ServiceProvider.Instance.GetService<IDSProjectManager>();
-            service?.RefreshViews();
+            ServiceProvider.Instance.GetService<IDSProjectManager>()?.RefreshViews();
           }
         }
       }
