@@ -107,10 +107,10 @@ namespace torneTec.Visualization.Layouter
                 }
                 else
                 {
-                    LayoutNavigatorItems? iss = item.Children as LayoutNavigatorItems;
-                    if (iss != null)
+                    LayoutNavigatorItems? childItems = item.Children as LayoutNavigatorItems;
+                    if (childItems != null)
                     {
-                        foundItem = iss.Find(itemName);
+                        foundItem = childItems.Find(itemName);
                         if (foundItem != null)
                         {
                             break;
@@ -128,9 +128,9 @@ namespace torneTec.Visualization.Layouter
             this.callback.OnChildRemoved(item);
             if (item.Children != null)
             {
-                foreach (var i in item.Children)
+                foreach (var child in item.Children)
                 {
-                    Add(i as NavigatorInfoItem);
+                    Add(child as NavigatorInfoItem);
                 }
             }
             LayoutNavigatorAccess.Instance.Update();
