@@ -332,16 +332,16 @@ namespace torneTec.Visualization.Layouter
 
         public void SelectRange(INavigatorInfo[] items)
         {
-            InstrumentManager? ah = this.LayoutDocument.InstrumentContainer as InstrumentManager;
-            if (ah != null)
+            InstrumentManager? instrumentManager = this.LayoutDocument.InstrumentContainer as InstrumentManager;
+            if (instrumentManager != null)
             {
-                ah.ContainerWindow.TransparentWindow.AllowInvalidate = false;
+                instrumentManager.ContainerWindow.TransparentWindow.AllowInvalidate = false;
                 foreach (INavigatorInfo item in items)
                 {
                     item.AddToSelection();
                 }
-                ah.ContainerWindow.TransparentWindow.AllowInvalidate = true;
-                ah.ContainerWindow.TransparentWindow.UpdateRegions();
+                instrumentManager.ContainerWindow.TransparentWindow.AllowInvalidate = true;
+                instrumentManager.ContainerWindow.TransparentWindow.UpdateRegions();
             }
         }
 
