@@ -132,7 +132,7 @@ namespace torneTec.Visualization.Layouter
             {
                 if (this.layoutDocument == null)
                 {
-                    this.layoutDocument = VirtualObjectTracker.Instance.GetBinding<LayoutDocument>(this.Title) as LayoutDocument;
+                    this.layoutDocument = VirtualObjectTracker.Instance.GetBinding<LayoutDocument>(this.Title);
                     if (this.layoutDocument != null)
                     {
                         this.layoutDocument.Closed += LayoutDocument_Closed;
