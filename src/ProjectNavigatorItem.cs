@@ -145,14 +145,14 @@ namespace torneTec.Visualization.Layouter
             {
                 if (item != null)
                 {
-                    LayoutNavigatorLayoutItem pniLayout = VirtualObjectTracker.Instance.GetBinding<LayoutNavigatorLayoutItem>(System.IO.Path.GetFileNameWithoutExtension(item.DisplayName));
+                    LayoutNavigatorLayoutItem lniLayout = VirtualObjectTracker.Instance.GetBinding<LayoutNavigatorLayoutItem>(System.IO.Path.GetFileNameWithoutExtension(item.DisplayName));
 
-                    if (pniLayout != null)
+                    if (lniLayout != null)
                     {
                         if (item.Parent != null)
                         {
                             LayoutNavigatorGroupItem newParent = VirtualObjectTracker.Instance.GetBinding<LayoutNavigatorGroupItem>(((IDSNavigatorItem4)item.Parent).UniqueID.ToString());
-                            LayoutNavigatorAccess.Instance.AttachParent(newParent, pniLayout);
+                            LayoutNavigatorAccess.Instance.AttachParent(newParent, lniLayout);
                         }
                     }
                     else
