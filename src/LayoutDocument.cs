@@ -396,7 +396,7 @@ namespace torneTec.Visualization.Layouter
             bool result = false;
             if (InstrumentContainerInternal?.ContainerWindow != null)
             {
-                result = ((IMessageProcessing)InstrumentContainerInternal.ContainerWindow).HandleCommandMessage(command);
+                result = InstrumentContainerInternal.ContainerWindow.HandleCommandMessage(command);
             }
             return result;
         }
@@ -405,7 +405,7 @@ namespace torneTec.Visualization.Layouter
         /// </summary>
         public void OnWindowMessage(ref Message msg)
         {
-            ((IMessageProcessing)InstrumentContainerInternal?.ContainerWindow)?.OnWindowMessage(ref msg);
+            InstrumentContainerInternal?.ContainerWindow?.OnWindowMessage(ref msg);
         }
         #endregion
         #region IMessageFilter
@@ -482,7 +482,7 @@ namespace torneTec.Visualization.Layouter
             {
                 if(initializeWithBeginInvoke)
                 {
-                    (InstrumentContainerInternal.ContainerWindow as Control)?.BeginInvoke(
+                    InstrumentContainerInternal.ContainerWindow?.BeginInvoke(
                         new Action<LayoutDocument>(LayoutScript.Initialize), this);
                 }
                 else
@@ -665,7 +665,7 @@ namespace torneTec.Visualization.Layouter
 
                     if (IsOpen == true)
                     {
-                        (InstrumentContainerInternal?.ContainerWindow as Control)?.Invalidate();
+                        InstrumentContainerInternal?.ContainerWindow?.Invalidate();
                     }
 
                     Dirty = true;
@@ -754,7 +754,7 @@ namespace torneTec.Visualization.Layouter
         internal object ScriptEvents { get; private set; }
         internal Point ScrollOffset
         {
-            get { return ((IContainerWindowPosition2)InstrumentContainerInternal.ContainerWindow).ScrollManager.ScrollOffset; }
+            get { return InstrumentContainerInternal.ContainerWindow.ScrollManager.ScrollOffset; }
         }
         internal ModeBase Uip { get; private set; }
         internal IUndoStack UndoStack { get; private set; }
@@ -859,7 +859,7 @@ namespace torneTec.Visualization.Layouter
             get
             {
                 bool result = false;
-                IContainerWindowPosition2 position = InstrumentContainerInternal?.ContainerWindow as IContainerWindowPosition2;
+                IContainerWindowPosition2 position = InstrumentContainerInternal?.ContainerWindow;
                 if (position?.ContentSizeManager != null)
                 {
                     result = position.ContentSizeManager.ContentSizeFixed;
@@ -868,11 +868,11 @@ namespace torneTec.Visualization.Layouter
             }
             set
             {
-                IContainerWindowPosition2 position = InstrumentContainerInternal?.ContainerWindow as IContainerWindowPosition2;
+                IContainerWindowPosition2 position = InstrumentContainerInternal?.ContainerWindow;
                 if (position?.ContentSizeManager != null && position.ContentSizeManager.ContentSizeFixed != value)
                 {
                     position.ContentSizeManager.ContentSizeFixed = value;
-                    ((Control)InstrumentContainerInternal.ContainerWindow).Invalidate(new Rectangle(0, 0, position.ContentSize.Width + 1, position.ContentSize.Height + 1));
+                    InstrumentContainerInternal.ContainerWindow.Invalidate(new Rectangle(0, 0, position.ContentSize.Width + 1, position.ContentSize.Height + 1));
                     UpdatePGridProperty("ContentSize");
                 }
             }
@@ -882,7 +882,7 @@ namespace torneTec.Visualization.Layouter
             get
             {
                 Size result = Size.Empty;
-                IContainerWindowPosition2 position = InstrumentContainerInternal?.ContainerWindow as IContainerWindowPosition2;
+                IContainerWindowPosition2 position = InstrumentContainerInternal?.ContainerWindow;
                 if (position != null)
                 {
                     result = position.ContentSize;
@@ -891,7 +891,7 @@ namespace torneTec.Visualization.Layouter
             }
             set
             {
-                IContainerWindowPosition2 position = InstrumentContainerInternal?.ContainerWindow as IContainerWindowPosition2;
+                IContainerWindowPosition2 position = InstrumentContainerInternal?.ContainerWindow;
                 if (position?.ContentSizeManager != null)
                 {
                     position.ContentSizeManager.ContentSize = value;
@@ -1024,7 +1024,7 @@ namespace torneTec.Visualization.Layouter
                         UndoStack = UndoStackManager.Instance.Service.CreateStack();
                         ClientComponents.AddComponent(UndoStack);
                     }
-                    IContainerWindowPosition2 position = InstrumentContainerInternal.ContainerWindow as IContainerWindowPosition2;
+                    IContainerWindowPosition2 position = InstrumentContainerInternal.ContainerWindow;
                     if (position != null)
                     {
                         position.Position = new Rectangle(0, 0, Width, Height);
@@ -1277,9 +1277,9 @@ namespace torneTec.Visualization.Layouter
         protected override void OnSizeChanged(EventArgs e)
         {
             base.OnSizeChanged(e);
-            if (InstrumentContainerInternal?.ContainerWindow != null && ((Control)InstrumentContainerInternal.ContainerWindow).Visible)
+            if (InstrumentContainerInternal?.ContainerWindow != null && InstrumentContainerInternal.ContainerWindow.Visible)
             {
-                IContainerWindowPosition2 position = InstrumentContainerInternal.ContainerWindow as IContainerWindowPosition2;
+                IContainerWindowPosition2 position = InstrumentContainerInternal.ContainerWindow;
                 if (position != null)
                 {
                     position.Position = new Rectangle(0, 0, Width, Height);
@@ -1446,7 +1446,7 @@ namespace torneTec.Visualization.Layouter
 
         private void AdviseToEvents()
         {
-            IContainerWindowEvents containerEvents = InstrumentContainerInternal.ContainerWindow as IContainerWindowEvents;
+            IContainerWindowEvents containerEvents = InstrumentContainerInternal.ContainerWindow;
             if (containerEvents != null)
             {
                 containerEvents.PaintBackground += LayoutDocument_PaintBackground;
@@ -1710,7 +1710,7 @@ namespace torneTec.Visualization.Layouter
             {
                 if (InstrumentContainerInternal?.ContainerWindow != null)
                 {
-                    ((Control)InstrumentContainerInternal.ContainerWindow).Invalidate();
+                    InstrumentContainerInternal.ContainerWindow.Invalidate();
                     Dirty = true;
                     UpdatePGridProperty("GridEnabled");
                 }
@@ -1723,7 +1723,7 @@ namespace torneTec.Visualization.Layouter
             {
                 if (InstrumentContainerInternal?.ContainerWindow != null)
                 {
-                    ((Control)InstrumentContainerInternal.ContainerWindow).Invalidate();
+                    InstrumentContainerInternal.ContainerWindow.Invalidate();
                     Dirty = true;
                     UpdatePGridProperty("GridSizeWrapper");
                 }
@@ -2328,7 +2328,7 @@ namespace torneTec.Visualization.Layouter
 
         private void UnAdviseFromEvents()
         {
-            IContainerWindowEvents containerEvents = InstrumentContainerInternal.ContainerWindow as IContainerWindowEvents;
+            IContainerWindowEvents containerEvents = InstrumentContainerInternal.ContainerWindow;
             if (containerEvents != null)
             {
                 containerEvents.PaintBackground -= LayoutDocument_PaintBackground;
@@ -2641,7 +2641,7 @@ namespace torneTec.Visualization.Layouter
             ClientComponents.AddComponent(keyboardContextProvider);
             ClientComponents.FireInitialized();
             InstrumentContainerInternal.SetSite(layoutDocumentSite);
-            IContainerWindowPosition2 position = InstrumentContainerInternal?.ContainerWindow as IContainerWindowPosition2;
+            IContainerWindowPosition2 position = InstrumentContainerInternal?.ContainerWindow;
             if (position != null)
             {
                 position.ContentSizeManager.ContentSizeChanged += ContentSizeManager_ContentSizeChanged;
@@ -3042,7 +3042,7 @@ namespace torneTec.Visualization.Layouter
         private bool OnSelectionCut(List<object> paramList)
         {
             bool result = false;
-            IMessageProcessing messageProcessing = InstrumentContainerInternal?.ContainerWindow as IMessageProcessing;
+            IMessageProcessing messageProcessing = InstrumentContainerInternal?.ContainerWindow;
             if (messageProcessing != null)
             {
                 result = messageProcessing.HandleCommandMessage("Visualization.UipBase.EditCut");
@@ -3063,7 +3063,7 @@ namespace torneTec.Visualization.Layouter
         private bool OnSelectionCopy(List<object> paramList)
         {
             bool result = false;
-            IMessageProcessing messageProcessing = InstrumentContainerInternal?.ContainerWindow as IMessageProcessing;
+            IMessageProcessing messageProcessing = InstrumentContainerInternal?.ContainerWindow;
             if (messageProcessing != null)
             {
                 result = messageProcessing.HandleCommandMessage("Visualization.UipBase.EditCopy");
@@ -3085,7 +3085,7 @@ namespace torneTec.Visualization.Layouter
         {
             if (InstrumentContainerInternal != null)
             {
-                (InstrumentContainerInternal.ContainerWindow as IMessageProcessing)?.HandleCommandMessage("Visualization.UipBase.SelectAllInstruments");
+                InstrumentContainerInternal.ContainerWindow?.HandleCommandMessage("Visualization.UipBase.SelectAllInstruments");
             }
             return false;
         }
@@ -3098,7 +3098,7 @@ namespace torneTec.Visualization.Layouter
         private bool OnSelectionPaste(List<object> paramList)
         {
             bool result = false;
-            IMessageProcessing messageProcessing = InstrumentContainerInternal?.ContainerWindow as IMessageProcessing;
+            IMessageProcessing messageProcessing = InstrumentContainerInternal?.ContainerWindow;
             if (messageProcessing != null)
             {
                 result = messageProcessing.HandleCommandMessage("Visualization.UipBase.EditPaste");
@@ -3121,7 +3121,7 @@ namespace torneTec.Visualization.Layouter
             if (InstrumentContainerInternal != null)
             {
                 StartUndo(LayouterResources.UNDO_InstrumentsDelete);
-                (InstrumentContainerInternal?.ContainerWindow as IMessageProcessing)?.HandleCommandMessage("Visualization.UipBase.InstrumentDelete");
+                InstrumentContainerInternal?.ContainerWindow?.HandleCommandMessage("Visualization.UipBase.InstrumentDelete");
                 EndUndo();
             }
             return true;
