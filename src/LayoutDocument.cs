@@ -181,7 +181,7 @@ namespace torneTec.Visualization.Layouter
         {
             get
             {
-                return grid as ILayoutGrid;
+                return grid;
             }
         }
         /// <summary>
@@ -245,7 +245,7 @@ namespace torneTec.Visualization.Layouter
         {
             get
             {
-                return layoutAutomationInfoProvider as IAutomationInfoProvider;
+                return layoutAutomationInfoProvider;
             }
         }
         /// <summary>
@@ -371,7 +371,7 @@ namespace torneTec.Visualization.Layouter
 
                     if (wasEmpty == false && XDeskLayouterHelpers.SuppressTitleChanges == false)
                     {
-                        ((LayoutAutomationInfoProvider) LayoutAutomationInfo)?.OnEventSourceNameChanged();
+                        layoutAutomationInfoProvider?.OnEventSourceNameChanged();
                     }
                     if (WindowSite != null)
                     {
@@ -2225,7 +2225,7 @@ namespace torneTec.Visualization.Layouter
                 else
                 {
                     connectionFile?.RemoveConnectionStream(string.Empty);
-                    IMessage parentMessage = MessageHandlerAccess.Instance.SubmitMessage(new ErrorInstrumentSave()) as IMessage;
+                    IMessage parentMessage = MessageHandlerAccess.Instance.SubmitMessage(new ErrorInstrumentSave());
                     MessageHandlerAccess.Instance.SubmitMessage(new ErrorConnectionSave(Title), parentMessage);
                     MessageHandlerAccess.Instance.SubmitMessage(new ErrorException(connectionError), parentMessage);
                 }
@@ -2246,7 +2246,7 @@ namespace torneTec.Visualization.Layouter
             }
             else
             {
-                IMessage parentMessage = MessageHandlerAccess.Instance.SubmitMessage(new ErrorLayoutSave(fileName)) as IMessage;
+                IMessage parentMessage = MessageHandlerAccess.Instance.SubmitMessage(new ErrorLayoutSave(fileName));
                 MessageHandlerAccess.Instance.SubmitMessage(new ErrorException(layoutError), parentMessage);
                 if (displaySaveMessage)
                 {
@@ -3247,7 +3247,7 @@ namespace torneTec.Visualization.Layouter
                                 };
                                 if (saveFileDialog.ShowDialog() == DialogResult.OK)
                                 {
-                                    IMessage parentMessage = MessageHandlerAccess.Instance.SubmitMessage(new InfoLayoutExporting(document.Title, saveFileDialog.FileName)) as IMessage;
+                                    IMessage parentMessage = MessageHandlerAccess.Instance.SubmitMessage(new InfoLayoutExporting(document.Title, saveFileDialog.FileName));
                                     try
                                     {
                                         document.PrepareLayoutAutomationEventsStream();
@@ -3281,7 +3281,7 @@ namespace torneTec.Visualization.Layouter
                     };
                     if (saveFileDialog.ShowDialog() == DialogResult.OK)
                     {
-                        IMessage parentMessage = MessageHandlerAccess.Instance.SubmitMessage(new InfoLayoutExporting(Title, saveFileDialog.FileName)) as IMessage;
+                        IMessage parentMessage = MessageHandlerAccess.Instance.SubmitMessage(new InfoLayoutExporting(Title, saveFileDialog.FileName));
                         try
                         {
                             PrepareLayoutAutomationEventsStream();
