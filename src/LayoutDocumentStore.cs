@@ -55,7 +55,7 @@ namespace torneTec.Visualization.Layouter
             }
             catch (Exception e)
             {
-                var msg = MessageHandlerAccess.Instance.SubmitMessage(new ErrorLayoutExport(this.FileName)) as MessageHandler.IMessage;
+                var msg = MessageHandlerAccess.Instance.SubmitMessage(new ErrorLayoutExport(this.FileName));
                 MessageHandlerAccess.Instance.SubmitMessage(new ErrorException(e.Message), msg);
 
                 if (!AutomationFlag.IsAutomated)
@@ -211,7 +211,7 @@ namespace torneTec.Visualization.Layouter
                 catch (Exception e)
                 {
                     result = false;
-                    MessageHandler.IMessage msg = MessageHandlerAccess.Instance.SubmitMessage(new ErrorLayoutSave(this.FileName)) as MessageHandler.IMessage;
+                    MessageHandler.IMessage msg = MessageHandlerAccess.Instance.SubmitMessage(new ErrorLayoutSave(this.FileName));
                     MessageHandlerAccess.Instance.SubmitMessage(new ErrorException(e.Message), msg);
                 }
                 finally
@@ -242,7 +242,7 @@ namespace torneTec.Visualization.Layouter
                 }
                 catch (Exception e)
                 {
-                    MessageHandler.IMessage msg = MessageHandlerAccess.Instance.SubmitMessage(new ErrorLayoutSave(tempFilename)) as MessageHandler.IMessage;
+                    MessageHandler.IMessage msg = MessageHandlerAccess.Instance.SubmitMessage(new ErrorLayoutSave(tempFilename));
                     MessageHandlerAccess.Instance.SubmitMessage(new ErrorException(e.Message), msg);
                 }
                 finally
