@@ -228,10 +228,10 @@ namespace torneTec.Visualization.Layouter
                 string tempFilename = Path.GetTempFileName();
 
                 // change the extension
-                string tempLayoutAndDirectory = Path.GetDirectoryName(this.FileName);
-                string tempFileName = Path.GetFileNameWithoutExtension(tempFilename);
+                string layoutDirectory = Path.GetDirectoryName(this.FileName);
+                string tempName = Path.GetFileNameWithoutExtension(tempFilename);
                 File.Delete(tempFilename);
-                tempFilename = Path.Combine(tempLayoutAndDirectory, tempFileName);
+                tempFilename = Path.Combine(layoutDirectory, tempName);
                 tempFilename = Path.ChangeExtension(tempFilename, Configuration.Instance.DocumentExtension);
 
                 System.IO.FileStream fileStream = null;
