@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows;
 using System.Windows.Automation.Provider;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 
 namespace torneTec.Visualization.UIAutomation
 {
