@@ -631,7 +631,7 @@ namespace torneTec.Visualization.Layouter
             }
         }
         #endregion
-        #region ILayoutDocumentContent
+        #region ILayoutDocument
         string ILayoutDocument.Name
         {
             get { return fileName; }

@@ -244,7 +244,6 @@ namespace torneTec.Visualization.Layouter
       this.navigatorItems = null;
       this.Owner = null;
       this.parent = null;
-      this.Owner = null;
     }
 
     /// <summary>
