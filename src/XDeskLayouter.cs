@@ -212,19 +212,19 @@ namespace torneTec.Visualization.Layouter
         {
             get
             {
-                var l = new List<int>();
+                var menuIds = new List<int>();
                 if (Configuration.Instance.MenuSupported)
                 {
-                    var sm = Configuration.Instance.SupportedMenus;
-                    if (sm is not null)
+                    var supportedMenus = Configuration.Instance.SupportedMenus;
+                    if (supportedMenus is not null)
                     {
-                        foreach (var item in sm)
+                        foreach (var item in supportedMenus)
                         {
-                            l.Add((int)item);
+                            menuIds.Add((int)item);
                         }
                     }
                 }
-                return l.ToArray();
+                return menuIds.ToArray();
             }
         }
 
@@ -309,37 +309,37 @@ namespace torneTec.Visualization.Layouter
         /// </summary>
         public CustomQueryInterfaceResult GetInterface(ref Guid iid, out nint ppv)
         {
-            var cqir = CustomQueryInterfaceResult.NotHandled;
+            var result = CustomQueryInterfaceResult.NotHandled;
             ppv = IntPtr.Zero;
 
             if (iid == IidIMarshal)
             {
-                cqir = CustomQueryInterfaceResult.Failed;
+                result = CustomQueryInterfaceResult.Failed;
             }
             else if (iid == typeof(IDSProjectExperimentSupport).GUID)
             {
                 ppv = Marshal.GetComInterfaceForObject(LayouterExperimentAccess.Instance, typeof(IDSProjectExperimentSupport));
-                cqir = CustomQueryInterfaceResult.Handled;
+                result = CustomQueryInterfaceResult.Handled;
             }
             else if (iid == typeof(IDSProjectExperimentServices).GUID)
             {
                 ppv = Marshal.GetComInterfaceForObject(LayouterExperimentAccess.Instance, typeof(IDSProjectExperimentServices));
-                cqir = CustomQueryInterfaceResult.Handled;
+                result = CustomQueryInterfaceResult.Handled;
             }
             else
             {
                 if (Configuration.Instance is not null && Configuration.Instance.AutomationSupported)
                 {
-                    var obj = Configuration.Instance.GetAutomationInterfaceImpl(iid, this);
-                    if (obj is not null)
+                    var automationObject = Configuration.Instance.GetAutomationInterfaceImpl(iid, this);
+                    if (automationObject is not null)
                     {
                         var requested = iid;
-                        ppv = Marshal.GetComInterfaceForObject(obj, obj.GetType().GetInterfaces().First(t => t.GUID == requested));
-                        cqir = CustomQueryInterfaceResult.Handled;
+                        ppv = Marshal.GetComInterfaceForObject(automationObject, automationObject.GetType().GetInterfaces().First(t => t.GUID == requested));
+                        result = CustomQueryInterfaceResult.Handled;
                     }
                 }
             }
-            return cqir;
+            return result;
         }
 
         /// <summary>
@@ -467,10 +467,10 @@ namespace torneTec.Visualization.Layouter
             componentList.Add(VariableAccessManager.Instance);
             componentList.Add(GlobalSearchAdapter.Instance);
 
-            foreach (var l in componentList)
+            foreach (var component in componentList)
             {
-                l.Owner = this;
-                l.Connect();
+                component.Owner = this;
+                component.Connect();
             }
         }
 
