@@ -220,7 +220,7 @@ namespace torneTec.Visualization.Layouter
                     {
                         foreach (var item in supportedMenus)
                         {
-                            menuIds.Add((int)item);
+                            menuIds.Add(item);
                         }
                     }
                 }
