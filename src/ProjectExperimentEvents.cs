@@ -34,7 +34,7 @@ namespace torneTec.Visualization.Layouter
                     Advise();
                 }
 
-                LayouterExperimentAccess.Instance.LockedLayoutIconId = projectManager.AddIcon(Resources.LockedLayoutModeImage.GetHicon().ToObjectPtr());;
+                LayouterExperimentAccess.Instance.LockedLayoutIconId = projectManager.AddIcon(Resources.LockedLayoutModeImage.GetHicon().ToObjectPtr());
             }
         }
 
@@ -80,7 +80,7 @@ namespace torneTec.Visualization.Layouter
         {
         }
 
-        public void ItemRemoved(Ps.IDSNavigatorItem item, Ps.ItemScope scopeRemovedFrom, int filleWillBeDeleted)
+        public void ItemRemoved(Ps.IDSNavigatorItem item, Ps.ItemScope scopeRemovedFrom, int fileWillBeDeleted)
         {
             if (!ProjectNavigatorAccess.Instance.IgnoreNotify
                 && item != null && item.ComponentName == XDeskLayouterHelpers.ComponentName && 
