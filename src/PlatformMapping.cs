@@ -61,33 +61,32 @@ namespace torneTec.Visualization.Layouter
         {
             if (ResolvingPlatform) return;
 
-            var d1 = platformInfo.LayoutToMissingPlatforms;
-            foreach (string lay in d1.Keys.ToArray())
+            var layoutToMissingPlatforms = platformInfo.LayoutToMissingPlatforms;
+            foreach (string lay in layoutToMissingPlatforms.Keys.ToArray())
             {
-                foreach (string dev in d1[lay].Keys.ToArray())
+                foreach (string dev in layoutToMissingPlatforms[lay].Keys.ToArray())
                 {
-                    var accessors = (d1[lay])[dev].VariableAccessors;
+                    var accessors = layoutToMissingPlatforms[lay][dev].VariableAccessors;
                     accessors.Remove(conflictAccessor);
                     if (accessors.Count == 0)
                     {
-                        d1[lay].Remove(dev);
-                        if (d1[lay].Count == 0)
+                        layoutToMissingPlatforms[lay].Remove(dev);
+                        if (layoutToMissingPlatforms[lay].Count == 0)
                         {
-                            d1.Remove(lay);
+                            layoutToMissingPlatforms.Remove(lay);
                         }
                     }
                 }
             }
 
             // update missing devices list
-            var d2 = missingDevices;
-            foreach (string dev in d2.Keys.ToArray())
+            foreach (string dev in missingDevices.Keys.ToArray())
             {
-                var accessors = d2[dev].VariableAccessors;
+                var accessors = missingDevices[dev].VariableAccessors;
                 accessors.Remove(conflictAccessor);
                 if (accessors.Count == 0)
                 {
-                    d2.Remove(dev);
+                    missingDevices.Remove(dev);
                 }
             }
         }
@@ -101,11 +100,11 @@ namespace torneTec.Visualization.Layouter
             {
                 try
                 {
-                    if (variableAccessManager is IVaVariableAccessorConflictEvents ce)
+                    if (variableAccessManager is IVaVariableAccessorConflictEvents conflictEvents)
                     {
                         // .NET event handling is used
-                        ce.UnresolvedDeviceName += OnUnresolvedDeviceName;
-                        ce.ConflictRemoved += OnConflictRemoved;
+                        conflictEvents.UnresolvedDeviceName += OnUnresolvedDeviceName;
+                        conflictEvents.ConflictRemoved += OnConflictRemoved;
                         connected = true;
                     }
                     else if (variableAccessManager is IConnectionPointContainer container)
@@ -140,10 +139,10 @@ namespace torneTec.Visualization.Layouter
                 if (connectionPoint is null)
                 {
                     // .NET event handling is used, so we need to unregister
-                    if (variableAccessManager is IVaVariableAccessorConflictEvents ce)
+                    if (variableAccessManager is IVaVariableAccessorConflictEvents conflictEvents)
                     {
-                        ce.UnresolvedDeviceName -= OnUnresolvedDeviceName;
-                        ce.ConflictRemoved -= OnConflictRemoved;
+                        conflictEvents.UnresolvedDeviceName -= OnUnresolvedDeviceName;
+                        conflictEvents.ConflictRemoved -= OnConflictRemoved;
                     }
                 }
                 else
@@ -226,11 +225,11 @@ namespace torneTec.Visualization.Layouter
 
                     missingDevices?[guid].AddVariableAccessor(conflictAccessor);
 
-                    if (platformInfo.LayoutToMissingPlatforms.TryGetValue(currentLayoutString, out Dictionary<string, PlatformItem> l2mPlatf))
+                    if (platformInfo.LayoutToMissingPlatforms.TryGetValue(currentLayoutString, out Dictionary<string, PlatformItem> missingPlatforms))
                     {
-                        if (l2mPlatf.ContainsKey(guid))
+                        if (missingPlatforms.ContainsKey(guid))
                         {
-                            l2mPlatf.TryGetValue(guid, out missingItem);
+                            missingPlatforms.TryGetValue(guid, out missingItem);
                             if (missingItem is not null)
                             {
                                 missingItem.AddVariableAccessor(conflictAccessor);
@@ -238,7 +237,7 @@ namespace torneTec.Visualization.Layouter
                         }
                         else
                         {
-                            l2mPlatf.Add(guid, missingItem);
+                            missingPlatforms.Add(guid, missingItem);
                             missingItem.AddVariableAccessor(conflictAccessor);
                         }
                     }
@@ -299,7 +298,7 @@ namespace torneTec.Visualization.Layouter
                 Cursor.Current = Cursors.WaitCursor;
 
                 // communication for dialog
-                Dictionary<string, List<IVaVariableAccessor>> act2File = new Dictionary<string, List<IVaVariableAccessor>>();
+                Dictionary<string, List<IVaVariableAccessor>> switchedAccessors = new Dictionary<string, List<IVaVariableAccessor>>();
 
                 // change device name in conflicting variables
                 foreach (string layStr in layouts)
@@ -322,10 +321,10 @@ namespace torneTec.Visualization.Layouter
                                     if (accessorList?.VariableAccessors != null && accessorList.VariableAccessors.Count > 0)
                                     {
                                         // add key if not exists
-                                        if (!act2File.ContainsKey(missingDeviceGuid))
+                                        if (!switchedAccessors.ContainsKey(missingDeviceGuid))
                                         {
                                             // add key
-                                            act2File.Add(missingDeviceGuid, new List<IVaVariableAccessor>());
+                                            switchedAccessors.Add(missingDeviceGuid, new List<IVaVariableAccessor>());
                                         }
 
                                         string physicalDevice = deviceNameReplacement.GetTargetDeviceName(missingDeviceGuid);
@@ -338,7 +337,7 @@ namespace torneTec.Visualization.Layouter
                                                 LayoutConnectionModificationNotifier notifier = new LayoutConnectionModificationNotifier(torneTec.Common.ConnectionModificationType.ConnectionChanged);
                                                 mod.SwitchDevice(physicalDevice);     // Switch device
                                                 changed = true;
-                                                act2File[missingDeviceGuid].Add(mod as IVaVariableAccessor);       // map changed accessor to original guid
+                                                switchedAccessors[missingDeviceGuid].Add(mod as IVaVariableAccessor);       // map changed accessor to original guid
                                                 notifier.End();
                                             }
                                         }
@@ -361,21 +360,21 @@ namespace torneTec.Visualization.Layouter
                 }
 
                 // updates dialog table
-                if (act2File.Count > 0)
+                if (switchedAccessors.Count > 0)
                 {
-                    var guids = act2File.Keys;
+                    var guids = switchedAccessors.Keys;
                     foreach (var kvp in platformInfo.LayoutToMissingPlatforms.Where(l => !layouts.Contains(l.Key)))
                     {
-                        Dictionary<string, PlatformItem> innerDict = kvp.Value;
+                        Dictionary<string, PlatformItem> missingPlatforms = kvp.Value;
                         LayoutDocument lay = VirtualObjectTracker.Instance.GetBinding<LayoutDocument>(kvp.Key);
                         bool changed = false;
                         if (lay is not null && lay.IsOpen)
                         {
                             foreach (string guid in guids)
                             {
-                                if (innerDict.TryGetValue(guid, out PlatformItem item))
+                                if (missingPlatforms.TryGetValue(guid, out PlatformItem item))
                                 {
-                                    foreach (IVaVariableAccessor acc in act2File[guid])
+                                    foreach (IVaVariableAccessor acc in switchedAccessors[guid])
                                     {
                                         if (item.VariableAccessors.Remove(acc) == true)
                                         {
@@ -383,7 +382,7 @@ namespace torneTec.Visualization.Layouter
                                             if (item.VariableAccessors.Count == 0)
                                             {
                                                 item.Dispose();
-                                                innerDict.Remove(guid);
+                                                missingPlatforms.Remove(guid);
                                             }
                                         }
                                     }
