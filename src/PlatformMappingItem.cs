@@ -9,9 +9,9 @@ namespace torneTec.Visualization.Layouter
 
         public int SelectedIndex { get; set; } = -1;
 
-        public PlatformMappingItem(string stringItem, string guid)
+        public PlatformMappingItem(string name, string guid)
         {
-            Source = new PlatformItem(stringItem, guid);
+            Source = new PlatformItem(name, guid);
         }
 
         public PlatformMappingItem(PlatformItem missingItem, List<PlatformItem> existingItems)
