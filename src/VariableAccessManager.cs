@@ -69,8 +69,8 @@ namespace torneTec.Visualization.Layouter
                     {
                         Unadvise();
                         connectionPoint = null;
-                        var g = typeof(IVaVariableAccessManagerEvents).GUID;
-                        connPointContainer.FindConnectionPoint(ref g, out connectionPoint);
+                        var guid = typeof(IVaVariableAccessManagerEvents).GUID;
+                        connPointContainer.FindConnectionPoint(ref guid, out connectionPoint);
                         Advise();
                         connected = true;
                     }
