@@ -59,12 +59,12 @@ namespace torneTec.Visualization.Layouter
             keyObjectBindings = new Dictionary<string, VirtualObject>(StringComparer.OrdinalIgnoreCase);
         }
 
-        public void Bind(string baseObject, object boundObject)
+        public void Bind(string key, object boundObject)
         {
             VirtualObject virtualObject;
-            if (keyObjectBindings.ContainsKey(baseObject))
+            if (keyObjectBindings.ContainsKey(key))
             {
-                if (keyObjectBindings.TryGetValue(baseObject, out virtualObject))
+                if (keyObjectBindings.TryGetValue(key, out virtualObject))
                 {
                     virtualObject.Add(boundObject);
                 }               
@@ -73,7 +73,7 @@ namespace torneTec.Visualization.Layouter
             {
                 virtualObject = new VirtualObject();
                 virtualObject.Add(boundObject);
-                keyObjectBindings.Add(baseObject, virtualObject);              
+                keyObjectBindings.Add(key, virtualObject);              
             }           
         }
 
@@ -98,11 +98,11 @@ namespace torneTec.Visualization.Layouter
             return binding;            
         }
 
-        internal void RemoveBinding(string key, object obj)
+        internal void RemoveBinding(string key, object boundObject)
         {
             if (keyObjectBindings.TryGetValue(key, out VirtualObject virtObject))
             {
-                virtObject.Remove(obj);
+                virtObject.Remove(boundObject);
                 if (virtObject.Bindings.Count == 0)
                 {
                     virtObject.Bindings.Clear();
