@@ -133,7 +133,7 @@ namespace torneTec.Visualization.Layouter
                 }
                 else if (answer is System.Windows.Forms.DialogResult dialogResult)
                 {
-                    code = (DialogResultCode)(int)dialogResult;
+                    code = (DialogResultCode)dialogResult;
                 }
             }
             else if (message != null)
@@ -143,7 +143,7 @@ namespace torneTec.Visualization.Layouter
 
             if (message is BaseMessage baseMessage && baseMessage.DialogFormat == DialogFormat.OptionSelectMessageBox)
             {
-                return (System.Windows.Forms.DialogResult)(int)code;
+                return (System.Windows.Forms.DialogResult)code;
             }
 
             return code;
