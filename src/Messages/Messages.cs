@@ -327,7 +327,7 @@ namespace torneTec.Visualization.Layouter.Messages
 	{
 		#region Constructors
 
-		public ErrorException(string param1)
+		public ErrorException(string text)
 			: base(Severity.Error)
 		{
 			ModuleName = "Visualization";
@@ -335,7 +335,7 @@ namespace torneTec.Visualization.Layouter.Messages
 			SubModuleNumber = 10;
 			MessageCode = 11004;
 			DialogFormat = DialogFormat.NoDialog;
-			AddParameter(param1);
+			AddParameter(text);
 		}
 
 		#endregion
@@ -416,7 +416,7 @@ namespace torneTec.Visualization.Layouter.Messages
 	{
 		#region Constructors
 
-		public WarningConnectionLayoutNotAvailable(string param1, string param2)
+		public WarningConnectionLayoutNotAvailable(string layoutName, string reason)
 			: base(Severity.Warning)
 		{
 			ModuleName = "Visualization";
@@ -424,8 +424,8 @@ namespace torneTec.Visualization.Layouter.Messages
 			SubModuleNumber = 10;
 			MessageCode = 11009;
 			DialogFormat = DialogFormat.NoDialog;
-			AddParameter(param1);
-			AddParameter(param2);
+			AddParameter(layoutName);
+			AddParameter(reason);
 		}
 
 		#endregion
@@ -453,7 +453,7 @@ namespace torneTec.Visualization.Layouter.Messages
 	{
 		#region Constructors
 
-		public ErrorConnectionExportLayout(string param1)
+		public ErrorConnectionExportLayout(string layoutName)
 			: base(Severity.Error)
 		{
 			ModuleName = "Visualization";
@@ -461,7 +461,7 @@ namespace torneTec.Visualization.Layouter.Messages
 			SubModuleNumber = 10;
 			MessageCode = 11011;
 			DialogFormat = DialogFormat.NoDialog;
-			AddParameter(param1);
+			AddParameter(layoutName);
 		}
 
 		#endregion
@@ -471,7 +471,7 @@ namespace torneTec.Visualization.Layouter.Messages
 	{
 		#region Constructors
 
-		public ErrorConnectionExportInstrument(string param1)
+		public ErrorConnectionExportInstrument(string instrumentName)
 			: base(Severity.Error)
 		{
 			ModuleName = "Visualization";
@@ -479,7 +479,7 @@ namespace torneTec.Visualization.Layouter.Messages
 			SubModuleNumber = 10;
 			MessageCode = 11012;
 			DialogFormat = DialogFormat.NoDialog;
-			AddParameter(param1);
+			AddParameter(instrumentName);
 		}
 
 		#endregion
@@ -489,7 +489,7 @@ namespace torneTec.Visualization.Layouter.Messages
 	{
 		#region Constructors
 
-		public WarningInfoText(string param1)
+		public WarningInfoText(string text)
 			: base(Severity.Warning)
 		{
 			ModuleName = "Visualization";
@@ -497,7 +497,7 @@ namespace torneTec.Visualization.Layouter.Messages
 			SubModuleNumber = 10;
 			MessageCode = 11013;
 			DialogFormat = DialogFormat.NoDialog;
-			AddParameter(param1);
+			AddParameter(text);
 		}
 
 		#endregion
@@ -507,7 +507,7 @@ namespace torneTec.Visualization.Layouter.Messages
 	{
 		#region Constructors
 
-		public ErrorLayoutTooOld(string param1)
+		public ErrorLayoutTooOld(string layout)
 			: base(Severity.Error)
 		{
 			ModuleName = "Visualization";
@@ -515,7 +515,7 @@ namespace torneTec.Visualization.Layouter.Messages
 			SubModuleNumber = 10;
 			MessageCode = 11014;
 			DialogFormat = DialogFormat.NoDialog;
-			AddParameter(param1);
+			AddParameter(layout);
 		}
 
 		#endregion
